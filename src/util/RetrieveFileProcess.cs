@@ -1,0 +1,215 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Threading;
+using ICSharpCode.SharpZipLib.GZip;
+using ICSharpCode.SharpZipLib.Zip;
+using com.elvanex.process;
+
+namespace com.elvanex.util{
+    public class RetrieveFileProcess : ProcessState{
+        public string remoteLocation; // file on server to load
+        public string fileName; // local cache file
+        public System.Threading.ThreadStart th;
+
+        public string proxyName;
+        public int proxyPort;
+        public string proxyUser;
+        public string proxyPass;
+        
+        private System.Net.WebRequest w;
+        private Stream respstream;
+        public string METHOD = "get";
+        private System.Net.WebClient wc;
+
+        public RetrieveFileProcess( String url, String fn ){
+            Id = "RETRIEVESERIESSOFT";
+            DisplayName = "Retrieve Soft File";
+            th = new ThreadStart( retrieveSoftFile );
+            AssociatedThread = new Thread( th );
+            AssociatedThread.Name = "RetrieveSoftThread";	
+            remoteLocation = url;
+            fileName = fn;
+        }
+
+        /// <summary>
+        /// Each handle may still be null if the transfer has not reached that stage. The empty
+        /// catches let the abort go on regardless.
+        /// </summary>
+        public override void RequestAbort(){
+            addMessage( "aborting thread" );
+            base.RequestAbort();
+            try{
+                w.Abort();
+            } catch( Exception ){
+            }
+            try{
+                respstream.Close();
+            } catch( Exception ){
+            }
+            try{
+                wc.Dispose();
+            } catch( Exception ){
+            }
+        }
+
+        public void retrieveSoftFile(){
+            String zippedFile = null;
+            try{
+                addMessage( "started retrieve" );
+                if( currentState == States.Aborted ){
+                    return;
+                }
+                addMessage( "searching for " + remoteLocation );
+                WebProxy proxObject = null;
+                // Setting a proxy changes GlobalProxySelection for the whole process, not only for
+                // this request.
+                if( proxyName != null){
+                    proxObject = new WebProxy(proxyName, proxyPort);
+                    proxObject.BypassProxyOnLocal = true;
+                    if( proxyUser != null ){
+                        proxObject.Credentials = new NetworkCredential( proxyUser, proxyPass );
+                    } else{
+                        proxObject.Credentials = CredentialCache.DefaultCredentials;
+                    }
+                    GlobalProxySelection.Select = proxObject;
+                    addMessage( "connecting via proxy" );
+                }
+                
+                if( remoteLocation.StartsWith( "ftp://" )){
+                    addMessage( "using ftp" );
+                    
+                    FtpRequestCreator m_FtpRequestCreator = new FtpRequestCreator();
+                    WebRequest.RegisterPrefix("ftp://", m_FtpRequestCreator);
+                    
+                    w=WebRequest.Create( remoteLocation );
+                
+                    w.Proxy=proxObject;
+                                
+                    Console.WriteLine( METHOD + "\t" + remoteLocation );
+                    w.Method=METHOD;
+                    // Anonymous FTP login.
+                    w.Credentials=new NetworkCredential( "anonymous","guest@example.com" );
+                
+                    if( currentState == States.Aborted ){
+                        return;
+                    }		
+                    System.Net.WebResponse x = null;    
+                    try{
+                        // If GetResponse throws, x stays null, and the GetResponseStream call
+                        // below fails into the outer catch, which marks the process Failed.
+                        x=w.GetResponse();
+                    } catch( Exception ){
+                    }
+                    if( currentState == States.Aborted ){
+                        return;
+                    }		
+                    addMessage( "got response" );
+                                
+                    respstream = x.GetResponseStream();
+                    if( currentState == States.Aborted ){
+                        return;
+                    }		
+                    addMessage( "file retrieved" );
+                    string downloadName = fileName;
+                    if( remoteLocation.EndsWith( ".gz" )){
+                        zippedFile = fileName + ".gz";
+                        downloadName = fileName + ".gz";
+                    }
+                    if( respstream.CanRead ){
+                        Stream writestream = File.Create( downloadName );
+                        byte[] buf = new byte[2048];
+                        // The copy loop checks for an abort after each 2048-byte block. On an
+                        // abort it returns without closing writestream.
+                        do {
+                            int read=respstream.Read( buf,0,buf.Length );
+                            if( read <= 0 )
+                                break;
+                            writestream.Write( buf, 0,read );
+                        } while( currentState != States.Aborted );
+                        if( currentState == States.Aborted ){
+                            return;
+                        }		
+                        writestream.Flush();
+                        writestream.Close();
+                        addMessage( "file written to local cache" );
+                    }
+                } else if( remoteLocation.StartsWith( "http://" )){
+                    addMessage( "using http" );
+                    wc = new WebClient();
+                    if( remoteLocation.EndsWith( ".gz" )){
+                        zippedFile = fileName + ".gz";
+                        wc.DownloadFile( remoteLocation, zippedFile );
+                    } else{
+                        wc.DownloadFile( remoteLocation, fileName );
+                    }
+                    addMessage( "file written to local cache" );
+                } else if( remoteLocation.StartsWith( "file://" )){
+                    addMessage( "using local" );
+                    string copyFrom = remoteLocation.Substring( 7 );
+                    File.Copy( copyFrom, fileName );
+                    addMessage( "file written to local cache" );
+                } else{
+                    ChangeState( States.Failed );
+                    addMessage( "No data available from location" );
+                }
+                
+                // Only set for ".gz" sources. The compressed file is deleted after a successful
+                // inflate.
+                if( zippedFile != null ){
+                    Stream inStream = File.OpenRead( zippedFile );
+                    Stream unzippedStream = null;
+                    if( inStream.CanRead ){
+                        if( zippedFile.EndsWith( ".gz" )){
+                            unzippedStream = new GZipInputStream( inStream );
+                        } 
+                        if( unzippedStream != null ){
+                            addMessage( "inflatting file" );
+                            FileStream writestream = File.Create( fileName );
+                            byte[] buf = new byte[2048];
+                            do {
+                                int read=unzippedStream.Read( buf,0,buf.Length );
+                                if( read <= 0 )
+                                    break;
+                                writestream.Write( buf, 0,read );
+                            } while( currentState != States.Aborted );
+                            if( currentState == States.Aborted ){
+                                return;
+                            }		
+                            writestream.Close();
+                            unzippedStream.Close();
+                            File.Delete( zippedFile );
+                            addMessage( "file decompressed" );
+                        }
+                        else {
+                            ChangeState( States.Failed );
+                            addMessage( "Unable to decompress remote file" );
+                        }
+                    } else{
+                        ChangeState( States.Failed );
+                        addMessage( "No data available from location" );
+                    }
+                }
+                // Stopped is set even when a branch above already set Failed. Callers such as
+                // RetrieveDescriptionProcess check for Stopped to mean success.
+                if( currentState == States.Aborted ){
+                    return;
+                }		
+                ChangeState( States.Stopped );
+            } catch( Exception ae ){
+                if( ae is ThreadAbortException && currentState == States.Aborted )
+                    return;
+                addMessage( "Network Error" );
+                ChangeState( States.Failed );
+            }
+        }
+        public static void aMain( String[] args ){
+            RetrieveFileProcess rF2 = new RetrieveFileProcess( "ftp://ftp.ncbi.nih.gov/pub/geo/data/geo/by_series/GSE100_family.soft.gz", 
+                    "GSE100.txt" );
+            rF2.RequestStart();
+            while( true ){
+                Thread.Sleep( 1000 );
+            };
+        }
+    }
+}
