@@ -1,5 +1,10 @@
-namespace GEOParser
+namespace com.elvanex.geo
 {
+	/// <summary>
+	/// Why a group changed.
+	/// </summary>
+	public enum ChangeReason { Added, Removed, Changed };
+
 	/// <summary>
 	/// Describes a group change along with its reason.
 	/// </summary>

@@ -5,6 +5,11 @@ using System.Collections;
 namespace com.elvanex.geo
 {
 	/// <summary>
+	/// The stages a queued item goes through, and its end states.
+	/// </summary>
+	public enum DownLoadState { NONE, STARTED, DOWNLOADED, LOADED, COMPLETE, FAILED, PARSED, ABORTED, PAUSED, CONVERTED, RETRIEVING };
+
+	/// <summary>
 	/// One row of DownloadTable, plus static helpers that each check out a pooled connection and
 	/// check it back in on both the success and the failure path.
 	/// </summary>
@@ -313,13 +318,12 @@ namespace com.elvanex.geo
 			return 8;
 		}
 		/// <summary>
-		/// This is not the exact inverse of the mapping above. Code 0 reads back as STARTED, and 8
-		/// or any unknown code reads back as NONE. For example, NONE is saved as 0 and loaded as
-		/// STARTED.
+		/// The inverse of the mapping above, except that 8 (STARTED) or any unknown code reads back
+		/// as NONE, so an interrupted download starts again.
 		/// </summary>
 		public static DownLoadState getDownLoadState(int no)
 		{
-			if(no==0) return DownLoadState.STARTED;
+			if(no==0) return DownLoadState.NONE;
 			if(no==1) return DownLoadState.DOWNLOADED;
 			if(no==2) return DownLoadState.LOADED;
 			if(no==3) return DownLoadState.COMPLETE;

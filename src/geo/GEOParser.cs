@@ -248,11 +248,11 @@ namespace com.elvanex.geo
 				if(i != nameCol) 
 				{
 					try {
-						// Only a cell whose first character is a digit is parsed; a cell starting
-						// with '-', '.' or a letter keeps the array default 0. An empty cell
-						// throws on [0] and becomes NaN. For "x1\t12.5\tP" the values are [12.5,
-						// 0].
-						if(Char.IsDigit(parts[i][0])) 
+						// A cell starting with a digit, or a number such as "-0.53" or ".5", is
+						// parsed; any other cell keeps the array default 0. An empty cell throws
+						// on [0] and becomes NaN. For "x1\t12.5\tP" the values are [12.5, 0].
+						double number;
+						if(Char.IsDigit(parts[i][0]) || ((parts[i][0] == '-' || parts[i][0] == '.') && System.Double.TryParse(parts[i], out number))) 
 						{
 							values[position] = System.Double.Parse(parts[i]);
 							valid = true;

@@ -4,6 +4,11 @@ using System.Collections;
 namespace com.elvanex.geo
 {
     /// <summary>
+    /// The kind of array a sample or dataset was measured on.
+    /// </summary>
+    public enum SampleType { UNKNOWN, SINGLE_CHANNEL, DUAL_CHANNEL, SAGE };
+
+    /// <summary>
     /// Final sample. data is indexed [column, row], so data[j,i] holds value j of parsed line i.
     /// </summary>
     public class GEOSample

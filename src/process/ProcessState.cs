@@ -13,7 +13,7 @@ namespace com.elvanex.process
     /// <summary>
     /// A delegate that represent event handlers able to listen to a StateController object for state change events.
     /// </summary>
-    public delegate void StateChangedEventHandler(object sender, StateChangedEventArgs arg);
+    public delegate void StateChangedEventHandler(ProcessState sender, StateChangedEventArgs arg);
 
     /// <summary>
     /// Base class for observable objects with state. A system model react as an observer pattern, where the

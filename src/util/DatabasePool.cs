@@ -564,9 +564,10 @@ namespace com.elvanex.util
 				myCommand.ExecuteNonQuery();
 				// find the max id -> we know we have path at least
 				myCommand.CommandText = "select max(id) from complexpath";
-				// When the table is empty, max(id) is DBNull and the cast throws, so nothing is
-				// inserted and false is returned.
-				int id = (int) myCommand.ExecuteScalar();
+				// When the table is empty, max(id) is DBNull, the cast throws, and id stays 1, as
+				// in setComplexPath(string[][], string[]).
+				int id = 1;
+				try {id = (int) myCommand.ExecuteScalar();} catch(Exception e) {}
 				id++;
 				addParameter(myCommand,"@id",id);
 				// The new id is also written as the row's own first-row value, making a one-row
