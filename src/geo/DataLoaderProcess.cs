@@ -306,7 +306,7 @@ namespace com.elvanex.geo
 					found[i] = true;
 				}
 
-				if (hf[i].ToLower().StartsWith("gene")) {geneCol = i;}
+				if (geneCol == -1 && hf[i].ToLower().StartsWith("gene")) {geneCol = i;}
 
 				// don't need this annotation header any more
 				if (sh.ContainsKey(hf[i])) {sh.Remove(hf[i]); sh.Add(hf[i],i);}

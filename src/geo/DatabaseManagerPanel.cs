@@ -229,6 +229,7 @@ namespace com.elvanex.geo
 			this.groupList.FullRowSelect = true;
 			this.groupList.GridLines = true;
 			this.groupList.HeaderStyle = System.Windows.Forms.ColumnHeaderStyle.Nonclickable;
+			this.groupList.LabelEdit = true;
 			this.groupList.Location = new System.Drawing.Point(16, 24);
 			this.groupList.Name = "groupList";
 			this.groupList.Size = new System.Drawing.Size(312, 264);

@@ -1,5 +1,7 @@
 namespace com.elvanex.geo
 {
+	public delegate void DownLoadEventHandler(object sender, DownLoadEventArg arg);
+
 	/// <summary>
 	/// Event data naming the item and whether its platform, its data or both changed.
 	/// </summary>

@@ -331,7 +331,7 @@ namespace com.elvanex.geo
 						platformEditPanel1.initData();
 						seqExpressAnnotationPanel1.initData();
 					}
-					else if(arg.CHANGETYPE == DownLoadEventArg.MODE.ANNOTATION)
+					else if(arg.CHANGETYPE == DownLoadEventArg.MODE.PLATFORM)
 					{
 						platformEditPanel1.initData();
 						seqExpressAnnotationPanel1.initData();

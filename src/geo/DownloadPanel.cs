@@ -1131,10 +1131,10 @@ namespace com.elvanex.geo
 					dli=DownLoadItem.getDownLoadItem (lvi.Tag.ToString ());
 					try
 					{
-						// extraInfo holds the temp file path in these states; without the file no
-						// dialog can work, so the item is marked FAILED with a message asking for
-						// a restart.
-						if (File.Exists (dli.extraInfo)==false)
+						// extraInfo holds the temp file path in the paused DOWNLOADED and PARSED
+						// states; without the file no dialog can work, so the item is marked
+						// FAILED with a message asking for a restart.
+						if (dli.isPaused && (dli.dstate==DownLoadState.DOWNLOADED || dli.dstate==DownLoadState.PARSED) && File.Exists (dli.extraInfo)==false)
 						{
 							dli=DownLoadItem.getDownLoadItem(dli.id);
 							dli.dstate=DownLoadState.FAILED;

@@ -306,7 +306,7 @@ public class GEOBrowserProcess : ProcessState
                     string platid = (string)newGpls[i];
                     // Seriesid and acc are both set to the accession. The select above filters on
                     // seriesid=acc, which matches rows shaped like these.
-                    cmd.CommandText = "insert into GEOSeriesLogCache values(@id,'platform',@id,'t','f','f')";
+                    cmd.CommandText = "insert into GEOSeriesLogCache values(@id,'platform',@id,'t','f','f','','',0,'','')";
                     cmd.Parameters.Clear();
                     // Duplicate names in one listing are not removed here, so a second insert of
                     // the same id goes through this same path.

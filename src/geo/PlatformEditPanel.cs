@@ -11,7 +11,6 @@ using System.Runtime.CompilerServices;
 using ICSharpCode.SharpZipLib.Zip;
 
 using com.elvanex.util;
-using com.elvanex.GPML;
 
 namespace com.elvanex.geo
 {

@@ -6,7 +6,6 @@ using System.IO;
 
 using com.elvanex.widgets;
 using com.elvanex.util;
-using com.elvanex.importer;
 using com.elvanex.import;
 using com.elvanex.dialogs;
 

@@ -74,10 +74,9 @@ using System.Data.OleDb;
 
 
 		/// <summary>
-		/// Splits one line on the current separator. The search starts at last + 1, so a separator
-		/// at position 0 is not treated as a split point. Every field after the first keeps its
-		/// leading separator until Trim removes it, which works for tabs but leaves a leading comma
-		/// in CSV fields. ReadLine returning null at the end of the file makes this throw.
+		/// Splits one line on the current separator as EnsureOKForm does (String.Split), trimming
+		/// each field: "\tS1\tS2" gives "", "S1", "S2". ReadLine returning null at the end of the
+		/// file makes this throw.
 		/// </summary>
 		protected string[] getLine( StreamReader sr ){
 			String line = sr.ReadLine();
@@ -85,25 +84,25 @@ using System.Data.OleDb;
 			if( tabSeperated ){
 				seperator = "\t";
 			}
-			int last = 0, nCount = 0;
-			while( last != -1 ){
+			int last = -1, nCount = 0;
+			do {
 				int next = line.IndexOf( seperator, last + 1 );
 				last = next;
 				nCount ++;
-			}
+			} while( last != -1 );
 			String[] __col = new String[nCount];
 			nCount = 0;
-			last = 0;
-			while( last != -1 ){
+			last = -1;
+			do {
 				int next = line.IndexOf( seperator, last + 1);
 				if( next != -1 ){
-					__col[nCount] = line.Substring( last, next - last ).Trim();
+					__col[nCount] = line.Substring( last + 1, next - last - 1 ).Trim();
 				} else {
-					__col[nCount] = line.Substring( last ).Trim();
+					__col[nCount] = line.Substring( last + 1 ).Trim();
 				}
 				last = next;
 				nCount ++;
-			}
+			} while( last != -1 );
 			return __col;
 		}
 

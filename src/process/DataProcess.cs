@@ -99,7 +99,7 @@ namespace com.elvanex.process
         public void stateChanged(ProcessState sender, StateChangedEventArgs args)
         {
 
-            if (sender.currentState == States.Unstarted)
+            if (sender.currentState == States.Started)
             {
                 //do nothing yet as it wll only confuse the display
                 return;

@@ -2,7 +2,6 @@ using System;
 using System.Data.SqlClient;
 using System.Collections;
 using System.Diagnostics;
-using com.elvanex.cdf;
 
 
 using com.elvanex.util;
@@ -394,7 +393,7 @@ namespace com.elvanex.process
                 if(tx != null) 
                 {
                 
-                    tx.Commit();
+                    tx.Rollback();
                 }
 
             
@@ -598,7 +597,7 @@ namespace com.elvanex.process
 
                             // Abort is checked between major steps. A step already running (osql
                             // waits for exit) is not interrupted.
-                            if(this.currentState == ProcessState.States.Aborted) 
+                            if(this.currentState == States.Aborted) 
                             {
 
                                 return;
@@ -682,7 +681,7 @@ namespace com.elvanex.process
                             } 
                             else 
                             {
-                                if(this.currentState == ProcessState.States.Aborted) 
+                                if(this.currentState == States.Aborted) 
                                 {
 
                                     return;
@@ -703,13 +702,13 @@ namespace com.elvanex.process
 
                                 this.addMessage("defragging annotation index");
 
-                                this.runCommand("osql","-U sage -P PASSWORD_PLACEHOLDER -d sagedb -S "+machine+"\\sagedb -Q \"drop table fraglist;CREATE TABLE fraglist (ObjectName CHAR (255),ObjectId INT,IndexName CHAR (255),IndexId INT,Lvl INT,CountPages INT,CountRows INT,MinRecSize INT,MaxRecSize INT,AvgRecSize INT,ForRecCount INT,Extents INT,ExtentSwitches INT,AvgFreeBytes INT,AvgPageDensity INT,ScanDensity DECIMAL,BestCount INT,ActualCount INT,LogicalFrag DECIMAL,ExtentFrag DECIMAL);INSERT INTO fraglist EXEC ('DBCC SHOWCONTIG (result) WITH FAST, TABLERESULTS, NO_INFOMSGS');DECLARE @execstr   VARCHAR (255);select @execstr='dbcc indexdefrag(sagedb,phenotyperelationships,phenotyperelationshipspk_id)' from fraglist where logicalfrag>"+maxfragmentation+";exec(@execstr)\"");
+                                this.runCommand("osql","-U sage -P PASSWORD_PLACEHOLDER -d sagedb -S "+machine+"\\sagedb -Q \"drop table fraglist;CREATE TABLE fraglist (ObjectName CHAR (255),ObjectId INT,IndexName CHAR (255),IndexId INT,Lvl INT,CountPages INT,CountRows INT,MinRecSize INT,MaxRecSize INT,AvgRecSize INT,ForRecCount INT,Extents INT,ExtentSwitches INT,AvgFreeBytes INT,AvgPageDensity INT,ScanDensity DECIMAL,BestCount INT,ActualCount INT,LogicalFrag DECIMAL,ExtentFrag DECIMAL);INSERT INTO fraglist EXEC ('DBCC SHOWCONTIG (phenotyperelationships) WITH FAST, TABLERESULTS, NO_INFOMSGS');DECLARE @execstr   VARCHAR (255);select @execstr='dbcc indexdefrag(sagedb,phenotyperelationships,phenotyperelationshipspk_id)' from fraglist where logicalfrag>"+maxfragmentation+";exec(@execstr)\"");
 
 							this.runCommand("osql","-U sage -P PASSWORD_PLACEHOLDER -d sagedb -S "+machine+"\\sagedb -Q \"drop table fraglist;CREATE TABLE fraglist (ObjectName CHAR (255),ObjectId INT,IndexName CHAR (255),IndexId INT,Lvl INT,CountPages INT,CountRows INT,MinRecSize INT,MaxRecSize INT,AvgRecSize INT,ForRecCount INT,Extents INT,ExtentSwitches INT,AvgFreeBytes INT,AvgPageDensity INT,ScanDensity DECIMAL,BestCount INT,ActualCount INT,LogicalFrag DECIMAL,ExtentFrag DECIMAL);INSERT INTO fraglist EXEC ('DBCC SHOWCONTIG (tagdescription) WITH FAST, TABLERESULTS, NO_INFOMSGS');DECLARE @execstr   VARCHAR (255);select @execstr='dbcc indexdefrag(sagedb,tagdescription,tagdescpk_id)' from fraglist where logicalfrag>"+maxfragmentation+";exec(@execstr)\"");
 
-                                this.runCommand("osql","-U sage -P PASSWORD_PLACEHOLDER -d sagedb -S "+machine+"\\sagedb -Q \"drop table fraglist;CREATE TABLE fraglist (ObjectName CHAR (255),ObjectId INT,IndexName CHAR (255),IndexId INT,Lvl INT,CountPages INT,CountRows INT,MinRecSize INT,MaxRecSize INT,AvgRecSize INT,ForRecCount INT,Extents INT,ExtentSwitches INT,AvgFreeBytes INT,AvgPageDensity INT,ScanDensity DECIMAL,BestCount INT,ActualCount INT,LogicalFrag DECIMAL,ExtentFrag DECIMAL);INSERT INTO fraglist EXEC ('DBCC SHOWCONTIG (result) WITH FAST, TABLERESULTS, NO_INFOMSGS');DECLARE @execstr   VARCHAR (255);select @execstr='dbcc indexdefrag(sagedb,phenotyperelationships,phenotyperelationships_dbname_index)' from fraglist where logicalfrag>"+maxfragmentation+";exec(@execstr)\"");
+                                this.runCommand("osql","-U sage -P PASSWORD_PLACEHOLDER -d sagedb -S "+machine+"\\sagedb -Q \"drop table fraglist;CREATE TABLE fraglist (ObjectName CHAR (255),ObjectId INT,IndexName CHAR (255),IndexId INT,Lvl INT,CountPages INT,CountRows INT,MinRecSize INT,MaxRecSize INT,AvgRecSize INT,ForRecCount INT,Extents INT,ExtentSwitches INT,AvgFreeBytes INT,AvgPageDensity INT,ScanDensity DECIMAL,BestCount INT,ActualCount INT,LogicalFrag DECIMAL,ExtentFrag DECIMAL);INSERT INTO fraglist EXEC ('DBCC SHOWCONTIG (phenotyperelationships) WITH FAST, TABLERESULTS, NO_INFOMSGS');DECLARE @execstr   VARCHAR (255);select @execstr='dbcc indexdefrag(sagedb,phenotyperelationships,phenotyperelationships_dbname_index)' from fraglist where logicalfrag>"+maxfragmentation+";exec(@execstr)\"");
 
-                                if(this.currentState == ProcessState.States.Aborted) 
+                                if(this.currentState == States.Aborted) 
                                 {
 
                                     return;
@@ -730,7 +729,7 @@ namespace com.elvanex.process
 								this.runCommand("osql","-U sage -P PASSWORD_PLACEHOLDER -d sagedb -S "+machine+"\\sagedb -Q \"update statistics tagdescription\"");
 
 
-                                if(this.currentState == ProcessState.States.Aborted) 
+                                if(this.currentState == States.Aborted) 
                                 {
 
                                     return;
@@ -743,7 +742,7 @@ namespace com.elvanex.process
 
 
 
-                                if(this.currentState == ProcessState.States.Aborted) 
+                                if(this.currentState == States.Aborted) 
                                 {
 
                                     return;
@@ -759,7 +758,7 @@ namespace com.elvanex.process
 
                                     System.Threading.Thread.Sleep(300000);
 
-                                    if(this.currentState == ProcessState.States.Aborted)
+                                    if(this.currentState == States.Aborted)
                                     {
 
                                         return;
@@ -788,7 +787,7 @@ namespace com.elvanex.process
                 // A ThreadAbortException while in the Aborted state is the normal way to stop. Any
                 // other exception is logged, the process is marked Failed, and the loop ends for
                 // good.
-                if(e is System.Threading.ThreadAbortException && this.currentState == ProcessState.States.Aborted) 
+                if(e is System.Threading.ThreadAbortException && this.currentState == States.Aborted) 
                 {
 
                     return;
@@ -797,7 +796,7 @@ namespace com.elvanex.process
             
             
                 this.addMessage("Internal error "+e);
-                this.ChangeState(ProcessState.States.Failed);
+                this.ChangeState(States.Failed);
 
             }
 
