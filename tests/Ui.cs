@@ -2,6 +2,9 @@ using System;
 using System.Reflection;
 using System.Windows.Forms;
 
+// Forms made on several threads at once can crash Mono's libgdiplus: the test classes run one after another.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace com.elvanex.tests
 {
 	/// <summary>

@@ -255,6 +255,7 @@ namespace com.elvanex.geo
 				}
 				catch (Exception ex)
 				{
+					DatabasePool.checkIn (connection);
 					return false;
 				}
 				sc=new SqlCommand (getPri,connection);
@@ -273,6 +274,7 @@ namespace com.elvanex.geo
 				// as success with nothing written.
 				if (res==max || res==0 || res==-1)
 				{
+					DatabasePool.checkIn (connection);
 					return true;
 				}
 				
@@ -882,8 +884,15 @@ namespace com.elvanex.geo
 			}
 		}
 
+		protected delegate bool consumeDataItemDelegate (DownLoadItem dli,DictionaryEntry [] metaInfo);
 		public bool ConsumeDataItem(DownLoadItem dli,DictionaryEntry [] metaInfo)
 		{
+			// The parse stage queues platforms from its worker thread; like updateList, the call is
+			// marshalled to the UI thread, the only one that may touch the list.
+			if (this.InvokeRequired)
+			{
+				return (bool)this.Invoke (new consumeDataItemDelegate (this.ConsumeDataItem),new object[] {dli,metaInfo});
+			}
 			try
 			{
 				// A duplicate id, whether already in the list or in the cache, is refused without
