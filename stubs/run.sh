@@ -5,6 +5,8 @@
 # machine's name and GEO's host names to 127.0.0.1, so that nothing leaves the machine.
 # Settings (environment): SAGEDB_FILE, the SQLite file that holds the database (default ~/.geodbadmin/sagedb.db;
 # created from sql/sagedb.sql when missing).
+# For the program under Mono it exports MONO_IOMAP=all (paths with backslashes) and MONO_MWF_SCALING=disable (no font
+# scaling of the forms, which puts right-anchored buttons outside the window).
 #   usage: bash stubs/run.sh COMMAND [ARGS...]
 set -u
 stubs=$(cd "$(dirname "$0")" && pwd)
@@ -21,7 +23,7 @@ if [ -z "${GEODBADMIN_INSIDE:-}" ]; then
   exit $rc
 fi
 
-export PATH="$stubs:$PATH" MONO_IOMAP=all
+export PATH="$stubs:$PATH" MONO_IOMAP=all MONO_MWF_SCALING=disable
 pids=()
 trap 'kill "${pids[@]}" 2>/dev/null; wait 2>/dev/null' EXIT
 listening() { for i in $(seq 100); do (exec 3<>/dev/tcp/127.0.0.1/$1) 2>/dev/null && return; sleep 0.2; done; }

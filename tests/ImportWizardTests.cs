@@ -231,5 +231,30 @@ namespace com.elvanex.tests
 			Assert.False(done.RegisterDataset);
 			Assert.Equal(text, File.ReadAllText(file));
 		}
+
+		[Fact]
+		public void WindowBehindIsEnabledAfterFinishAndAfterBackThenFinish()
+		{
+			string text = "GPL9903\tSymbol\tNote\np1\tABC1\tfirst probe\np2\tDEF2\tsecond probe\n";
+			Form main = new Form();
+			main.Show();
+			try
+			{
+				Action<HeaderForm> roles = h => { Roles(h, "Id", "Mapping", "Description"); Next(h); };
+				Assert.Equal(DialogResult.OK, Run(Input("a.txt", text), On<ImportForm>(Next), On<SeperatorForm>(Next), On<HeaderForm>(roles),
+					On<EnsureOKForm>(Next)).DialogResult);
+				Assert.True(main.Enabled);
+
+				Assert.Equal(DialogResult.OK, Run(Input("b.txt", text), On<ImportForm>(Next), On<SeperatorForm>(Next),
+					On<HeaderForm>(h => Ui.Click(h, "button2")),
+					On<SeperatorForm>(f => { Assert.True(f.Enabled); Next(f); }),
+					On<HeaderForm>(roles), On<EnsureOKForm>(Next)).DialogResult);
+				Assert.True(main.Enabled);
+			}
+			finally
+			{
+				main.Close();
+			}
+		}
 	}
 }

@@ -323,10 +323,16 @@ namespace com.elvanex.tests
 			Assert.Null(Item(inGeo, "GPL8891"));
 
 			Select(local, "gpl8891");
-			Ui.Click(Ui.Field<Control>(form, "platformEditPanel1"), "button2");
+			// the reload that Remove starts on a worker thread must fill the lists on the UI thread
+			Control panel = Ui.Field<Control>(form, "platformEditPanel1");
+			Assert.NotEqual(IntPtr.Zero, panel.Handle);
+			bool offUiThread = false;
+			panel.EnabledChanged += delegate { offUiThread |= panel.InvokeRequired; };
+			Ui.Click(panel, "button2");
 			Assert.False(DatabasePool.containsDatabase("gpl8891"));
 			Assert.Null(Item(annotations, "Platform 8891"));
-			Until(delegate { return Item(inGeo, "GPL8891") != null && Item(local, "gpl8891") == null; });
+			Until(delegate { return Item(inGeo, "GPL8891") != null && Item(local, "gpl8891") == null && panel.Enabled; });
+			Assert.False(offUiThread);
 			Assert.NotNull(Item(inGeo, "GPL8891"));
 			Assert.Null(Item(local, "gpl8891"));
 		}

@@ -274,11 +274,16 @@ namespace com.elvanex.geo
 		}
 
 		/// <summary>
-		/// Reloads both lists from the database; it runs on a worker thread after a removal, and
-		/// the panel stays disabled until it finishes.
+		/// Reloads both lists from the database; called from a worker thread after a removal, it
+		/// marshals itself onto the UI thread first, and the panel stays disabled until it finishes.
 		/// </summary>
 		public void initData()
 		{
+			if (InvokeRequired)
+			{
+				Invoke(new ThreadStart(initData));
+				return;
+			}
 			SqlConnection cnx=null;
 			SqlDataReader rdr=null;
 

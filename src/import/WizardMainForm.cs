@@ -172,7 +172,8 @@ namespace com.elvanex.import
 		/// performTransition can veto the move and keep this step showing. The last step hides
 		/// itself and sets OK. Any other step passes its Tag on to the next step, links itself as
 		/// that step's previous form, copies its own position and size to the next form, and opens
-		/// it modally.
+		/// it modally. When that modal loop ends and this step was not shown again by Back, it takes
+		/// on the result of the steps after it, which ends its own modal loop too.
 		/// </summary>
 		private void button1_Click(object sender, System.EventArgs e)
 		{
@@ -191,10 +192,12 @@ namespace com.elvanex.import
 			nextForm.Size=this.Size;
 			Visible = false;
 			nextForm.ShowDialog();
+			if (!Visible) DialogResult = nextForm.DialogResult;
 		}
 
 		/// <summary>
-		/// The step being returned to decides whether going back is allowed.
+		/// The step being returned to decides whether going back is allowed. That step is shown
+		/// and enabled again (Mono leaves a re-shown step disabled).
 		/// </summary>
 		private void button2_Click(object sender, System.EventArgs e)
 		{
@@ -204,6 +207,7 @@ namespace com.elvanex.import
 			previousForm.Location = this.Location;
 			previousForm.Size=this.Size;
 			previousForm.Visible=true;
+			previousForm.Enabled = true;
 			Visible = false;
 		}
 		/// <summary>
