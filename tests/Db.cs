@@ -1,4 +1,6 @@
 using System;
+using System.Collections;
+using System.Reflection;
 using System.Data.SqlClient;
 using com.elvanex.util;
 
@@ -28,6 +30,12 @@ namespace com.elvanex.tests
 		public static int Count(string sql, params object[] nameValues)
 		{
 			return (int)Scalar(sql, nameValues);
+		}
+
+		/// <summary>The pool's checked-out connections (DatabasePool spins once more than 50 are out).</summary>
+		public static int ConnectionsInUse()
+		{
+			return ((ArrayList)typeof(DatabasePool).GetField("used", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Count;
 		}
 	}
 }

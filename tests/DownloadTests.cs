@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Net;
 using System.Threading;
 using com.elvanex.geo;
 using com.elvanex.process;
@@ -17,10 +18,12 @@ namespace com.elvanex.tests
 			return f;
 		}
 
-		public static States Retrieve(string url, string fileName, string method)
+		public static States Retrieve(string url, string fileName, string method, string proxyName = null)
 		{
 			RetrieveFileProcess rfp = new RetrieveFileProcess(url, fileName);
 			rfp.METHOD = method;
+			rfp.proxyName = proxyName;
+			rfp.proxyPort = 1;
 			rfp.RequestStart();
 			for (int i = 0; i < 300 && (rfp.currentState == States.Running || rfp.currentState == States.Started); i++)
 				Thread.Sleep(100);
@@ -37,11 +40,15 @@ namespace com.elvanex.tests
 		}
 
 		[Fact]
-		public void PlatformIsFetchedOverHttp()
+		public void PlatformIsFetchedOverHttpDirectlyOnceTheProxyIsCleared()
 		{
+			string url = GEODEFAULTS.GetUrl("gpl101");
+			// nothing listens on the proxy's port, so the download through it fails
+			Assert.Equal(States.Failed, Retrieve(url, TempFile(), "get", "127.0.0.1"));
 			string f = TempFile();
-			Assert.Equal(States.Stopped, Retrieve(GEODEFAULTS.GetUrl("gpl101"), f, "get"));
+			Assert.Equal(States.Stopped, Retrieve(url, f, "get"));
 			Assert.Equal("GPL101", new GEOParser(f, false).Platforms[0].Id);
+			Assert.NotEqual(new Uri("http://127.0.0.1:1/"), WebRequest.DefaultWebProxy.GetProxy(new Uri(url)));
 		}
 
 		[Fact]

@@ -276,6 +276,12 @@ namespace com.elvanex.tests
 			DownLoadForm form = Open();
 			ListView data = List(form, "databaseManagerPanel1", "groupList");
 			Select(data, "mw_8871");
+			// Cancel changes nothing and hands the dialog's connection back
+			int inUse = Db.ConnectionsInUse();
+			using (OnDialog("LoadDialog", "Select Samples", delegate(Form f) { Ui.Click(f, "LDCancelButton"); f.Hide(); }))
+				Ui.Click(Ui.Field<Control>(form, "databaseManagerPanel1"), "editButton");
+			Assert.Equal(inUse, Db.ConnectionsInUse());
+			Assert.Equal(1, Db.Count("select count(*) from Groups where groupname='mw_8871'"));
 			int offered = -1;
 			using (OnDialog("LoadDialog", "Select Samples", delegate(Form f)
 			{
@@ -308,6 +314,11 @@ namespace com.elvanex.tests
 
 			Assert.Equal(2, Db.Count("select count(*) from Groups where groupname='mw_8881' and description='Renamed 8881'"));
 			Assert.Equal("Renamed 8881", Item(List(form, "groupEditPanel1", "retrievedList"), "GSE8881").SubItems[1].Text);
+
+			// an edit left with Escape or without a change hands over a null label, which changes nothing
+			typeof(ListView).GetMethod("OnAfterLabelEdit", BindingFlags.Instance | BindingFlags.NonPublic)
+				.Invoke(data, new object[] {new LabelEditEventArgs(Item(data, "mw_8881").Index, null)});
+			Assert.Equal(2, Db.Count("select count(*) from Groups where groupname='mw_8881' and description='Renamed 8881'"));
 		}
 
 		[Fact]

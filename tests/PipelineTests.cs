@@ -369,11 +369,11 @@ namespace com.elvanex.tests
 			Assert.Equal(c, q.Rows()[0]);
 			AssertListInPriorityOrder();
 			// moving the top item to the top again changes nothing, and hands its connection back each time
-			int inUse = ConnectionsInUse();
+			int inUse = Db.ConnectionsInUse();
 			for (int i = 0; i < 20; i++)
 				q.Click("topButton", c);
 			Assert.Equal(c, q.Rows()[0]);
-			Assert.True(ConnectionsInUse() < inUse + 10, "connections kept by the queue moves");
+			Assert.True(Db.ConnectionsInUse() < inUse + 10, "connections kept by the queue moves");
 
 			int count = q.Rows().Length;
 			q.Click("bottomButton", a);
@@ -407,12 +407,6 @@ namespace com.elvanex.tests
 				Assert.Empty(DownLoadItem.getMetaInformation(id));
 			}
 			Assert.Contains(q.Changed.ToArray(), e => ((DownLoadEventArg)e).Item == null);
-		}
-
-		/// <summary>The pool's checked-out connections (DatabasePool spins once more than 50 are out).</summary>
-		static int ConnectionsInUse()
-		{
-			return ((ArrayList)typeof(com.elvanex.util.DatabasePool).GetField("used", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Count;
 		}
 
 		[Fact]

@@ -138,11 +138,14 @@ namespace com.elvanex.geo
 
 		/// <summary>
 		/// Runs after an in-place label edit; a failed update cancels the edit so the list keeps
-		/// the old text. A null label is written as an empty string, which initData then shows as
-		/// the group name.
+		/// the old text. A null label (the edit was cancelled or left unchanged) changes nothing.
 		/// </summary>
 		public void editDescription(object sender,LabelEditEventArgs args)
 		{
+			if (args.Label==null)
+			{
+				return;
+			}
 
 			string name = (string)groupList.Items[args.Item].Tag;
 			string newDesc = args.Label;
@@ -895,6 +898,10 @@ namespace com.elvanex.geo
 						}
 						DatabasePool.checkIn(conn);
 					}
+				}
+				else
+				{
+					DatabasePool.checkIn(conn);
 				}
 			}
 			catch (Exception )

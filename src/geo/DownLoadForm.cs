@@ -133,6 +133,7 @@ namespace com.elvanex.geo
 			groupEditPanel1.DownloadPanel = downloadPanel1;
 			downloadPanel1.DataChanged+=new DownLoadEventHandler(DownloadChanged);
 			databaseManagerPanel1.DataChanged+=new EventHandler(DataChanged);
+			databaseManagerPanel1.initData();
 			groupEditPanel1.initData();
 			groupEditPanel1.DataChanged+= new EventHandler(DataChanged);
 			seqExpressAnnotationPanel1.initData();

@@ -63,7 +63,7 @@ namespace com.elvanex.util{
                 addMessage( "searching for " + remoteLocation );
                 WebProxy proxObject = null;
                 // Setting a proxy changes GlobalProxySelection for the whole process, not only for
-                // this request.
+                // this request; without one it is put back to the system's default proxy.
                 if( proxyName != null){
                     proxObject = new WebProxy(proxyName, proxyPort);
                     proxObject.BypassProxyOnLocal = true;
@@ -74,6 +74,8 @@ namespace com.elvanex.util{
                     }
                     GlobalProxySelection.Select = proxObject;
                     addMessage( "connecting via proxy" );
+                } else{
+                    GlobalProxySelection.Select = WebRequest.GetSystemWebProxy();
                 }
                 
                 if( remoteLocation.StartsWith( "ftp://" )){
