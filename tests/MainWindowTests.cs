@@ -309,15 +309,15 @@ namespace com.elvanex.tests
 			DownLoadForm form = Open();
 			ListView data = List(form, "databaseManagerPanel1", "groupList");
 			Assert.True(data.LabelEdit);
-			typeof(ListView).GetMethod("OnAfterLabelEdit", BindingFlags.Instance | BindingFlags.NonPublic)
-				.Invoke(data, new object[] {new LabelEditEventArgs(Item(data, "mw_8881").Index, "Renamed 8881")});
+			Action<string> rename = label => typeof(ListView).GetMethod("OnAfterLabelEdit", BindingFlags.Instance | BindingFlags.NonPublic)
+				.Invoke(data, new object[] {new LabelEditEventArgs(Item(data, "mw_8881").Index, label)});
+			rename("Renamed 8881");
 
 			Assert.Equal(2, Db.Count("select count(*) from Groups where groupname='mw_8881' and description='Renamed 8881'"));
 			Assert.Equal("Renamed 8881", Item(List(form, "groupEditPanel1", "retrievedList"), "GSE8881").SubItems[1].Text);
 
 			// an edit left with Escape or without a change hands over a null label, which changes nothing
-			typeof(ListView).GetMethod("OnAfterLabelEdit", BindingFlags.Instance | BindingFlags.NonPublic)
-				.Invoke(data, new object[] {new LabelEditEventArgs(Item(data, "mw_8881").Index, null)});
+			rename(null);
 			Assert.Equal(2, Db.Count("select count(*) from Groups where groupname='mw_8881' and description='Renamed 8881'"));
 		}
 

@@ -157,7 +157,7 @@ namespace com.elvanex.geo
 
 				string statement = "update groups set description = @description where groupname=@groupname";
 				SqlCommand command = new SqlCommand(statement,conn);
-				command.Parameters.AddWithValue("@description",newDesc==null ? "" : newDesc);
+				command.Parameters.AddWithValue("@description",newDesc);
 				command.Parameters.AddWithValue("@groupname",name);
 				command.ExecuteNonQuery();
 
