@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Threading;
@@ -158,7 +159,32 @@ namespace com.elvanex.tests
 			Db.Scalar("insert into result values ('t1', 961001, 1.5)");
 			Db.Scalar("insert into Groups (groupname, libraryid) values ('PRESTART_A', 961001), ('PRESTART_B', 961002), ('PRESTART_C', 961003)");
 
-			Assert.True(new DbMaintanceProcess().PreStartMaintance());
+			// osql, found first on PATH, notes how it is called before it runs the stand-in
+			string real = null, path = Environment.GetEnvironmentVariable("PATH");
+			foreach (string dir in path.Split(':'))
+				if (real == null && File.Exists(Path.Combine(dir, "osql")))
+					real = Path.Combine(dir, "osql");
+			string bin = DownloadTests.TempFile(), calls = Path.Combine(bin, "calls");
+			Directory.CreateDirectory(bin);
+			File.WriteAllText(Path.Combine(bin, "osql"), "#!/bin/sh\necho \"$* password:$OSQLPASSWORD\" >> " + calls + "\nexec " + real + " \"$@\"\n");
+			System.Diagnostics.Process.Start("chmod", "+x " + Path.Combine(bin, "osql")).WaitForExit();
+			Environment.SetEnvironmentVariable("PATH", bin + ":" + path);
+			try
+			{
+				Assert.True(new DbMaintanceProcess().PreStartMaintance());
+			}
+			finally
+			{
+				Environment.SetEnvironmentVariable("PATH", path);
+			}
+			// the passwords go in osql's environment, not on its command line where any user sees them
+			string[] called = File.ReadAllLines(calls);
+			Assert.Equal(3, called.Length);
+			foreach (string line in called)
+			{
+				Assert.DoesNotContain(" -P ", line);
+				Assert.DoesNotMatch("password:$", line);
+			}
 
 			Assert.Equal(1, Db.Count("select count(*) from LibraryInfo where id in (961001, 961002)"));
 			Assert.Equal(1, Db.Count("select count(*) from LibraryInfo where id=961001"));
@@ -187,6 +213,30 @@ namespace com.elvanex.tests
 			Assert.Equal(new object[] {962001}, Ids("select libraryid from result where libraryid between 962001 and 962003"));
 			Assert.Equal(1, Db.Count("select count(*) from LibraryInfo where id between 962001 and 962002"));
 			Assert.Equal(new object[] {"maint_p1"}, Ids("select id from phenotyperelationships where id like 'maint_p%'"));
+		}
+
+		[Fact]
+		public void ConvertingAnItemOfAKnownTypeStoresItConvertedWithoutReadingTheFileAgain()
+		{
+			DownLoadItem dli = new DownLoadItem();
+			dli.id = "CONVERT_KNOWN";
+			dli.dstate = DownLoadState.DOWNLOADED;
+			dli.extraInfo = QueueFixture.NoSoftFile;
+			DownLoadItem.removeAllMetaInformation(dli.id);
+			Assert.True(DownLoadItem.setDownLoadItem(dli.id, dli));
+			DownLoadItem.setMetaInformation(dli.id, new DictionaryEntry("type", "sample"));
+
+			ConvertFileProcess p = new ConvertFileProcess(dli, dli.extraInfo);
+			Assert.Equal(States.Stopped, Run(p, 60));
+
+			// a file that is no SOFT file would pause the item for the import wizard, were it read
+			Assert.Equal(new object[] {"complete"}, p.getLog().ToArray());
+			DownLoadItem back = DownLoadItem.getDownLoadItem(dli.id);
+			Assert.Equal(DownLoadState.CONVERTED, back.dstate);
+			Assert.False(back.isPaused);
+			Assert.Equal("sample", DownLoadItem.getMetaInformation(dli.id, "type")[0].Value);
+			DownLoadItem.removeAllMetaInformation(dli.id);
+			DownLoadItem.removeDownLoadItem(dli.id);
 		}
 
 		static object[] Ids(string sql)

@@ -1010,7 +1010,7 @@ namespace com.elvanex.geo
 						memoryToSet = int.MaxValue;
 					}
 					String tmp = Environment.MachineName;
-					string arguments = "-U sa -P DB_PASSWORD_PLACEHOLDER "+"-S "+tmp+@"\sagedb -Q "+"\"sp_configure 'max server memory',"+memoryToSet
+					string arguments = "-U sa "+"-S "+tmp+@"\sagedb -Q "+"\"sp_configure 'max server memory',"+memoryToSet
 						+";reconfigure\"";
 					try
 					{
@@ -1019,6 +1019,8 @@ namespace com.elvanex.geo
 						proc.StartInfo.UseShellExecute=false;
 						proc.StartInfo.FileName = @"osql";
 						proc.StartInfo.CreateNoWindow=true;
+						// The password goes in osql's environment, not on its command line.
+						proc.StartInfo.EnvironmentVariables["OSQLPASSWORD"] = "DB_PASSWORD_PLACEHOLDER";
 						proc.Start();
 						// Waits for osql to finish. Its exit code is not examined, so only a
 						// failure to start it counts as an error.

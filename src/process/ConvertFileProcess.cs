@@ -37,12 +37,14 @@ namespace com.elvanex.process
 				if (r != null && r.Length > 0)
 				{
 					if (!r[0].Value.ToString().Equals("unknown"))
-					{	// already done
+					{	// already done: stored as CONVERTED without parsing the file again
 						localData.dstate = DownLoadState.CONVERTED;
+						DownLoadItem.setDownLoadItem(localData.id, localData);
 						if (this.currentState == States.Aborted)
 							return;
 						addMessage("complete");
 						ChangeState(States.Stopped);
+						return;
 					}
 				}
 				DictionaryEntry [] o = DownLoadItem.getMetaInformation(id.id,"convertto");

@@ -148,6 +148,8 @@ namespace com.elvanex.process
             }
             else if (sender.currentState == States.Failed)
             {
+                // The file is removed while extraInfo still names it, before the message takes its place.
+                this.tidyUpResources(dli, false);
                 if (dli.dstate != DownLoadState.FAILED)
                 {
                     dli.dstate = DownLoadState.FAILED;
@@ -160,7 +162,6 @@ namespace com.elvanex.process
                 idToProcessTable.Remove(sender);
                 this.WaitForIt = false;
                 sender.removeEvents();
-                this.tidyUpResources(dli, false);
             }
 
             // On Stopped, the downloaded file path goes into extraInfo, where the convert or parse
@@ -291,6 +292,8 @@ namespace com.elvanex.process
                 SqlDataReader sqldr = null;
                 SqlTransaction trans = null;
                 WaitForIt = false;
+                // A connection handed back by the last pass must not be handed back again.
+                conn = null;
                 try
                 {
                     conn = DatabasePool.checkOut();
@@ -531,9 +534,9 @@ namespace com.elvanex.process
                     // and the loop tries again after the pause.
                     DatabasePool.checkIn(conn);
                 }
-                catch (System.Exception)
+                catch (System.Exception e)
                 {
-                    
+                    addMessage("Internal error " + e);
                     if (trans != null)
                         trans.Rollback();
                     if (sqldr != null)

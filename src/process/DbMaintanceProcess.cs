@@ -56,22 +56,32 @@ namespace com.elvanex.process
         } 
         
         /// <summary>
+        /// Passwords of the database's logins, handed to osql in its environment
+        /// (OSQLPASSWORD) and never on its command line, where any user listing processes sees it.
+        /// </summary>
+        protected const string SAPASSWORD = "SA_PASSWORD_PLACEHOLDER";
+        protected const string DBPASSWORD = "PASSWORD_PLACEHOLDER";
+
+        /// <summary>
         /// Runs an external program without a window and blocks until it exits, with no timeout.
+        /// The password goes to it in the environment variable OSQLPASSWORD.
         /// Returns its exit code, or -1 if it could not start or anything else throws. Callers in
         /// this class ignore the result, so a failed osql step never stops a pass.
         /// </summary>
-        protected int runCommand(string cmd, string args)
+        protected int runCommand(string cmd, string args, string password)
         {
 
             try
             {
 
-                System.Diagnostics.Process p = new System.Diagnostics.Process();
+                using(System.Diagnostics.Process p = new System.Diagnostics.Process())
+                {
 
                 p.StartInfo.Arguments = args;
                 p.StartInfo.UseShellExecute = false;
                 p.StartInfo.FileName = cmd;
                 p.StartInfo.CreateNoWindow = true;
+                p.StartInfo.EnvironmentVariables["OSQLPASSWORD"] = password;
                 
 
                 p.Start();
@@ -80,6 +90,7 @@ namespace com.elvanex.process
 
                 return p.ExitCode;
 
+                }
             }
             catch(System.Exception e)
             {
@@ -134,9 +145,9 @@ namespace com.elvanex.process
              
                 // Targets the named instance "sagedb" on the local machine and applies the value
                 // immediately through reconfigure.
-                string args = "-U sa -P SA_PASSWORD_PLACEHOLDER -S "+machinename+"\\sagedb -Q \"sp_configure 'max server memory',"+choosenmemory+";reconfigure\"";
+                string args = "-U sa -S "+machinename+"\\sagedb -Q \"sp_configure 'max server memory',"+choosenmemory+";reconfigure\"";
 
-                runCommand("osql",args);
+                runCommand("osql",args,SAPASSWORD);
 
 
            }
@@ -151,9 +162,9 @@ namespace com.elvanex.process
             try
             {
 
-                runCommand("osql","-U sage -P PASSWORD_PLACEHOLDER -d sagedb -S "+machine+"\\sagedb -Q \"delete from libraryinfo where not exists(select 1 from result where libraryid=libraryinfo.id)\"");
+                runCommand("osql","-U sage -d sagedb -S "+machine+"\\sagedb -Q \"delete from libraryinfo where not exists(select 1 from result where libraryid=libraryinfo.id)\"",DBPASSWORD);
 
-                runCommand("osql","-U sage -P PASSWORD_PLACEHOLDER -d sagedb -S "+machine+"\\sagedb -Q \"delete from groups where not exists(select 1 from libraryinfo where id=groups.libraryid)\"");
+                runCommand("osql","-U sage -d sagedb -S "+machine+"\\sagedb -Q \"delete from groups where not exists(select 1 from libraryinfo where id=groups.libraryid)\"",DBPASSWORD);
 
                 
                 // Returns true once both commands have run, whatever their exit codes.
@@ -610,9 +621,9 @@ namespace com.elvanex.process
 
                             // The log is truncated before the large deletes. SHRINKFILE's target
                             // of 2 is in MB.
-                            this.runCommand("osql","-U sage -P PASSWORD_PLACEHOLDER -d sagedb -S "+machine+"\\sagedb -Q \"BACKUP LOG sagedb WITH NO_LOG\"");
-                            this.runCommand("osql","-U sage -P PASSWORD_PLACEHOLDER -d sagedb -S "+machine+"\\sagedb -Q \"BACKUP LOG sagedb WITH TRUNCATE_ONLY\"");
-                            this.runCommand("osql","-U sage -P PASSWORD_PLACEHOLDER -d sagedb -S "+machine+"\\sagedb -Q \"DBCC SHRINKFILE(sagedb_log,2)\"");
+                            this.runCommand("osql","-U sage -d sagedb -S "+machine+"\\sagedb -Q \"BACKUP LOG sagedb WITH NO_LOG\"",DBPASSWORD);
+                            this.runCommand("osql","-U sage -d sagedb -S "+machine+"\\sagedb -Q \"BACKUP LOG sagedb WITH TRUNCATE_ONLY\"",DBPASSWORD);
+                            this.runCommand("osql","-U sage -d sagedb -S "+machine+"\\sagedb -Q \"DBCC SHRINKFILE(sagedb_log,2)\"",DBPASSWORD);
 
 
                             this.addMessage("checking experiment data integrety");
@@ -620,8 +631,8 @@ namespace com.elvanex.process
 
                             // Libraries with no group are removed before deleteResults, so their
                             // results count as orphaned and are deleted in this same pass.
-                            this.runCommand("osql","-U sage -P PASSWORD_PLACEHOLDER -d sagedb -S "+machine+"\\sagedb -Q \"delete from libraryinfo " + 
-                                " where not exists (select 1 from groups where libraryid=libraryinfo.id)\"");
+                            this.runCommand("osql","-U sage -d sagedb -S "+machine+"\\sagedb -Q \"delete from libraryinfo " + 
+                                " where not exists (select 1 from groups where libraryid=libraryinfo.id)\"",DBPASSWORD);
 
                             if(this.deleteResults()) 
                             {
@@ -656,15 +667,15 @@ namespace com.elvanex.process
 
 							// Runs after annotation cleanup, keyed the same way on
 							// databasedescriptions.iddbname.
-							this.runCommand("osql","-U sage -P PASSWORD_PLACEHOLDER -d sagedb -S "+machine+"\\sagedb -Q \"delete from tagdescription " + 
-								" where not exists (select 1 from databasedescriptions where iddbname=tagdescription.dbname)\"");
+							this.runCommand("osql","-U sage -d sagedb -S "+machine+"\\sagedb -Q \"delete from tagdescription " + 
+								" where not exists (select 1 from databasedescriptions where iddbname=tagdescription.dbname)\"",DBPASSWORD);
 
                             this.addMessage("backing up transaction logs (post-delete)");
 
                             // Truncates again to release log space used by the deletes.
-                            this.runCommand("osql","-U sage -P PASSWORD_PLACEHOLDER -d sagedb -S "+machine+"\\sagedb -Q \"BACKUP LOG sagedb WITH NO_LOG\"");
-                            this.runCommand("osql","-U sage -P PASSWORD_PLACEHOLDER -d sagedb -S "+machine+"\\sagedb -Q \"BACKUP LOG sagedb WITH TRUNCATE_ONLY\"");
-                            this.runCommand("osql","-U sage -P PASSWORD_PLACEHOLDER -d sagedb -S "+machine+"\\sagedb -Q \"DBCC SHRINKFILE(sagedb_log,2)\"");
+                            this.runCommand("osql","-U sage -d sagedb -S "+machine+"\\sagedb -Q \"BACKUP LOG sagedb WITH NO_LOG\"",DBPASSWORD);
+                            this.runCommand("osql","-U sage -d sagedb -S "+machine+"\\sagedb -Q \"BACKUP LOG sagedb WITH TRUNCATE_ONLY\"",DBPASSWORD);
+                            this.runCommand("osql","-U sage -d sagedb -S "+machine+"\\sagedb -Q \"DBCC SHRINKFILE(sagedb_log,2)\"",DBPASSWORD);
 
 
 
@@ -696,17 +707,17 @@ namespace com.elvanex.process
                                 // SHOWCONTIG on a table, and builds an indexdefrag call only if
                                 // some row's LogicalFrag exceeds the threshold. If no row
                                 // qualifies, @execstr stays null and nothing runs.
-                                this.runCommand("osql","-U sage -P PASSWORD_PLACEHOLDER -d sagedb -S "+machine+"\\sagedb -Q \"drop table fraglist;CREATE TABLE fraglist (ObjectName CHAR (255),ObjectId INT,IndexName CHAR (255),IndexId INT,Lvl INT,CountPages INT,CountRows INT,MinRecSize INT,MaxRecSize INT,AvgRecSize INT,ForRecCount INT,Extents INT,ExtentSwitches INT,AvgFreeBytes INT,AvgPageDensity INT,ScanDensity DECIMAL,BestCount INT,ActualCount INT,LogicalFrag DECIMAL,ExtentFrag DECIMAL);INSERT INTO fraglist EXEC ('DBCC SHOWCONTIG (result) WITH FAST, TABLERESULTS, NO_INFOMSGS');DECLARE @execstr   VARCHAR (255);select @execstr='dbcc indexdefrag(sagedb,result,resultpk_id)' from fraglist where logicalfrag>"+maxfragmentation+";exec(@execstr)\"");
+                                this.runCommand("osql","-U sage -d sagedb -S "+machine+"\\sagedb -Q \"drop table fraglist;CREATE TABLE fraglist (ObjectName CHAR (255),ObjectId INT,IndexName CHAR (255),IndexId INT,Lvl INT,CountPages INT,CountRows INT,MinRecSize INT,MaxRecSize INT,AvgRecSize INT,ForRecCount INT,Extents INT,ExtentSwitches INT,AvgFreeBytes INT,AvgPageDensity INT,ScanDensity DECIMAL,BestCount INT,ActualCount INT,LogicalFrag DECIMAL,ExtentFrag DECIMAL);INSERT INTO fraglist EXEC ('DBCC SHOWCONTIG (result) WITH FAST, TABLERESULTS, NO_INFOMSGS');DECLARE @execstr   VARCHAR (255);select @execstr='dbcc indexdefrag(sagedb,result,resultpk_id)' from fraglist where logicalfrag>"+maxfragmentation+";exec(@execstr)\"",DBPASSWORD);
 
-                                this.runCommand("osql","-U sage -P PASSWORD_PLACEHOLDER -d sagedb -S "+machine+"\\sagedb -Q \"drop table fraglist;CREATE TABLE fraglist (ObjectName CHAR (255),ObjectId INT,IndexName CHAR (255),IndexId INT,Lvl INT,CountPages INT,CountRows INT,MinRecSize INT,MaxRecSize INT,AvgRecSize INT,ForRecCount INT,Extents INT,ExtentSwitches INT,AvgFreeBytes INT,AvgPageDensity INT,ScanDensity DECIMAL,BestCount INT,ActualCount INT,LogicalFrag DECIMAL,ExtentFrag DECIMAL);INSERT INTO fraglist EXEC ('DBCC SHOWCONTIG (result) WITH FAST, TABLERESULTS, NO_INFOMSGS');DECLARE @execstr   VARCHAR (255);select @execstr='dbcc indexdefrag(sagedb,result,result_libraryid_index)' from fraglist where logicalfrag>"+maxfragmentation+";exec(@execstr)\"");
+                                this.runCommand("osql","-U sage -d sagedb -S "+machine+"\\sagedb -Q \"drop table fraglist;CREATE TABLE fraglist (ObjectName CHAR (255),ObjectId INT,IndexName CHAR (255),IndexId INT,Lvl INT,CountPages INT,CountRows INT,MinRecSize INT,MaxRecSize INT,AvgRecSize INT,ForRecCount INT,Extents INT,ExtentSwitches INT,AvgFreeBytes INT,AvgPageDensity INT,ScanDensity DECIMAL,BestCount INT,ActualCount INT,LogicalFrag DECIMAL,ExtentFrag DECIMAL);INSERT INTO fraglist EXEC ('DBCC SHOWCONTIG (result) WITH FAST, TABLERESULTS, NO_INFOMSGS');DECLARE @execstr   VARCHAR (255);select @execstr='dbcc indexdefrag(sagedb,result,result_libraryid_index)' from fraglist where logicalfrag>"+maxfragmentation+";exec(@execstr)\"",DBPASSWORD);
 
                                 this.addMessage("defragging annotation index");
 
-                                this.runCommand("osql","-U sage -P PASSWORD_PLACEHOLDER -d sagedb -S "+machine+"\\sagedb -Q \"drop table fraglist;CREATE TABLE fraglist (ObjectName CHAR (255),ObjectId INT,IndexName CHAR (255),IndexId INT,Lvl INT,CountPages INT,CountRows INT,MinRecSize INT,MaxRecSize INT,AvgRecSize INT,ForRecCount INT,Extents INT,ExtentSwitches INT,AvgFreeBytes INT,AvgPageDensity INT,ScanDensity DECIMAL,BestCount INT,ActualCount INT,LogicalFrag DECIMAL,ExtentFrag DECIMAL);INSERT INTO fraglist EXEC ('DBCC SHOWCONTIG (phenotyperelationships) WITH FAST, TABLERESULTS, NO_INFOMSGS');DECLARE @execstr   VARCHAR (255);select @execstr='dbcc indexdefrag(sagedb,phenotyperelationships,phenotyperelationshipspk_id)' from fraglist where logicalfrag>"+maxfragmentation+";exec(@execstr)\"");
+                                this.runCommand("osql","-U sage -d sagedb -S "+machine+"\\sagedb -Q \"drop table fraglist;CREATE TABLE fraglist (ObjectName CHAR (255),ObjectId INT,IndexName CHAR (255),IndexId INT,Lvl INT,CountPages INT,CountRows INT,MinRecSize INT,MaxRecSize INT,AvgRecSize INT,ForRecCount INT,Extents INT,ExtentSwitches INT,AvgFreeBytes INT,AvgPageDensity INT,ScanDensity DECIMAL,BestCount INT,ActualCount INT,LogicalFrag DECIMAL,ExtentFrag DECIMAL);INSERT INTO fraglist EXEC ('DBCC SHOWCONTIG (phenotyperelationships) WITH FAST, TABLERESULTS, NO_INFOMSGS');DECLARE @execstr   VARCHAR (255);select @execstr='dbcc indexdefrag(sagedb,phenotyperelationships,phenotyperelationshipspk_id)' from fraglist where logicalfrag>"+maxfragmentation+";exec(@execstr)\"",DBPASSWORD);
 
-							this.runCommand("osql","-U sage -P PASSWORD_PLACEHOLDER -d sagedb -S "+machine+"\\sagedb -Q \"drop table fraglist;CREATE TABLE fraglist (ObjectName CHAR (255),ObjectId INT,IndexName CHAR (255),IndexId INT,Lvl INT,CountPages INT,CountRows INT,MinRecSize INT,MaxRecSize INT,AvgRecSize INT,ForRecCount INT,Extents INT,ExtentSwitches INT,AvgFreeBytes INT,AvgPageDensity INT,ScanDensity DECIMAL,BestCount INT,ActualCount INT,LogicalFrag DECIMAL,ExtentFrag DECIMAL);INSERT INTO fraglist EXEC ('DBCC SHOWCONTIG (tagdescription) WITH FAST, TABLERESULTS, NO_INFOMSGS');DECLARE @execstr   VARCHAR (255);select @execstr='dbcc indexdefrag(sagedb,tagdescription,tagdescpk_id)' from fraglist where logicalfrag>"+maxfragmentation+";exec(@execstr)\"");
+							this.runCommand("osql","-U sage -d sagedb -S "+machine+"\\sagedb -Q \"drop table fraglist;CREATE TABLE fraglist (ObjectName CHAR (255),ObjectId INT,IndexName CHAR (255),IndexId INT,Lvl INT,CountPages INT,CountRows INT,MinRecSize INT,MaxRecSize INT,AvgRecSize INT,ForRecCount INT,Extents INT,ExtentSwitches INT,AvgFreeBytes INT,AvgPageDensity INT,ScanDensity DECIMAL,BestCount INT,ActualCount INT,LogicalFrag DECIMAL,ExtentFrag DECIMAL);INSERT INTO fraglist EXEC ('DBCC SHOWCONTIG (tagdescription) WITH FAST, TABLERESULTS, NO_INFOMSGS');DECLARE @execstr   VARCHAR (255);select @execstr='dbcc indexdefrag(sagedb,tagdescription,tagdescpk_id)' from fraglist where logicalfrag>"+maxfragmentation+";exec(@execstr)\"",DBPASSWORD);
 
-                                this.runCommand("osql","-U sage -P PASSWORD_PLACEHOLDER -d sagedb -S "+machine+"\\sagedb -Q \"drop table fraglist;CREATE TABLE fraglist (ObjectName CHAR (255),ObjectId INT,IndexName CHAR (255),IndexId INT,Lvl INT,CountPages INT,CountRows INT,MinRecSize INT,MaxRecSize INT,AvgRecSize INT,ForRecCount INT,Extents INT,ExtentSwitches INT,AvgFreeBytes INT,AvgPageDensity INT,ScanDensity DECIMAL,BestCount INT,ActualCount INT,LogicalFrag DECIMAL,ExtentFrag DECIMAL);INSERT INTO fraglist EXEC ('DBCC SHOWCONTIG (phenotyperelationships) WITH FAST, TABLERESULTS, NO_INFOMSGS');DECLARE @execstr   VARCHAR (255);select @execstr='dbcc indexdefrag(sagedb,phenotyperelationships,phenotyperelationships_dbname_index)' from fraglist where logicalfrag>"+maxfragmentation+";exec(@execstr)\"");
+                                this.runCommand("osql","-U sage -d sagedb -S "+machine+"\\sagedb -Q \"drop table fraglist;CREATE TABLE fraglist (ObjectName CHAR (255),ObjectId INT,IndexName CHAR (255),IndexId INT,Lvl INT,CountPages INT,CountRows INT,MinRecSize INT,MaxRecSize INT,AvgRecSize INT,ForRecCount INT,Extents INT,ExtentSwitches INT,AvgFreeBytes INT,AvgPageDensity INT,ScanDensity DECIMAL,BestCount INT,ActualCount INT,LogicalFrag DECIMAL,ExtentFrag DECIMAL);INSERT INTO fraglist EXEC ('DBCC SHOWCONTIG (phenotyperelationships) WITH FAST, TABLERESULTS, NO_INFOMSGS');DECLARE @execstr   VARCHAR (255);select @execstr='dbcc indexdefrag(sagedb,phenotyperelationships,phenotyperelationships_dbname_index)' from fraglist where logicalfrag>"+maxfragmentation+";exec(@execstr)\"",DBPASSWORD);
 
                                 if(this.currentState == States.Aborted) 
                                 {
@@ -720,13 +731,13 @@ namespace com.elvanex.process
 
                                 // Statistics are refreshed after the deletes and defrags so the
                                 // query plans reflect the reduced tables.
-                                this.runCommand("osql","-U sage -P PASSWORD_PLACEHOLDER -d sagedb -S "+machine+"\\sagedb -Q \"update statistics result\"");
+                                this.runCommand("osql","-U sage -d sagedb -S "+machine+"\\sagedb -Q \"update statistics result\"",DBPASSWORD);
 
                                 this.addMessage("updating annotation statistics");
 
-                                this.runCommand("osql","-U sage -P PASSWORD_PLACEHOLDER -d sagedb -S "+machine+"\\sagedb -Q \"update statistics phenotyperelationships\"");
+                                this.runCommand("osql","-U sage -d sagedb -S "+machine+"\\sagedb -Q \"update statistics phenotyperelationships\"",DBPASSWORD);
 
-								this.runCommand("osql","-U sage -P PASSWORD_PLACEHOLDER -d sagedb -S "+machine+"\\sagedb -Q \"update statistics tagdescription\"");
+								this.runCommand("osql","-U sage -d sagedb -S "+machine+"\\sagedb -Q \"update statistics tagdescription\"",DBPASSWORD);
 
 
                                 if(this.currentState == States.Aborted) 
@@ -738,7 +749,7 @@ namespace com.elvanex.process
                                 this.addMessage("shrinking database");
 
                                 // Shrinks the database and leaves 20 percent free space.
-                                this.runCommand("osql","-U sage -P PASSWORD_PLACEHOLDER -d sagedb -S "+machine+"\\sagedb -Q \"dbcc  shrinkdatabase(sagedb,20)\"");
+                                this.runCommand("osql","-U sage -d sagedb -S "+machine+"\\sagedb -Q \"dbcc  shrinkdatabase(sagedb,20)\"",DBPASSWORD);
 
 
 

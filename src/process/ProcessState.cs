@@ -188,9 +188,9 @@ namespace com.elvanex.process
                     {
                         if (AssociatedThread != null)
                             AssociatedThread.Start();
-                        // Running is announced only after the thread reports alive, polling once
-                        // per second.
-                        while (!AssociatedThread.IsAlive)
+                        // Running is announced only after the thread reports alive (or has already
+                        // finished its work), polling once per second.
+                        while (AssociatedThread != null && !AssociatedThread.IsAlive && (AssociatedThread.ThreadState & System.Threading.ThreadState.Stopped) == 0)
                             System.Threading.Thread.Sleep(1000);
                         System.Threading.Thread.Sleep(0);
                         States oldState = currentState;
