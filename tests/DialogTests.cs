@@ -1,5 +1,6 @@
 using System.Windows.Forms;
 using com.elvanex.dialogs;
+using com.elvanex.geo;
 using com.elvanex.model;
 using Xunit;
 
@@ -24,6 +25,17 @@ namespace com.elvanex.tests
 			Ui.Click(d, "LDAcceptButton");
 			Assert.Equal(new string[] {"13", "plain"}, d.Selected);
 			Assert.Equal(DialogResult.OK, Ui.Field<Button>(d, "LDAcceptButton").DialogResult);
+		}
+
+		[Fact]
+		public void SeriesColumnChoiceLeavesTheParsedHeadersAlone()
+		{
+			GEOParser p = new GEOParser(ParsingTests.Data("GSE9001_family.soft"), false);
+			SeriesSelectionDialog d = new SeriesSelectionDialog();
+			d.setParsed(p);
+			// VALUE, common to both samples, comes checked under each
+			Assert.Equal(new string[] {"VALUE"}, (string[])d.getHeaders()["GSM9002"]);
+			Assert.Equal(new string[] {"ID_REF", "VALUE"}, p.Samples[0].Headers);
 		}
 	}
 }

@@ -1,7 +1,9 @@
 using System;
 using System.Collections;
 using System.Drawing;
+using System.IO;
 using System.Reflection;
+using System.Runtime.Serialization.Formatters.Binary;
 using System.Threading;
 using System.Windows.Forms;
 using com.elvanex.geo;
@@ -141,8 +143,20 @@ namespace com.elvanex.tests
 			Sql("insert into GEOMetaInformation values ('GSE8811','url','ftp://x/GSE8811')");
 			Sql("insert into Downloadtable values ('GSE8812','Y',8,0,'')");
 			Sql("insert into GEOMetaInformation values ('GSE8812','url','ftp://x/GSE8812')");
+			// a truncated proxy settings file keeps what it holds, and the program starts
+			using (Stream proxy = File.Create("proxy.ser"))
+				new BinaryFormatter().Serialize(proxy, true);
 
-			DownLoadForm form = Open();
+			DownLoadForm form;
+			try
+			{
+				form = Open();
+			}
+			finally
+			{
+				File.Delete("proxy.ser");
+			}
+			Assert.True(Ui.Field<DownloadPanel>(form, "downloadPanel1").UseProxy);
 			Assert.Equal(0, Db.Count("select count(*) from Downloadtable where id='GSE8811'"));
 			Assert.Equal(0, Db.Count("select count(*) from GEOMetaInformation where id='GSE8811'"));
 			Assert.Equal(0, Db.Scalar("select state from Downloadtable where id='GSE8812'"));
@@ -163,11 +177,15 @@ namespace com.elvanex.tests
 			// stale flags: the tab recomputes them from Groups
 			Sql("insert into GEOSeriesLogCache values ('GSE8822','series','GSE8822','f','f','t','','',3,'','')");
 			Cache("GDS8823", "dataset");
+			// two new samples of a local series: it is marked once
+			Sql("insert into GEOSeriesLogCache (seriesid,reltype,acc,newflag,isDirty,priorityflag) values ('GSE8821','sample','GSM88211','f','t','t')");
+			Sql("insert into GEOSeriesLogCache (seriesid,reltype,acc,newflag,isDirty,priorityflag) values ('GSE8821','sample','GSM88212','f','t','t')");
 
 			DownLoadForm form = Open();
 			ListView local = List(form, "groupEditPanel1", "retrievedList");
 			ListView inGeo = List(form, "groupEditPanel1", "noneRetrievedList");
 			Assert.Equal("mw_8821 title", Item(local, "GSE8821").SubItems[1].Text);
+			Assert.Equal(Color.AliceBlue, Item(local, "GSE8821").BackColor);
 			Assert.Null(Item(inGeo, "GSE8821"));
 			Assert.Equal("3", Item(inGeo, "GSE8822").SubItems[3].Text);
 			Assert.NotNull(Item(inGeo, "GDS8823"));
@@ -247,16 +265,27 @@ namespace com.elvanex.tests
 			Control panel = Ui.Field<Control>(form, "databaseManagerPanel1");
 			ListView data = List(form, "databaseManagerPanel1", "groupList");
 
-			foreach (string group in new string[] {"mw_8861", "mw_8863"})
+			// as .NET does under a debugger: the delete thread may touch no control itself
+			Assert.NotEqual(IntPtr.Zero, panel.Handle);
+			bool checks = Control.CheckForIllegalCrossThreadCalls;
+			Control.CheckForIllegalCrossThreadCalls = true;
+			try
 			{
-				bool all = group == "mw_8863";
-				data.SelectedItems.Clear();
-				Select(data, group);
-				using (OnDialog("CheckBoxDialog", "Confirm Delete", delegate(Form f) { Ui.Field<CheckBox>(f, "checkBox1").Checked = all; }))
-					Ui.Click(panel, "deleteButton");
-				Until(delegate { return panel.Enabled; });
-				Assert.Equal("Deleted the series", Ui.Field<Label>(panel, "MessageLabel").Text);
-				Assert.Null(Item(data, group));
+				foreach (string group in new string[] {"mw_8861", "mw_8863"})
+				{
+					bool all = group == "mw_8863";
+					data.SelectedItems.Clear();
+					Select(data, group);
+					using (OnDialog("CheckBoxDialog", "Confirm Delete", delegate(Form f) { Ui.Field<CheckBox>(f, "checkBox1").Checked = all; }))
+						Ui.Click(panel, "deleteButton");
+					Until(delegate { return panel.Enabled; });
+					Assert.Equal("Deleted the series", Ui.Field<Label>(panel, "MessageLabel").Text);
+					Assert.Null(Item(data, group));
+				}
+			}
+			finally
+			{
+				Control.CheckForIllegalCrossThreadCalls = checks;
 			}
 			Assert.Equal(0, Db.Count("select count(*) from Groups where groupname='mw_8861'"));
 			Assert.Equal(0, Db.Count("select count(*) from LibraryInfo where id=886101"));
@@ -273,6 +302,8 @@ namespace com.elvanex.tests
 			Sample(887101, "mw_8871", "GSE8871");
 			Sql("insert into LibraryInfo values (887102,'s887102','sample','spGSE8871','gplGSE8871','VALUE','')");
 			Sql("insert into LibraryInfo values (887103,'s887103','sample','spGSE8871','gplOther','VALUE','')");
+			Sql("insert into LibraryInfo values (887201,null,'sample','spGSE8872','gplGSE8872','VALUE','')");
+			Sql("insert into Groups values ('mw_8872',887201,'mw_8872 title','GSE8872','gplGSE8872')");
 			DownLoadForm form = Open();
 			ListView data = List(form, "databaseManagerPanel1", "groupList");
 			Select(data, "mw_8871");
@@ -298,6 +329,14 @@ namespace com.elvanex.tests
 			Assert.Equal(2, Db.Count("select count(*) from Groups where groupname='mw_8871' and libraryid in (887101,887102)" +
 				" and source='GSE8871' and description='mw_8871 title'"));
 			Assert.Equal("2", Item(data, "mw_8871").SubItems[3].Text);
+
+			// a sample without a name fails the edit, and its connection goes back with no reader left open
+			data.SelectedItems.Clear();
+			Select(data, "mw_8872");
+			Ui.Click(Ui.Field<Control>(form, "databaseManagerPanel1"), "editButton");
+			Assert.Equal("Failed to edit series", Ui.Field<Label>(Ui.Field<Control>(form, "databaseManagerPanel1"), "MessageLabel").Text);
+			for (int i = 0; i < 11; i++)
+				Assert.Equal(1, Db.Count("select count(*) from Groups where groupname='mw_8872'"));
 		}
 
 		[Fact]
@@ -325,6 +364,9 @@ namespace com.elvanex.tests
 		public void GeoAnnotationsRemoveDeletesPlatformAndRefreshesAnnotationsTab()
 		{
 			Cache("GPL8891", "platform");
+			// two new platforms of a known series
+			Sql("insert into GEOSeriesLogCache (seriesid,reltype,acc,newflag,isDirty,priorityflag) values ('GSE8891','platform','GPL88911','f','t','t')");
+			Sql("insert into GEOSeriesLogCache (seriesid,reltype,acc,newflag,isDirty,priorityflag) values ('GSE8891','platform','GPL88912','f','t','t')");
 			DatabasePool.setDatabaseIdentifier("GPL8891", "Platform 8891", "GPL8891", "all");
 			DownLoadForm form = Open();
 			ListView local = List(form, "platformEditPanel1", "retrievedList");

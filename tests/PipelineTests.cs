@@ -374,6 +374,13 @@ namespace com.elvanex.tests
 				q.Click("topButton", c);
 			Assert.Equal(c, q.Rows()[0]);
 			Assert.True(Db.ConnectionsInUse() < inUse + 10, "connections kept by the queue moves");
+			// so does moving an item outside the ordering (priority 0) to the bottom
+			Db.Scalar("update DownloadTable set priority=0 where id=@id", "@id", c);
+			for (int i = 0; i < 20; i++)
+				q.Click("bottomButton", c);
+			Assert.True(Db.ConnectionsInUse() < inUse + 10, "connections kept by the queue moves");
+			Db.Scalar("update DownloadTable set priority=(select max(priority)+1 from DownloadTable) where id=@id", "@id", c);
+			q.Click("topButton", c);
 
 			int count = q.Rows().Length;
 			q.Click("bottomButton", a);

@@ -76,6 +76,7 @@ namespace com.elvanex.geo {
 				editing=true;
 				ComplexPathEditorDialog d = new ComplexPathEditorDialog();
 				d.ShowDialog();
+				d.Dispose();
 				exampleBox.Visible =false;
 			} else
 				editedItem.SubItems[1].Text = exampleBox.Text;
@@ -87,6 +88,7 @@ namespace com.elvanex.geo {
 				editing=true;
 				ComplexPathEditorDialog d = new ComplexPathEditorDialog();
 				d.ShowDialog();
+				d.Dispose();
 				exampleBox.Visible =false;
 			} else {
 				editedItem.SubItems[1].Text = exampleBox.Text;
@@ -118,7 +120,7 @@ namespace com.elvanex.geo {
 						rectangleBounds.Width = l.Width;
 						rectangleBounds.X = 0;
 					} else {
-						rectangleBounds.Width = (offset2 - offset1);
+						rectangleBounds.Width = offset2 - 2;
 						rectangleBounds.X = 2;
 					}
 				} else {
@@ -139,7 +141,7 @@ namespace com.elvanex.geo {
 				exampleBox.Items.Clear();
 				exampleBox.Items.AddRange(new object[] {"woof",
      "bark", "New..."});
-				exampleBox.Text = li.Text;
+				exampleBox.Text = li.SubItems[1].Text;
 				exampleBox.Visible=true;
 				exampleBox.BringToFront();
 				exampleBox.Focus();

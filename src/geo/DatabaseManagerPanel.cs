@@ -535,12 +535,14 @@ namespace com.elvanex.geo
 			{
 				// Names and ids are captured first so status messages still refer to the right
 				// series while rows are deleted.
-				string[] ids=new string[groupList.SelectedItems.Count];
-				string[] names=new string[groupList.SelectedItems.Count];
+				// This runs on the delete thread, so the controls are read and set on the UI thread.
+				ListViewItem[] selected=selectedGroups();
+				string[] ids=new string[selected.Length];
+				string[] names=new string[selected.Length];
 
-				MessageLabel.Text="Starting delete of experiment series";
+				showMessage("Starting delete of experiment series");
 				int i=0;
-				foreach (ListViewItem item in groupList.SelectedItems)
+				foreach (ListViewItem item in selected)
 				{
 					names[i]=item.SubItems[0].Text;
 					ids[i++]=(string)item.Tag;
@@ -553,17 +555,17 @@ namespace com.elvanex.geo
 					{
 						if (deleteGroup(ids[j]))
 						{
-							MessageLabel.Text="Deleted "+names[j];
+							showMessage("Deleted "+names[j]);
 							deleted++;
 						}
 						else 
 						{
-							MessageLabel.Text="Failed to delete "+names[j];
+							showMessage("Failed to delete "+names[j]);
 						}
 					}
 					catch (Exception )
 					{
-						MessageLabel.Text="Failed to delete "+names[j];
+						showMessage("Failed to delete "+names[j]);
 					}
 				}
 
@@ -571,22 +573,22 @@ namespace com.elvanex.geo
 				{
 					if (deleted==1)
 					{
-						MessageLabel.Text="Deleted the series";
+						showMessage("Deleted the series");
 					}
 					else 
 					{
-						MessageLabel.Text="Deleted all "+deleted+" series";
+						showMessage("Deleted all "+deleted+" series");
 					}
 				} 
 				else 
 				{
 					if (ids.Length==1)
 					{
-						MessageLabel.Text="Failed to delete the series";
+						showMessage("Failed to delete the series");
 					}
 					else 
 					{
-						MessageLabel.Text="Deleted "+deleted+" out of "+ids.Length+" series";
+						showMessage("Deleted "+deleted+" out of "+ids.Length+" series");
 					}
 				}
 			}
@@ -600,6 +602,41 @@ namespace com.elvanex.geo
 				DataChanged(this,EventArgs.Empty);
 			}
 
+			deleteFinished();
+		}
+
+		protected delegate void messageDelegate(string text);
+
+		protected delegate ListViewItem[] itemsDelegate();
+
+		protected void showMessage(string text)
+		{
+			if (InvokeRequired)
+			{
+				Invoke(new messageDelegate(showMessage),new object[] {text});
+				return;
+			}
+			MessageLabel.Text=text;
+		}
+
+		protected ListViewItem[] selectedGroups()
+		{
+			if (InvokeRequired)
+			{
+				return (ListViewItem[])Invoke(new itemsDelegate(selectedGroups));
+			}
+			ListViewItem[] items=new ListViewItem[groupList.SelectedItems.Count];
+			groupList.SelectedItems.CopyTo(items,0);
+			return items;
+		}
+
+		protected void deleteFinished()
+		{
+			if (InvokeRequired)
+			{
+				Invoke(new voidDelegate(deleteFinished));
+				return;
+			}
 			this.Cursor = Cursors.Arrow;
 			Enabled=true;
 		}
@@ -897,6 +934,7 @@ namespace com.elvanex.geo
 							reader.Close();
 						}
 						DatabasePool.checkIn(conn);
+						MessageLabel.Text="Failed to edit series";
 					}
 				}
 				else
@@ -906,6 +944,10 @@ namespace com.elvanex.geo
 			}
 			catch (Exception )
 			{
+				if (reader!=null)
+				{
+					reader.Close();
+				}
 				DatabasePool.checkIn(conn);
 				MessageLabel.Text="Failed to edit series";
 			}

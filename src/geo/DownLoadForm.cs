@@ -255,33 +255,44 @@ namespace com.elvanex.geo
 				// Limits deserialization to the bool, int and string values this file holds. Any
 				// other type raises SerializationException.
 				nFormat.Binder = new ProxySettingsBinder();
-				dl.UseProxy = (bool)nFormat.Deserialize(nStream);
-				bool inputPresent = (bool)nFormat.Deserialize(nStream);
-				if(inputPresent)
+				// A truncated or corrupt file keeps the values read before the fault, and the
+				// program still starts.
+				try
 				{
-					dl.proxyName = (string)nFormat.Deserialize(nStream);
+					dl.UseProxy = (bool)nFormat.Deserialize(nStream);
+					bool inputPresent = (bool)nFormat.Deserialize(nStream);
+					if(inputPresent)
+					{
+						dl.proxyName = (string)nFormat.Deserialize(nStream);
+					}
+					inputPresent = (bool)nFormat.Deserialize(nStream);
+					if(inputPresent)
+					{
+						dl.proxyPort = (int)nFormat.Deserialize(nStream);
+					}
+					inputPresent = (bool)nFormat.Deserialize(nStream);
+					if(inputPresent)
+					{
+						dl.proxyUser = (string)nFormat.Deserialize(nStream);
+					}
+					inputPresent = (bool)nFormat.Deserialize(nStream);
+					if(inputPresent)
+					{
+						savePass = true;
+						dl.proxyPass = (string)nFormat.Deserialize(nStream);
+					}
+					else
+					{
+						savePass = false;
+					}
 				}
-				inputPresent = (bool)nFormat.Deserialize(nStream);
-				if(inputPresent)
+				catch(Exception)
 				{
-					dl.proxyPort = (int)nFormat.Deserialize(nStream);
 				}
-				inputPresent = (bool)nFormat.Deserialize(nStream);
-				if(inputPresent)
+				finally
 				{
-					dl.proxyUser = (string)nFormat.Deserialize(nStream);
+					nStream.Close();
 				}
-				inputPresent = (bool)nFormat.Deserialize(nStream);
-				if(inputPresent)
-				{
-					savePass = true;
-					dl.proxyPass = (string)nFormat.Deserialize(nStream);
-				}
-				else
-				{
-					savePass = false;
-				}
-				nStream.Close();
 				// If a user name was saved without a password, the proxy dialog opens so the
 				// password can be entered for this session.
 				if(!savePass && dl.proxyUser!=null)

@@ -587,12 +587,14 @@ namespace com.elvanex.geo
 				// still counts as success.
 				if (res==0)
 				{
+					DatabasePool.checkIn (connection);
 					return true;
 				}
 				String setPriority=null;
 				// -1 comes only from the catch above, which covers a missing row or NULL priority.
 				if (res==-1)
 				{
+					DatabasePool.checkIn (connection);
 					return false;
 				}
 				setPriority="update DownloadTable set priority=1 where id = @id";
@@ -1026,7 +1028,7 @@ namespace com.elvanex.geo
 					String keyValue=lviA [i].Tag.ToString ();
 					if (addToBottomOfQueue (keyValue)==true)
 					{
-						ListViewItem lvi1=seriesList.SelectedItems [0];
+						ListViewItem lvi1=lviA [i];
 						this.seriesList.Items.Remove (lvi1);
 						this.seriesList.Items.Add (lvi1);
 					}

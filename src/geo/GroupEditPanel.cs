@@ -279,9 +279,9 @@ namespace com.elvanex.geo
 				dbReader = thisCommand.ExecuteReader();
 				while( dbReader.Read())
 				{
-					// Hashtable.Add throws on a duplicate key. A seriesid that appears twice with
-					// isDirty='t' would abort the whole reload into the catch block below.
-					updateCache.Add( dbReader.GetString( 0), null);
+					// A series with several dirty rows is listed here once per row, so the key is
+					// set rather than added.
+					updateCache[ dbReader.GetString( 0)] = null;
 				}
 				dbReader.Close();
 

@@ -344,9 +344,9 @@ namespace com.elvanex.geo
 				rdr=command.ExecuteReader();
 				while (rdr.Read())
 				{
-					// Add throws on a repeated id, which would abort the reload through the outer
-					// catch, so these queries must return each id once.
-					dirtyIds.Add(rdr.GetString(0),null);
+					// A platform with several dirty rows is listed here once per row, so the key is
+					// set rather than added.
+					dirtyIds[rdr.GetString(0)]=null;
 				}
 				rdr.Close();
 

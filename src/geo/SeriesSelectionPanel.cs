@@ -39,7 +39,7 @@ namespace com.elvanex.geo
 					ArrayList			headerlist	= new ArrayList();
 					if (truthtable.ContainsKey(i.Text))
 					{
-						headerlist					= (ArrayList)truthtable[i.Text];
+						headerlist					= new ArrayList((string[])truthtable[i.Text]);
 						truthtable.Remove(i.Text);
 					}
 					for (int x = 0; x < xx.Length; x++)
@@ -83,7 +83,7 @@ namespace com.elvanex.geo
 			sampleList.Items.Clear();
 			GEOSample[] samples						= geoParser.Samples;
 			// guzzle up the list to find remove duplicates and find those in common
-			string[]			commonList			= samples[0].Headers;
+			string[]			commonList			= (string[])samples[0].Headers.Clone();
 			commonList[0]							= null;
 			for (int i = 0; i < samples.Length;i++)
 			{
@@ -106,6 +106,9 @@ namespace com.elvanex.geo
 					sublist[j-1].SubItems.Add(samples[i].LibraryInfo[j]);
 					sublist[j-1].BackColor			= Color.AliceBlue;
 				}
+				// A position this sample does not have is not common either.
+				for (int j = samples[i].Headers.Length; j < commonList.Length; j++)
+					commonList[j]					= null;
 			}
 			for (int i = 0; i < commonList.Length; i++)
 			{
