@@ -330,11 +330,13 @@ namespace com.elvanex.tests
 				" and source='GSE8871' and description='mw_8871 title'"));
 			Assert.Equal("2", Item(data, "mw_8871").SubItems[3].Text);
 
-			// a sample without a name fails the edit, and its connection goes back with no reader left open
+			// a sample without a name fails the edit, and its connection goes back with no reader left open:
+			// more commands than the pool keeps idle connections (10) each run on one of them
+			Control panel = Ui.Field<Control>(form, "databaseManagerPanel1");
 			data.SelectedItems.Clear();
 			Select(data, "mw_8872");
-			Ui.Click(Ui.Field<Control>(form, "databaseManagerPanel1"), "editButton");
-			Assert.Equal("Failed to edit series", Ui.Field<Label>(Ui.Field<Control>(form, "databaseManagerPanel1"), "MessageLabel").Text);
+			Ui.Click(panel, "editButton");
+			Assert.Equal("Failed to edit series", Ui.Field<Label>(panel, "MessageLabel").Text);
 			for (int i = 0; i < 11; i++)
 				Assert.Equal(1, Db.Count("select count(*) from Groups where groupname='mw_8872'"));
 		}
