@@ -75,8 +75,9 @@ namespace com.elvanex.tests
 				new string[] {"series", "GSE1001", "GSE1002", "GSE1003", "GSE1004"},
 				new string[] {"platform", "GPL101", "GPL102", "GPL103"},
 				new string[] {"dataset", "GDS2001", "GDS2002"}};
-			// an earlier series row, and one listed series that is surely not cached yet
-			Db.Scalar("delete from GEOSeriesLogCache where seriesid in ('GSE1004', 'GSE_OLD')");
+			// an earlier series row, and a listed series and platform that are surely not cached yet (the platform
+			// is listed twice, as GPL103 and GPL103_old)
+			Db.Scalar("delete from GEOSeriesLogCache where seriesid in ('GSE1004', 'GPL103', 'GSE_OLD')");
 			Db.Scalar("insert into GEOSeriesLogCache values('GSE_OLD','series','GSE_OLD','t','f','f','old','old',0,'','')");
 			List<string> fresh = new List<string>();
 			foreach (string[] kind in listed)
@@ -237,6 +238,49 @@ namespace com.elvanex.tests
 			Assert.Equal("sample", DownLoadItem.getMetaInformation(dli.id, "type")[0].Value);
 			DownLoadItem.removeAllMetaInformation(dli.id);
 			DownLoadItem.removeDownLoadItem(dli.id);
+		}
+
+		/// <summary>Loads the dataset GDS9101 from the given SOFT text as the queue's loader does, with the chosen
+		/// columns as its header entries.</summary>
+		static DataLoaderProcess Load(string soft, string file, params string[] headers)
+		{
+			DownLoadItem.removeAllMetaInformation("GDS9101");
+			DownLoadItem.setMetaInformation("GDS9101", new DictionaryEntry("type", "dataset"));
+			foreach (string h in headers)
+				DownLoadItem.setMetaInformation("GDS9101", new DictionaryEntry("header", h));
+			File.WriteAllText(file, soft);
+			DataLoaderProcess p = new DataLoaderProcess("GDS9101", file);
+			Run(p, 60);
+			return p;
+		}
+
+		[Fact]
+		public void DatasetLoadGroupsTheChosenColumnsAndFailsKeepingItsFileOnInputItCannotLoad()
+		{
+			string soft = "^DATASET = GDS9101\n!dataset_title = Loader cases\n!dataset_organism = Homo sapiens\n!dataset_platform = GPL9101\n"
+				+ "^SUBSET = GDS9101_1\n!subset_dataset_id = GDS9101\n!subset_description = pair\n!subset_sample_id = GSM9102,GSM9103\n"
+				+ "^DATASET = GDS9101\n#ID_REF = id\n#IDENTIFIER = name\n#GSM9101 = a\n#GSM9102 = b\n#GSM9103 = c\n!dataset_table_begin\n"
+				+ "ID_REF\tIDENTIFIER\tGSM9101\tGSM9102\tGSM9103\np1\tA\t1\t2\t3\np2\tB\t4\t5\t6\n!dataset_table_end\n";
+			string file = DownloadTests.TempFile(), libraries = "select count(*) from LibraryInfo where libraryname='GDS9101'";
+
+			// two columns chosen in another order: the subset's group holds the library of the one it lists
+			Assert.Equal(States.Stopped, Load(soft, file, "GSM9103", "GSM9101").currentState);
+			Assert.False(File.Exists(file));
+			Assert.Equal(2, Db.Count(libraries));
+			Assert.Equal("GSM9103", Db.Scalar("select measure from LibraryInfo where id in (select libraryid from Groups where groupname='GDS9101_1-GPL9101')"));
+			Assert.Equal(3.0, (double)Db.Scalar("select value from result where tagid='p1' and libraryid in (select id from LibraryInfo where measure='GSM9103' and libraryname='GDS9101')"));
+
+			// a chosen column the file lacks, a subset without its sample list, and a repeated row id that
+			// the result table refuses: each load fails, keeps its file, and the first two leave the loaded rows
+			DataLoaderProcess missing = Load(soft, file, "GSM9104");
+			Assert.Equal(States.Failed, missing.currentState);
+			Assert.Contains("GSM9104", missing.getLastMessage());
+			Assert.Equal(States.Failed, Load(soft.Replace("!subset_sample_id = GSM9102,GSM9103\n", ""), file).currentState);
+			Assert.True(File.Exists(file));
+			Assert.Equal(2, Db.Count(libraries));
+			Assert.Equal(States.Failed, Load(soft.Replace("p2\tB", "p1\tB"), file).currentState);
+			Assert.True(File.Exists(file));
+			File.Delete(file);
 		}
 
 		static object[] Ids(string sql)

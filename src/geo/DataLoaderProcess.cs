@@ -820,6 +820,7 @@ namespace com.elvanex.geo
 				return true;
 			}
 			catch (Exception e) {
+				DatabasePool.checkIn(con);
 				return false;
 			}
 
@@ -877,26 +878,32 @@ namespace com.elvanex.geo
 				for (int i=0;i<headers.Length;i++) {
 					for (int j=0;j<dataset.Headers.Length;j++) {
 						if (headers[i].Equals(dataset.Headers[j])) {
-							// A header that is not found keeps index 0.
 							headerIndexes[i]=j;
 							break;
 						}
 					}
+					// A header that is not found, or that names one of the two leading columns,
+					// has no sample data, so the load stops here.
+					if (headerIndexes[i] < 2) {throw new Exception("column "+headers[i]+" is not a sample column of "+id);}
 				}
 				if (currentState == States.Aborted) {
 					return;
 				}
 				// create our temp files
 				con =DatabasePool.checkOut();
-				DumpDatasetLibraries(dump_library,headerIndexes,dataset,type,con);
-				DumpDatasetGroups(dump_group,dataset,subsets,con);
-				DumpDatasetResults(dump_results,dataset,headerIndexes);
+				if (!(DumpDatasetLibraries(dump_library,headerIndexes,dataset,type,con)
+					&& DumpDatasetGroups(dump_group,dataset,subsets,headerIndexes,con)
+					&& DumpDatasetResults(dump_results,dataset,headerIndexes))) {
+					throw new Exception("unable to write the load files of "+id);
+				}
 				if (currentState == States.Aborted) {
+					DatabasePool.checkIn(con);
 					return;
 				}
 				// delete old dataset entries
 				DeleteDataset(dataset,con);
 				DatabasePool.checkIn(con);
+				con = null;
 
 				if (currentState == States.Aborted) {
 					return;
@@ -905,13 +912,16 @@ namespace com.elvanex.geo
 				string libfmt = GEODEFAULTS.getTempDir()+"\\libraryinfo.fmt";
 				string resfmt = GEODEFAULTS.getTempDir()+"\\results.fmt";
 				addMessage("bcp-ing groups");
-				// Return codes are not checked here, and the temp files are deleted even when a
-				// copy fails.
+				// A copy that fails stops the load before the GEO file and the temp files are
+				// deleted.
 				int retCode = runCommand("bcp","sagedb..Groups in "+quoteArg(dump_group)+" -f "+quoteArg(groupfmt)+" -U sage -S "+System.Environment.MachineName+"\\SAGEDB -P YOUR_DB_PASSWORD");
+				if (retCode != 0) {throw new Exception("bcp of groups exited with "+retCode);}
 				addMessage("bcp-ing library");
 				retCode = runCommand("bcp","sagedb..LibraryInfo in "+quoteArg(dump_library)+" -f "+quoteArg(libfmt)+" -U sage -S "+System.Environment.MachineName+"\\SAGEDB -P YOUR_DB_PASSWORD");
+				if (retCode != 0) {throw new Exception("bcp of libraries exited with "+retCode);}
 				addMessage("bcp-ing result");
 				retCode = runCommand("bcp","sagedb..Result in "+quoteArg(dump_results)+" -f "+quoteArg(resfmt)+" -U sage -S "+System.Environment.MachineName+"\\SAGEDB -P YOUR_DB_PASSWORD");
+				if (retCode != 0) {throw new Exception("bcp of results exited with "+retCode);}
 				addMessage("finished load");
 				if (currentState == States.Aborted) {
 					return;
@@ -1026,7 +1036,7 @@ namespace com.elvanex.geo
 			}
 		}
 
-		public bool DumpDatasetGroups(string fileName,GEODataset dataset,GEOSubset[] subsets,SqlConnection connection)
+		public bool DumpDatasetGroups(string fileName,GEODataset dataset,GEOSubset[] subsets,int[] headers,SqlConnection connection)
 		{
 			try
 			{
@@ -1059,10 +1069,8 @@ namespace com.elvanex.geo
 						for (int j=0;j<contains.Length;j++) {
 							contains[j] = false;
 							for (int k=0;k<search.Length;k++) {
-								// Position j in libId matches dataset column j+2, which is correct
-								// only when headerIndexes lists columns 2 onward in order, as in
-								// the default case.
-								if (search[k].Equals(dataset.Headers[j+2])) {
+								// Position j in libId holds dataset column headers[j].
+								if (search[k].Equals(dataset.Headers[headers[j]])) {
 									contains[j] = true;
 									break;
 								}
@@ -1085,8 +1093,8 @@ namespace com.elvanex.geo
 		}
 
 		/// <summary>
-		/// Builds numeric names by counting repeats of each row name, but it returns the input
-		/// rowNames, not finalNames.
+		/// Builds numeric names by counting repeats of each row name and returns them; after an
+		/// error it returns the input rowNames.
 		/// </summary>
 		public string[] getNewRowNames(string tagType,Hashtable tagTable,string[] rowNames,SqlConnection connection) {
 			try {
@@ -1126,6 +1134,7 @@ namespace com.elvanex.geo
 						finalNames[j]=count.ToString();
 					}
 				}
+				return finalNames;
 			}
 			catch (Exception e) {}
 			return rowNames;
@@ -1486,7 +1495,7 @@ namespace com.elvanex.geo
 				sw.WriteLine("4\tSQLCHAR\t0\t0\t\"\\r\\n\"\t4\tacc2\t\"\"");
 				sw.Flush();sw.Close();								
 			}
-			File.AppendText(fileName);
+			File.AppendText(fileName).Close();
 			string[] finalNames = new string[rowNames.Length];
 			return null;
 		}

@@ -291,6 +291,7 @@ public class GEOBrowserProcess : ProcessState
                 if (!existingGpls.ContainsKey(gplConds[i]))
                 {
                     newGpls.Add(gplConds[i]);
+                    existingGpls.Add(gplConds[i], null);
                 }
             }
             // The new flags are cleared and the inserts are made in one transaction, so a failure
@@ -308,8 +309,6 @@ public class GEOBrowserProcess : ProcessState
                     // seriesid=acc, which matches rows shaped like these.
                     cmd.CommandText = "insert into GEOSeriesLogCache values(@id,'platform',@id,'t','f','f','','',0,'','')";
                     cmd.Parameters.Clear();
-                    // Duplicate names in one listing are not removed here, so a second insert of
-                    // the same id goes through this same path.
                     cmd.Parameters.AddWithValue("@id", platid);
                     cmd.ExecuteNonQuery();
                 }
@@ -358,6 +357,7 @@ public class GEOBrowserProcess : ProcessState
                 if (!existingGses.ContainsKey(gseConds[i]))
                 {
                     newGses.Add(gseConds[i]);
+                    existingGses.Add(gseConds[i], null);
                 }
             }
             if (newGses.Count > 0)
@@ -421,6 +421,7 @@ public class GEOBrowserProcess : ProcessState
                 if (!existingGdss.ContainsKey(gdsConds[i]))
                 {
                     newGdss.Add(gdsConds[i]);
+                    existingGdss.Add(gdsConds[i], null);
                 }
             }
             if (newGdss.Count > 0)
@@ -557,9 +558,7 @@ protected bool checkForGEOUpdates(StreamReader resp)
                     cdirt = 't';
                 else
                     cdirt = 'f';
-                // This insert supplies six columns. The series insert elsewhere supplies eleven
-                // values to the same table.
-                cmd.CommandText = "insert into GEOSeriesLogCache values (@seriesid,@type,@acc,@new,@dirty,@priority)";
+                cmd.CommandText = "insert into GEOSeriesLogCache values (@seriesid,@type,@acc,@new,@dirty,@priority,'','',0,'','')";
                 cmd.Parameters.Clear();
                 cmd.Parameters.AddWithValue("@seriesid", sc.seriesid);
                 cmd.Parameters.AddWithValue("@type", sc.type);

@@ -44,16 +44,17 @@ namespace com.elvanex.geo{
                 conn = DatabasePool.checkOut();
                 while( cont ){
                     SqlDataReader reader = null;
+                    String toQuery = null;
                     try{
                         addMessage( "started description retrieval" );
+                        // An abort leaves the loop, so the connection is checked in below.
                         if( currentState == States.Aborted ){
-                            return;
+                            break;
                         }
                         // Pauses three seconds between lookups so the remote service is not hit in
                         // a tight loop.
                         Thread.Sleep( 3000 );
                         SqlCommand comm = new SqlCommand( sql, conn );
-                        String toQuery = null;
                         try{
                             reader = comm.ExecuteReader();
                             // Takes the first row that has not already failed. The reader must be
@@ -233,11 +234,12 @@ namespace com.elvanex.geo{
                         } else if( !fails.ContainsKey( sQuery )) 
                             fails.Add( sQuery, null );
                     } catch( Exception ae ){
-                        // Any other error, including a network error, waits two minutes and tries
-                        // again. The id is not added to fails here, so the same row may be
-                        // retried.
+                        // Any other error waits two minutes and goes on. The id is added to fails,
+                        // so a row that always throws is not picked again in this run.
                         if( ae is ThreadAbortException && currentState == States.Aborted )
                             return;
+                        if( toQuery != null && !fails.ContainsKey( toQuery ))
+                            fails.Add( toQuery, null );
                         addMessage( "Network Error -attempting automatic restart" );
                         addMessage( "Reason : " + ae.ToString() );
                         Thread.Sleep( 120000 );

@@ -50,8 +50,7 @@ namespace com.elvanex.geo
 					if (badge != -1 && buffer.Length > 1) 
 					{
 						string		y	= buffer.ToString();
-						// The result of Replace is discarded, so the line breaks remain in y.
-						y.Replace(System.Environment.NewLine, "");
+						y = y.Replace(System.Environment.NewLine, "");
 						if (badge == 1) 
 							title	= y;
 						else if (badge == 2) 
