@@ -204,6 +204,18 @@ namespace com.elvanex.tests
 		}
 
 		[Fact]
+		public void FileWithoutDataRowsIsReportedAtThePreview()
+		{
+			string text = "id\tS1\tS2\n";
+			string file = Input("head.txt", text);
+			List<string> said = new List<string>();
+			Run(file, On<ImportForm>(Next), MessageBoxSays(said), On<SeperatorForm>(s => Ui.Click(s, "button3")));
+
+			Assert.Equal(new string[] {"File read error, possible a unix text file. Do you wish to try and convert?"}, said);
+			Assert.Equal(text, File.ReadAllText(file));
+		}
+
+		[Fact]
 		public void RolesNeedOneIdAndAtMostOneDescriptionAndIdsMustBeUnique()
 		{
 			string text = "id\tS1\tS2\ng1\t1\t2\ng2\t3\t4\ng1\t5\t6\n";

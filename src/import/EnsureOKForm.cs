@@ -116,9 +116,10 @@ namespace com.elvanex.import
 		/// <returns></returns>
 		protected bool dumpSeries(StreamWriter targetFile)
 		{
+			StreamReader re = null;
 			try
 			{
-				StreamReader re = File.OpenText(fileName);
+				re = File.OpenText(fileName);
 				FileInfo f=new FileInfo(fileName);
 				// The dataset name is the file name without its extension: "exp.txt" gives "exp".
 				string dsName=(f.Name).Substring(0,f.Name.Length - f.Extension.Length);
@@ -180,9 +181,9 @@ namespace com.elvanex.import
 						next=false; // finis
 						break;
 					}
-					if(HasHeader && line_total==1) 
+					if((HasHeader && line_total==1) || Line.Length==0) 
 					{
-						// skip a line, ideally this should be a conditional loop, but this is
+						// skip the header or a blank line, ideally this should be a conditional loop, but this is
 						// faster to write
 						continue;
 					}
@@ -211,6 +212,7 @@ namespace com.elvanex.import
 			}
 			catch(Exception ee)
 			{
+				if(re!=null) re.Close();
 				addMessage("Unable to read data as "+ee);
 				return false;
 			}
@@ -221,9 +223,10 @@ namespace com.elvanex.import
 		/// </summary>
 		protected bool dumpPlatform(StreamWriter targetFile)
 		{
+			StreamReader re = null;
 			try
 			{
-				StreamReader re = File.OpenText(fileName);
+				re = File.OpenText(fileName);
 				Hashtable idcheck=new Hashtable();
 				this.platformIdName=Headers[idCol];
 				targetFile.WriteLine("^platform = "+Headers[idCol]);
@@ -279,9 +282,9 @@ namespace com.elvanex.import
 						next=false; // finis
 						break;
 					}
-					if(HasHeader && line_total==1) 
+					if((HasHeader && line_total==1) || Line.Length==0) 
 					{
-						// skip a line, ideally this should be a conditional loop, but this is
+						// skip the header or a blank line, ideally this should be a conditional loop, but this is
 						// faster to write
 						continue;
 					}
@@ -313,6 +316,7 @@ namespace com.elvanex.import
 			}
 			catch(Exception ee)
 			{
+				if(re!=null) re.Close();
 				addMessage("Unable to read mapping as "+ee);
 				return false;
 			}

@@ -159,7 +159,9 @@ namespace com.elvanex.import
 						headers[idx] = t;
 						// For example, text measuring 86 px gives width 100, so the label moves to
 						// x 115 and the combo box to 130 plus the label width.
-						int width =(int) this.CreateGraphics().MeasureString(headers[idx], this.Font).Width + 14;
+						Graphics g = this.CreateGraphics();
+						int width =(int) g.MeasureString(headers[idx], this.Font).Width + 14;
+						g.Dispose();
 						j.Size = new Size(width, j.Height);
 						j.Invalidate();
 
@@ -183,6 +185,9 @@ namespace com.elvanex.import
 				this.headers = value;
 				if (this.headers == null) {
 					return;
+				}
+				for (int i = this.headerPanel.Controls.Count - 1; i >= 0; i--) {
+					this.headerPanel.Controls[i].Dispose();
 				}
 				this.headerPanel.Controls.Clear();
 				Graphics g = this.headerPanel.CreateGraphics();
@@ -236,6 +241,7 @@ namespace com.elvanex.import
 					// existing item.
 					this.cbs[i].Text = mappings[i];
 				}
+				g.Dispose();
 			}
 			get {
 				return this.headers;

@@ -145,13 +145,16 @@ using System.Data.OleDb;
 		/// with WriteLine.
 		/// </summary>
 		protected bool changeFile( string fileName ){
+			StreamReader SR = null;
+			StreamWriter SW = null;
+			string target = null;
 			try{
-				StreamReader SR = File.OpenText( fileName );
+				SR = File.OpenText( fileName );
 				Random ncount = new Random();
 				char delimiter = ',';
 				if( tabSeperated ) delimiter = '\t';
-				string target = "target"+ncount.Next() + ".txt";
-				StreamWriter SW = File.CreateText( target );
+				target = "target"+ncount.Next() + ".txt";
+				SW = File.CreateText( target );
 				bool more = true;
 				if( ContainsHeader ){
 					// processeing header rows
@@ -175,9 +178,8 @@ using System.Data.OleDb;
 					string line = SR.ReadLine();
 					if( line == null )
 						more = false;
-					// On the last pass line is null, and WriteLine then writes an empty line
-					// before the loop ends.
-					SW.WriteLine( line );
+					else
+						SW.WriteLine( line );
 				}
 				SR.Close();
 				SW.Flush();
@@ -186,6 +188,13 @@ using System.Data.OleDb;
 				File.Move( target, fileName );
 				return true;
 			} catch( Exception ae ){
+				if( SR != null )
+					SR.Close();
+				if( SW != null )
+					SW.Close();
+				// the temp file goes unless the original is already gone
+				if( target != null && File.Exists( fileName ) )
+					File.Delete( target );
 				System.Windows.Forms.MessageBox.Show( "Failed to update file as: " + ae, "File update error" );
 				return false;
 			}
@@ -207,9 +216,9 @@ using System.Data.OleDb;
 			get {
 				return fileName;
 			}
-			// Loading a new file repopulates the preview with the header row plus 21 data rows. A
-			// short file throws from getLine, and the inner catch logs it, leaving a partial
-			// preview.
+			// Loading a new file repopulates the preview with the header row plus up to 21 data
+			// rows. A file without a data row throws from getLine; the inner catch logs it and
+			// hands it on to the outer one, which tells the user.
 			set {
 				OleDbConnection cn = null;
 				try {
@@ -238,7 +247,7 @@ using System.Data.OleDb;
 								lvi.SubItems.Add( load[i] );
 							}
 							bool light = false;
-							for( int i = 0; i < 20; i ++ ){
+							for( int i = 0; i < 20 && SR.Peek() != -1; i ++ ){
 								load = getLine( SR );
 								lvi = listView1.Items.Add( load[0] );
 								if( light ){
@@ -256,6 +265,7 @@ using System.Data.OleDb;
 						}
 					} catch( Exception ae){
 						Console.WriteLine( ae.StackTrace );
+						throw;
 					}
 
 				} catch( Exception ){
@@ -263,8 +273,7 @@ using System.Data.OleDb;
 						cn.Close();
 					if(! checkFile )
 						MessageBox.Show( "Unable to read or convert this file" );
-					// The outer catch only runs for errors outside the inner try. checkFile allows
-					// a single conversion attempt, after which the setter calls itself again on
+					// checkFile allows a single conversion attempt, after which the setter calls itself again on
 					// the converted file.
 					if( checkFile && MessageBox.Show( "File read error, possible a unix text file. Do you wish to try and convert?", 
 						"Convert file?", MessageBoxButtons.OKCancel, MessageBoxIcon.Information ) == DialogResult.OK ){
