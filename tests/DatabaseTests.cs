@@ -92,6 +92,21 @@ namespace com.elvanex.tests
 		}
 
 		[Fact]
+		public void RewrittenPathKeepsItsIdsAndChain()
+		{
+			Db.Scalar("delete from complexpath");
+			string[][] hops = {new string[] {"gpl_a", "db_b", "1", "1"}, new string[] {"db_b", "db_c", "1", "1"},
+				new string[] {"db_c", "db_d", "1", "1"}};
+			Assert.True(DatabasePool.setComplexPath(new string[][] {hops[0], hops[1]}, new string[0]));
+			string[] oldids = {Db.Scalar("select id from complexpath where db1='gpl_a'").ToString(),
+				Db.Scalar("select id from complexpath where db1='db_b'").ToString()};
+			Assert.True(DatabasePool.setComplexPath(hops, oldids));
+			Assert.Equal(3, Db.Count("select count(distinct id) from complexpath"));
+			Assert.Equal(oldids[1], Db.Scalar("select path from complexpath where db1='gpl_a'").ToString());
+			Assert.Equal(Db.Scalar("select id from complexpath where db1='db_c'"), Db.Scalar("select path from complexpath where db1='db_b'"));
+		}
+
+		[Fact]
 		public void DeletingPlatformRemovesItsDescriptionAliasesLinksAndPaths()
 		{
 			DatabasePool.setDatabaseIdentifier("GPL7001", "GPL7001", "GPL7001", "all");

@@ -74,6 +74,7 @@ namespace com.elvanex.tests
 		{
 			Assert.Equal(States.Failed, Retrieve(GEODEFAULTS.GetUrl("GSE1003"), TempFile(), "get"));
 			Assert.Equal(States.Failed, Retrieve(GEODEFAULTS.GetUrl("GPL103"), TempFile(), "get"));
+			Assert.Equal(States.Failed, Retrieve("https://www.ncbi.nlm.nih.gov/geo/", TempFile(), "get"));
 		}
 	}
 }

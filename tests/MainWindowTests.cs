@@ -190,6 +190,10 @@ namespace com.elvanex.tests
 			Assert.Equal("3", Item(inGeo, "GSE8822").SubItems[3].Text);
 			Assert.NotNull(Item(inGeo, "GDS8823"));
 			Assert.Null(Item(local, "GSE8822"));
+			// the first click on No Samples sorts the list by number, smallest first (Mono sorts only a list with a window handle)
+			Assert.NotEqual(IntPtr.Zero, inGeo.Handle);
+			typeof(ListView).GetMethod("OnColumnClick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(inGeo, new object[] {new ColumnClickEventArgs(3)});
+			Assert.True(inGeo.Items.IndexOf(Item(inGeo, "GDS8823")) < inGeo.Items.IndexOf(Item(inGeo, "GSE8822")));
 		}
 
 		[Fact]
@@ -419,6 +423,19 @@ namespace com.elvanex.tests
 			Assert.Equal(2, Db.Count("select count(*) from databasealias where iddbname='ann8801' and alias in ('first 8801','second 8801')"));
 			Assert.Equal("http://pre/", DatabasePool.getUrlPreAndPost("ann8801")[0]);
 			Assert.Equal("First 8801, second 8801", Item(annotations, "New 8801").SubItems[4].Text);
+
+			// OK with nothing changed saves nothing; a further alias alone is saved
+			int changes = 0;
+			panel.GetType().GetEvent("DataChanged").AddEventHandler(panel, new EventHandler(delegate { changes++; }));
+			foreach (string aliases in new string[] {"First 8801\r\nsecond 8801", "First 8801\r\nsecond 8801\r\nthird 8801"})
+				using (OnDialog("DatabaseInformationEditDialog", "Edit Database Information", delegate(Form f)
+				{
+					Ui.Field<TextBox>(f, "aliasTextBox").Text = aliases;
+					Ui.Click(f, "button2");
+				}))
+					Ui.Click(panel, "button3");
+			Assert.Equal(1, changes);
+			Assert.Equal(3, Db.Count("select count(*) from databasealias where iddbname='ann8801'"));
 		}
 	}
 }

@@ -11,7 +11,7 @@ namespace com.elvanex.dialogs
 	/// <summary>
 	/// Edits a database's description, species, aliases (one a line) and URL prefix and
 	/// postfix. OK builds a new DatabaseInformation, which DatabaseInformation then returns; the
-	/// caller saves only when it gets another object than the one it set. Id, Links and
+	/// caller saves only when its fields differ from the one it set. Id, Links and
 	/// DefaultLink are copied unchanged.
 	/// </summary>
 	public class DatabaseInformationEditDialog : System.Windows.Forms.Form

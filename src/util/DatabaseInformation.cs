@@ -14,10 +14,10 @@ namespace com.elvanex.util
 		public string[] UrlParts;
 
 		/// <summary>
-		/// Compares every field in order and returns false at the first difference; any null field
-		/// or a UrlParts array shorter than two throws instead of comparing.
+		/// Compares every field in order and returns false at the first difference; a null string
+		/// equals only null. A UrlParts array shorter than two throws instead of comparing.
 		/// </summary>
-		public bool Equals(Object obj)
+		public override bool Equals(Object obj)
 		{
 			if (!(obj is DatabaseInformation))
 			{
@@ -26,32 +26,32 @@ namespace com.elvanex.util
 
 			DatabaseInformation ex = (DatabaseInformation)obj;
 
-			if (!Id.Equals(ex.Id))
+			if (!String.Equals(Id, ex.Id))
 			{
 				return false;
 			}
 
-			if (!DefaultLink.Equals(ex.DefaultLink))
+			if (!String.Equals(DefaultLink, ex.DefaultLink))
 			{
 				return false;
 			}
 
-			if (!Description.Equals(ex.Description))
+			if (!String.Equals(Description, ex.Description))
 			{
 				return false;
 			}
 
-			if (!Species.Equals(ex.Species))
+			if (!String.Equals(Species, ex.Species))
 			{
 				return false;
 			}
 
-			if (!UrlParts[0].Equals(ex.UrlParts[0]))
+			if (!String.Equals(UrlParts[0], ex.UrlParts[0]))
 			{
 				return false;
 			}
 
-			if (!UrlParts[1].Equals(ex.UrlParts[1]))
+			if (!String.Equals(UrlParts[1], ex.UrlParts[1]))
 			{
 				return false;
 			}
@@ -69,8 +69,11 @@ namespace com.elvanex.util
 				}
 			}
 
-			// Alias is only checked up to this object's length, so a longer Alias on the other
-			// object still counts as equal.
+			if (Alias.Length!=ex.Alias.Length)
+			{
+				return false;
+			}
+
 			for (int i=0;i<Alias.Length;i++)
 			{
 				if (!Alias[i].Equals(ex.Alias[i]))

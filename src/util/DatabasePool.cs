@@ -487,6 +487,9 @@ namespace com.elvanex.util
 				catch(Exception e)
 				{
 				}
+				// The reused ids were just deleted, so the maximum may lie below them.
+				foreach(string old in oldids)
+					max = Math.Max(max, int.Parse(old));
 				// now make new links
 				string firstID = null;
 				bool notVeryFirst = true;
@@ -504,10 +507,9 @@ namespace com.elvanex.util
 					}
 					else
 					{
-						// Computed before idval takes ++max, so max + 2 is the id the next new row
-						// will receive. For example, with max = 7, nextval = 9 and this row
-						// becomes 8, so the next row becomes 9.
-						nextval = (max+2).ToString();
+						// Computed before idval takes ++max. A row that reuses an old id points to
+						// max + 1, the first new id; a new row becomes max + 1 and points to max + 2.
+						nextval = (i<oldids.Length ? max+1 : max+2).ToString();
 					}
 
 					if(i<oldids.Length)
@@ -1024,6 +1026,7 @@ namespace com.elvanex.util
 			catch(Exception e)
 			{
 				checkIn(myConnection);
+				throw;
 			}
 		}
 
@@ -1158,6 +1161,7 @@ namespace com.elvanex.util
 			catch(Exception e)
 			{
 				checkIn(myConnection);
+				throw;
 			}
 		}
 
@@ -1289,28 +1293,30 @@ namespace com.elvanex.util
 		/// </summary>
 		public static SqlConnection checkOut()
 		{
-			// The check and the removal loop run outside the lock on notused, while used is
-			// changed inside that lock elsewhere, so this count can be read while another thread
-			// changes the list.
+			// The scan and the removal run inside the lock on notused, which guards used
+			// everywhere; the sleep runs outside it, so other threads can check in meanwhile.
 			while(used.Count>50)
 			{
-				ArrayList ar = new ArrayList();
-				foreach(SqlConnection conn in used)
+				lock(notused)
 				{
-					if(conn.State == System.Data.ConnectionState.Broken)
+					ArrayList ar = new ArrayList();
+					foreach(SqlConnection conn in used)
 					{
-						ar.Add(conn);
+						if(conn.State == System.Data.ConnectionState.Broken)
+						{
+							ar.Add(conn);
+						}
+						else if (conn.State!=System.Data.ConnectionState.Open)
+						{
+							ar.Add(conn);
+						}
 					}
-					else if (conn.State!=System.Data.ConnectionState.Open)
+					foreach(SqlConnection conn in ar)
 					{
-						ar.Add(conn);
+						used.Remove(conn);
+						conn.Close();
+						conn.Dispose();
 					}
-				}
-				foreach(SqlConnection conn in ar)
-				{
-					used.Remove(conn);
-					conn.Close();
-					conn.Dispose();
 				}
 				System.Threading.Thread.Sleep(5000);
 			}
@@ -1359,17 +1365,20 @@ namespace com.elvanex.util
 		}
 
 		/// <summary>
-		/// Replaces the rule row by deleting and inserting without a transaction. IsNumeric is
-		/// stored as 't' or 'f'. On error the existing rules may already be gone.
+		/// Replaces the rule row by deleting and inserting in one transaction. IsNumeric is
+		/// stored as 't' or 'f'. On error the existing rules stay and the error is thrown on.
 		/// </summary>
 		public static void setDbrules(string dbname, DBRULES rules)
 		{
 			SqlConnection myConnection=null;
+			SqlTransaction myTr = null;
 			try
 			{
 				myConnection = checkOut();
+				myTr = myConnection.BeginTransaction();
 				string cmdStr = "delete from dbrules where dbname=@dbname";
 				SqlCommand myCommand = new SqlCommand(cmdStr,myConnection);
+				myCommand.Transaction=myTr;
 				addParameter(myCommand,"@dbname",dbname);
 				myCommand.ExecuteNonQuery();
 				string isnum="f";
@@ -1386,11 +1395,18 @@ namespace com.elvanex.util
 				addParameter(myCommand,"@maxLength",rules.MaxLength);
 				myCommand.CommandText = cmdStr;
 				myCommand.ExecuteNonQuery();
+				myTr.Commit();
+				myTr=null;
 				checkIn(myConnection);
 			}
 			catch(Exception e)
 			{
+				if(myTr!=null)
+				{
+					myTr.Rollback();
+				}
 				checkIn(myConnection);
+				throw;
 			}
 		}
 
@@ -1453,7 +1469,10 @@ namespace com.elvanex.util
 			{
 				try
 				{
-					used.Remove(dbConnection);
+					lock(notused)
+					{
+						used.Remove(dbConnection);
+					}
 				}
 				catch(Exception e)
 				{

@@ -39,9 +39,9 @@ namespace com.elvanex.util {
 						int x2 = int.Parse(l_x.SubItems[ColumnToSort].Text);
 						int y2 = int.Parse(l_y.SubItems[ColumnToSort].Text);
 						if (OrderOfSort == SortOrder.Ascending)
-							return y2 - x2;
-						else
 							return x2 - y2;
+						else
+							return y2 - x2;
 					} catch (Exception) {
 						return 0;
 					}

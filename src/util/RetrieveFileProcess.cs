@@ -121,8 +121,7 @@ namespace com.elvanex.util{
                     if( respstream.CanRead ){
                         Stream writestream = File.Create( downloadName );
                         byte[] buf = new byte[2048];
-                        // The copy loop checks for an abort after each 2048-byte block. On an
-                        // abort it returns without closing writestream.
+                        // The copy loop checks for an abort after each 2048-byte block.
                         do {
                             int read=respstream.Read( buf,0,buf.Length );
                             if( read <= 0 )
@@ -130,12 +129,14 @@ namespace com.elvanex.util{
                             writestream.Write( buf, 0,read );
                         } while( currentState != States.Aborted );
                         if( currentState == States.Aborted ){
+                            writestream.Close();
                             return;
                         }		
                         writestream.Flush();
                         writestream.Close();
                         addMessage( "file written to local cache" );
                     }
+                    x.Close();
                 } else if( remoteLocation.StartsWith( "http://" )){
                     addMessage( "using http" );
                     wc = new WebClient();
@@ -176,6 +177,8 @@ namespace com.elvanex.util{
                                 writestream.Write( buf, 0,read );
                             } while( currentState != States.Aborted );
                             if( currentState == States.Aborted ){
+                                writestream.Close();
+                                unzippedStream.Close();
                                 return;
                             }		
                             writestream.Close();
@@ -192,9 +195,9 @@ namespace com.elvanex.util{
                         addMessage( "No data available from location" );
                     }
                 }
-                // Stopped is set even when a branch above already set Failed. Callers such as
-                // RetrieveDescriptionProcess check for Stopped to mean success.
-                if( currentState == States.Aborted ){
+                // Stopped means success to callers such as RetrieveDescriptionProcess, so a
+                // branch above that already set Failed keeps it.
+                if( currentState == States.Aborted || currentState == States.Failed ){
                     return;
                 }		
                 ChangeState( States.Stopped );
