@@ -426,7 +426,7 @@ namespace com.elvanex.tests
 
 			// OK with nothing changed saves nothing; a further alias alone is saved
 			int changes = 0;
-			panel.GetType().GetEvent("DataChanged").AddEventHandler(panel, new EventHandler(delegate { changes++; }));
+			((SeqExpressAnnotationPanel)panel).DataChanged += delegate { changes++; };
 			foreach (string aliases in new string[] {"First 8801\r\nsecond 8801", "First 8801\r\nsecond 8801\r\nthird 8801"})
 				using (OnDialog("DatabaseInformationEditDialog", "Edit Database Information", delegate(Form f)
 				{
