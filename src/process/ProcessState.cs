@@ -9,15 +9,14 @@ namespace com.elvanex.process
     /// is alive, and Stopped, Aborted and Failed are the end states.
     /// </summary>
     public enum States { Started, Running, Stopped, Aborted, Failed };
-    //possible state chages
     /// <summary>
-    /// A delegate that represent event handlers able to listen to a StateController object for state change events.
+    /// A delegate that represents event handlers able to listen to a ProcessState object for state change events.
     /// </summary>
     public delegate void StateChangedEventHandler(ProcessState sender, StateChangedEventArgs arg);
 
     /// <summary>
-    /// Base class for observable objects with state. A system model react as an observer pattern, where the
-    /// state change of the processes the users service calls attach to the model.
+    /// Base class for the program's background processes: a thread, a state that listeners observe, and a log of
+    /// readable messages.
     /// </summary>
     [Serializable]
     public class ProcessState
@@ -38,7 +37,7 @@ namespace com.elvanex.process
         public System.Threading.Thread AssociatedThread;
 
         /// <summary>
-        /// The state controller that keeps track of the status of this system.
+        /// Raised on every change of currentState.
         /// </summary>
         public event StateChangedEventHandler stateHandler;
 
@@ -61,7 +60,7 @@ namespace com.elvanex.process
         /// <summary>
         /// A message log for diagnotics purpose and/or to provide
         /// user feedback, such as in a progress bar
-        /// This is transient data, it is lost when session is serilized
+        /// This is transient data, it is lost when the process is serialized
         /// </summary>
         [NonSerialized]
         protected ArrayList messageLog;
@@ -88,17 +87,17 @@ namespace com.elvanex.process
         /// The log is created on first use because it is transient and may be null after
         /// deserialization.
         /// </summary>
-        public void addMessage(string ss) {
+        public void addMessage(string message) {
             if (messageLog == null)
                 messageLog = new ArrayList();
-            messageLog.Add(ss);
+            messageLog.Add(message);
             // Keeps only the newest 1000 entries. At 1001 entries x is 1, so entries 1 to 1000 are
             // kept and the oldest is dropped.
             if (messageLog.Count > 1000) {
-                int x = messageLog.Count - 1000;
-                ArrayList na = new ArrayList();
-                na.AddRange(messageLog.GetRange(x,1000));
-                messageLog = na; //rid ourself of the old entries
+                int first = messageLog.Count - 1000;
+                ArrayList newest = new ArrayList();
+                newest.AddRange(messageLog.GetRange(first,1000));
+                messageLog = newest; //rid ourself of the old entries
                 
             }
             // Listeners are notified after trimming, so getLastMessage returns the message just
@@ -122,12 +121,12 @@ namespace com.elvanex.process
             return "Unknown";
         }
         /// <summary>
-        /// The date this session was created
+        /// The date this process was created
         /// </summary>
         public DateTime creationDate;
 
         /// <summary>
-        /// The last time this worksheet was edited
+        /// The last time the state of this process changed
         /// </summary>
         public DateTime touchDate;
 
@@ -139,12 +138,9 @@ namespace com.elvanex.process
             creationDate = DateTime.Now;
         }
 
-        // ---- Methods -----
-
         /// <summary>
-        /// Requests that the process kill itself. Note that this process may be already terminated.
-        /// Fro instance, when user closes the GUI interface, a Frontend object is terminated directtly and
-        /// it may be still in color process.
+        /// Requests that the process kill itself. Note that this process may be already terminated,
+        /// for instance when it finished its work before the user asked to stop it.
         /// </summary>
         public virtual void RequestAbort()
         {

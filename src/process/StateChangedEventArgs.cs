@@ -10,10 +10,10 @@ namespace com.elvanex.process
 	{
 		public readonly States FromState;
 		public readonly States ToState;
-		public StateChangedEventArgs(States fs, States ts)
+		public StateChangedEventArgs(States fromState, States toState)
 		{
-			FromState = fs;
-			ToState = ts;
+			FromState = fromState;
+			ToState = toState;
 		}
 	}
 
