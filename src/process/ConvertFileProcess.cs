@@ -2,24 +2,24 @@ using System;
 using System.Threading;
 using com.elvanex.geo;
 using System.Collections;
-using com.elvanex.geo.qtl;
 
 namespace com.elvanex.process
 {
 	/// <summary>
-	/// Description of ConvertFileProcess.
+	/// Reads a file of unknown kind and registers its type (dataset, sample or platform), so the
+	/// queue can parse it; a file of none of these kinds pauses its item for the import wizard.
 	/// </summary>
 	public class ConvertFileProcess : ProcessState
 	{
-		private DownLoadItem id;
+		private DownLoadItem item;
 		private String fileName;
 
 		/// <summary>
 		/// The thread is created but not started. RequestStart runs doAnalysis on it.
 		/// </summary>
-		public ConvertFileProcess(DownLoadItem name, String fName) {
-			id = name;
-			fileName = fName;
+		public ConvertFileProcess(DownLoadItem item, String fileName) {
+			this.item = item;
+			this.fileName = fileName;
 			Id = "CONVERTPROCESS";
 			DisplayName = "Converts to Soft File";
 			AssociatedThread = new Thread(new ThreadStart(doAnalysis));
@@ -31,12 +31,12 @@ namespace com.elvanex.process
 		}
 		public void doAnalysis() {
 			try {
-				DownLoadItem localData = DownLoadItem.getDownLoadItem(id.id);
-				DictionaryEntry [] r = DownLoadItem.getMetaInformation(id.id,"type");
+				DownLoadItem localData = DownLoadItem.getDownLoadItem(item.id);
+				DictionaryEntry [] types = DownLoadItem.getMetaInformation(item.id,"type");
 				// A stored "type" other than "unknown" means the file was classified earlier.
-				if (r != null && r.Length > 0)
+				if (types != null && types.Length > 0)
 				{
-					if (!r[0].Value.ToString().Equals("unknown"))
+					if (!types[0].Value.ToString().Equals("unknown"))
 					{	// already done: stored as CONVERTED without parsing the file again
 						localData.dstate = DownLoadState.CONVERTED;
 						DownLoadItem.setDownLoadItem(localData.id, localData);
@@ -47,8 +47,6 @@ namespace com.elvanex.process
 						return;
 					}
 				}
-				DictionaryEntry [] o = DownLoadItem.getMetaInformation(id.id,"convertto");
-					
 				GEOParser parser = new GEOParser(fileName, false);
 				// Checks run in the order dataset, sample, platform, so a file holding several
 				// kinds gets the first match. Old "type" entries are removed before the new one is
@@ -92,13 +90,13 @@ namespace com.elvanex.process
 					return;
 				addMessage("complete");
 				ChangeState(States.Stopped);
-			} catch (Exception tae) {
+			} catch (Exception e) {
 				// An abort caused by RequestAbort or by a failure ends quietly. Any other
 				// exception is logged and turns the process to Failed.
-				if (tae is ThreadAbortException)
+				if (e is ThreadAbortException)
 					if (currentState == States.Aborted || currentState == States.Failed)
 						return;
-				addMessage("Internal error " + tae);
+				addMessage("Internal error " + e);
 				ChangeState(States.Failed);
 			}
 		}
