@@ -9,17 +9,17 @@ namespace com.elvanex.process
 	public partial class GEOParseProcess : ProcessState
 	{
 
-		public DownLoadItem id;				
+		public DownLoadItem item;				
 		public string fileName;
 		public ArrayList IDataItemConsumerList;
 		public com.elvanex.geo.GEOParser geoParser;
 		public bool USERINTERACTIONREQUIRED =false ;
 
-		public GEOParseProcess (DownLoadItem name, string fName, ArrayList consumerList)
+		public GEOParseProcess (DownLoadItem item, string fileName, ArrayList consumerList)
 		{
 		
-			this.id=name;	
-			this.fileName = fName;		
+			this.item=item;	
+			this.fileName = fileName;		
 			IDataItemConsumerList=consumerList;
 
 			this.Id =  "PARSEANDLOADPROCESS";
@@ -49,20 +49,20 @@ namespace com.elvanex.process
 		
 								
 				// Look up the registered file type
-				System.Collections.DictionaryEntry[] dictE = DownLoadItem.getMetaInformation(id.id, "type");
+				System.Collections.DictionaryEntry[] types = DownLoadItem.getMetaInformation(item.id, "type");
 							
 				
 				
 				// Determine type of soft file type else fail
 				string type = null;
-				if(dictE!=null && dictE.Length>0) 
+				if(types!=null && types.Length>0) 
 				{
-					for(int i = 0; i < dictE.Length; i++) 
+					for(int i = 0; i < types.Length; i++) 
 					{
 						// If several "type" entries exist, the last one wins.
-						if(dictE[i].Key.Equals("type"))
+						if(types[i].Key.Equals("type"))
 						{
-							type = dictE[i].Value.ToString();						
+							type = types[i].Value.ToString();						
 						}
 						
 					}
@@ -82,7 +82,7 @@ namespace com.elvanex.process
 						this.ChangeState(States.Failed);
 						return;
 					}		
-					id.parsedObject = geoParser;
+					item.parsedObject = geoParser;
 					// register all platforms
 
 					if(geoParser.Platforms != null && geoParser.Platforms.Length > 0)
@@ -118,8 +118,8 @@ namespace com.elvanex.process
 					}
 					
 					com.elvanex.geo.GEOSample[] samples = geoParser.Samples;
-					DictionaryEntry[] dict = DownLoadItem.getMetaInformation(id.id, "header");
-					if(dict == null || dict.Length <= 0) {
+					DictionaryEntry[] headers = DownLoadItem.getMetaInformation(item.id, "header");
+					if(headers == null || headers.Length <= 0) {
 						bool moreNeeded = false;
 						
 						for(int i = 0; i < samples.Length; i++) {
@@ -137,7 +137,7 @@ namespace com.elvanex.process
 							for(int i = 0; i < samples.Length; i++) {
 								// Stores one "sampleId<TAB>valueColumn" entry per sample, so the
 								// header check is skipped on a later run.
-								DownLoadItem.setMetaInformation(id.id, 
+								DownLoadItem.setMetaInformation(item.id, 
 									new DictionaryEntry("header", (samples[i].Id+"\t"+samples[i].Headers[1])));
 							}
 						}
@@ -154,7 +154,6 @@ namespace com.elvanex.process
 					}
 					// if data set files contain the platform id
 					try {
-						string platformId = geoParser.Datasets[0].PlatformId;
 						if(geoParser.Platforms != null && geoParser.Platforms.Length > 0) 
 						{
 							for(int i = 0; i < geoParser.Platforms.Length; i++) 
@@ -175,8 +174,8 @@ namespace com.elvanex.process
 				} 
 				// Platform soft files 
 				else if(type.Equals("platform")) {
-					System.Collections.DictionaryEntry[] dict = DownLoadItem.getMetaInformation(id.id, "header");
-					if(dict == null || dict.Length <= 0) 
+					System.Collections.DictionaryEntry[] headers = DownLoadItem.getMetaInformation(item.id, "header");
+					if(headers == null || headers.Length <= 0) 
 					{
 						if(geoParser.Platforms == null) {
 							ChangeState(States.Failed);
@@ -232,18 +231,18 @@ namespace com.elvanex.process
 				{
 					
 					addMessage("more information required");
-					DownLoadItem did = DownLoadItem.getDownLoadItem(id.id);
+					DownLoadItem stored = DownLoadItem.getDownLoadItem(item.id);
 					// The pause flag is written back through setDownLoadItem so that others
 					// reading the item see it.
-					did.isPaused = true;
-					DownLoadItem.setDownLoadItem(id.id, did);
+					stored.isPaused = true;
+					DownLoadItem.setDownLoadItem(item.id, stored);
 					
 				}
 				else
 				{
-					DownLoadItem did = DownLoadItem.getDownLoadItem(id.id);
-					did.isPaused = false;
-					DownLoadItem.setDownLoadItem(id.id, did);
+					DownLoadItem stored = DownLoadItem.getDownLoadItem(item.id);
+					stored.isPaused = false;
+					DownLoadItem.setDownLoadItem(item.id, stored);
 				
 				}
 				
@@ -286,8 +285,8 @@ namespace com.elvanex.process
 		{
 			// Test entry point. It starts the process and then sleeps forever, so the background
 			// thread can run.
-			DownLoadItem iten = DownLoadItem.getDownLoadItem("GSE100");
-			GEOParseProcess test = new GEOParseProcess (iten,"GSE100.txt", new ArrayList());
+			DownLoadItem item = DownLoadItem.getDownLoadItem("GSE100");
+			GEOParseProcess test = new GEOParseProcess (item,"GSE100.txt", new ArrayList());
 			test.RequestStart();
 			while(true)
 			{
