@@ -5,7 +5,6 @@ namespace com.elvanex.process
 	using System.Runtime.CompilerServices;
 	using System.Threading;
 	using com.elvanex.util;
-	using com.elvanex.process;
 	using com.elvanex.geo;
 
 
@@ -26,10 +25,10 @@ namespace com.elvanex.process
 		/// Listeners for item state changes. Every transition raises this with the current
 		/// DownLoadItem.
 		/// </summary>
-		private DownLoadEventHandler d;
+		private DownLoadEventHandler downLoadListeners;
 
-		public void AddConsumer(IDataItemConsumer id){
-			IDataItemConsumerList.Add(id);
+		public void AddConsumer(IDataItemConsumer consumer){
+			IDataItemConsumerList.Add(consumer);
 		}
 
 		/// <summary>
@@ -39,12 +38,12 @@ namespace com.elvanex.process
 		public event DownLoadEventHandler downLoadHandler {
 			[MethodImpl(MethodImplOptions.Synchronized)]
 			add {
-				d += value;
+				downLoadListeners += value;
 			}
 
 			[MethodImpl(MethodImplOptions.Synchronized)]
 			remove {
-				d -= value;
+				downLoadListeners -= value;
 			}
 		}
 
@@ -123,8 +122,8 @@ namespace com.elvanex.process
                     DownLoadItem.setDownLoadItem(id, dli);
                 }
 
-                if (d != null)
-                    d(this, new DownLoadEventArg(dli, DownLoadEventArg.MODE.BOTH));
+                if (downLoadListeners != null)
+                    downLoadListeners(this, new DownLoadEventArg(dli, DownLoadEventArg.MODE.BOTH));
 
                 return;
             }
@@ -138,8 +137,8 @@ namespace com.elvanex.process
                 }
 
                 idToProcessTable.Remove(sender);
-                if (d != null)
-                    d(this, new DownLoadEventArg(dli, DownLoadEventArg.MODE.BOTH));
+                if (downLoadListeners != null)
+                    downLoadListeners(this, new DownLoadEventArg(dli, DownLoadEventArg.MODE.BOTH));
 
                 // Releases the wait so the next pass can pick another item.
                 this.WaitForIt = false;
@@ -156,8 +155,8 @@ namespace com.elvanex.process
                     dli.extraInfo = sender.getLastMessage();
                     DownLoadItem.setDownLoadItem(id, dli);
                 }
-                if (d != null)
-                    d(this, new DownLoadEventArg(dli, DownLoadEventArg.MODE.BOTH));
+                if (downLoadListeners != null)
+                    downLoadListeners(this, new DownLoadEventArg(dli, DownLoadEventArg.MODE.BOTH));
 
                 idToProcessTable.Remove(sender);
                 this.WaitForIt = false;
@@ -178,8 +177,8 @@ namespace com.elvanex.process
                         DownLoadItem.setDownLoadItem(id, dli);
                     }
                 }
-                if (d != null)
-                    d(this, new DownLoadEventArg(dli, DownLoadEventArg.MODE.BOTH));
+                if (downLoadListeners != null)
+                    downLoadListeners(this, new DownLoadEventArg(dli, DownLoadEventArg.MODE.BOTH));
 
                 idToProcessTable.Remove(sender);
                 sender.removeEvents();
@@ -188,8 +187,8 @@ namespace com.elvanex.process
             // No dstate is set here; the item keeps the state already stored.
             if (sender is ConvertFileProcess)
             {
-                if (d != null)
-                    d(this, new DownLoadEventArg(dli, DownLoadEventArg.MODE.BOTH));
+                if (downLoadListeners != null)
+                    downLoadListeners(this, new DownLoadEventArg(dli, DownLoadEventArg.MODE.BOTH));
 
                 idToProcessTable.Remove(sender);
                 sender.removeEvents();
@@ -206,12 +205,12 @@ namespace com.elvanex.process
                   if (dli.dstate != DownLoadState.PARSED)
                   {
                       dli.dstate = DownLoadState.PARSED;
-                      dli.extraInfo = ((GEOParseProcess)sender).fileName;
+                      dli.extraInfo = gpp.fileName;
                       DownLoadItem.setDownLoadItem(id, dli);
                   }
                 }
-                if (d != null)
-                    d(this, new DownLoadEventArg(dli, DownLoadEventArg.MODE.BOTH));
+                if (downLoadListeners != null)
+                    downLoadListeners(this, new DownLoadEventArg(dli, DownLoadEventArg.MODE.BOTH));
 
                 idToProcessTable.Remove(sender);
                 sender.removeEvents();
@@ -229,8 +228,8 @@ namespace com.elvanex.process
                         DownLoadItem.setDownLoadItem(id, dli);
                     }
                 }
-                if (d != null)
-                    d(this, new DownLoadEventArg(dli, DownLoadEventArg.MODE.BOTH));
+                if (downLoadListeners != null)
+                    downLoadListeners(this, new DownLoadEventArg(dli, DownLoadEventArg.MODE.BOTH));
 
                 idToProcessTable.Remove(sender);
                 sender.removeEvents();
@@ -250,23 +249,23 @@ namespace com.elvanex.process
         /// </summary>
         public void checkIfDead(string id)
         {
-            ProcessState bingo = null;
+            ProcessState running = null;
             foreach(ProcessState ps in idToProcessTable.Keys)
             {
                 if(idToProcessTable[ps].Equals(id))
                 {
-                    bingo = ps;
+                    running = ps;
                     break;
                 }
             }
-            if(bingo == null)
+            if(running == null)
             {
                 WaitForIt = false;
                 return;
             }
-            if(bingo.AssociatedThread.IsAlive)
+            if(running.AssociatedThread.IsAlive)
                 return;
-            idToProcessTable.Remove(bingo);
+            idToProcessTable.Remove(running);
             WaitForIt = false;
         }
 
@@ -289,8 +288,6 @@ namespace com.elvanex.process
             while (keepGoing)
             {
        
-                SqlDataReader sqldr = null;
-                SqlTransaction trans = null;
                 WaitForIt = false;
                 // A connection handed back by the last pass must not be handed back again.
                 conn = null;
@@ -317,8 +314,8 @@ namespace com.elvanex.process
 
                     if (dli != null)
                     {
-                        if (d != null)
-                            d(this, new DownLoadEventArg(dli, DownLoadEventArg.MODE.BOTH));
+                        if (downLoadListeners != null)
+                            downLoadListeners(this, new DownLoadEventArg(dli, DownLoadEventArg.MODE.BOTH));
 
                         // The item is marked STARTED before the download, and any header meta
                         // information or temp file left from an earlier attempt is removed.
@@ -334,11 +331,11 @@ namespace com.elvanex.process
                             // This loop does not break, so the last "url" entry wins.
                             if (metaInformation != null && metaInformation.Length > 0)
                             {
-                                for (int pot = 0; pot < metaInformation.Length; pot++)
+                                for (int i = 0; i < metaInformation.Length; i++)
                                 {
-                                    if (metaInformation[pot].Key.Equals("url"))
+                                    if (metaInformation[i].Key.Equals("url"))
                                     {
-                                        url = metaInformation[pot].Value.ToString();
+                                        url = metaInformation[i].Value.ToString();
                                     }
                                 }
                             }
@@ -350,8 +347,8 @@ namespace com.elvanex.process
                                 dli.dstate = DownLoadState.FAILED;
                                 DownLoadItem.setDownLoadItem(id, dli);
                       
-                                if (d != null)
-                                    d(this, new DownLoadEventArg(dli, DownLoadEventArg.MODE.BOTH));
+                                if (downLoadListeners != null)
+                                    downLoadListeners(this, new DownLoadEventArg(dli, DownLoadEventArg.MODE.BOTH));
                             }
 
                             if (url != null)
@@ -398,11 +395,11 @@ namespace com.elvanex.process
 
                             if (metaInformation != null && metaInformation.Length > 0)
                             {
-                                for (int pot = 0; pot < metaInformation.Length; pot++)
+                                for (int i = 0; i < metaInformation.Length; i++)
                                 {
-                                    if (metaInformation[pot].Key.Equals("type"))
+                                    if (metaInformation[i].Key.Equals("type"))
                                     {
-                                        type = metaInformation[pot].Value.ToString();
+                                        type = metaInformation[i].Value.ToString();
 
                                     }
                                 }
@@ -414,8 +411,8 @@ namespace com.elvanex.process
                                 dli.dstate = DownLoadState.FAILED;
                                 
                                 DownLoadItem.setDownLoadItem(dli.id, dli);
-                                if (d != null)
-                                    d(this, new DownLoadEventArg(dli, DownLoadEventArg.MODE.BOTH));
+                                if (downLoadListeners != null)
+                                    downLoadListeners(this, new DownLoadEventArg(dli, DownLoadEventArg.MODE.BOTH));
 
                             }
                             else if (type.Equals("unknown"))
@@ -438,8 +435,8 @@ namespace com.elvanex.process
                                 dli.dstate = DownLoadState.CONVERTED;
 
                                 DownLoadItem.setDownLoadItem(dli.id, dli);
-                                if (d != null)
-                                    d(this, new DownLoadEventArg(dli, DownLoadEventArg.MODE.BOTH));
+                                if (downLoadListeners != null)
+                                    downLoadListeners(this, new DownLoadEventArg(dli, DownLoadEventArg.MODE.BOTH));
 
                             }
                         }
@@ -496,11 +493,11 @@ namespace com.elvanex.process
 
 							if (metaInformation != null && metaInformation.Length > 0)
 							{
-								for (int pot = 0; pot < metaInformation.Length; pot++)
+								for (int i = 0; i < metaInformation.Length; i++)
 								{
-									if (metaInformation[pot].Key.Equals("type"))
+									if (metaInformation[i].Key.Equals("type"))
 									{
-										type = metaInformation[pot].Value.ToString();
+										type = metaInformation[i].Value.ToString();
 										break;
 									}
 								}
@@ -523,8 +520,8 @@ namespace com.elvanex.process
                             dli.dstate = DownLoadState.COMPLETE;
                             DownLoadItem.setDownLoadItem(dli.id, dli);
                         
-                            if (d != null)
-                                d(this, new DownLoadEventArg(dli,modeOfEvent));
+                            if (downLoadListeners != null)
+                                downLoadListeners(this, new DownLoadEventArg(dli,modeOfEvent));
                         }
                         
                         
@@ -537,10 +534,6 @@ namespace com.elvanex.process
                 catch (System.Exception e)
                 {
                     addMessage("Internal error " + e);
-                    if (trans != null)
-                        trans.Rollback();
-                    if (sqldr != null)
-                        sqldr.Close();
                     DatabasePool.checkIn(conn);
                 }
 
@@ -557,7 +550,6 @@ namespace com.elvanex.process
         /// </summary>
         public void tidyUpResources(DownLoadItem dli, bool all)
         {
-            SqlConnection conn = null;
             try
             {
                 
@@ -582,15 +574,9 @@ namespace com.elvanex.process
                 {
                     System.Console.WriteLine("error deleting file " + dli.extraInfo + " as " + e);
                 }
-
-
-
-
-                DatabasePool.checkIn(conn);
             }
             catch (System.Exception)
             {
-                DatabasePool.checkIn(conn);
             }
         }
     }
