@@ -1,13 +1,9 @@
 using System;
 using System.Data.SqlClient;
 using System.Collections;
-using System.Diagnostics;
 
 
 using com.elvanex.util;
-using ICSharpCode.SharpZipLib.Tar;
-using System.IO.Compression;
-using System.Text;
 
 namespace com.elvanex.process
 {
@@ -34,13 +30,13 @@ namespace com.elvanex.process
             init(true);
         }
 
-        public DbMaintanceProcess(bool bf)
+        public DbMaintanceProcess(bool full)
         {
 
-            init(bf);
+            init(full);
         }
 
-        protected void init(bool bf)
+        protected void init(bool full)
         {
 
             this.Id = "DATABASEMAINTANCEPROCESS";
@@ -52,7 +48,7 @@ namespace com.elvanex.process
             this.AssociatedThread.Priority = System.Threading.ThreadPriority.BelowNormal;
         
 
-            this.FULL = bf;          
+            this.FULL = full;          
         } 
         
         /// <summary>
@@ -103,11 +99,6 @@ namespace com.elvanex.process
 
             string machine = System.Environment.MachineName;
 
-            
-
-            System.Data.SqlClient.SqlConnection dbc = null;
-            System.Data.SqlClient.SqlDataReader rdr = null;
-
             try
             {
 
@@ -115,11 +106,11 @@ namespace com.elvanex.process
                 // sp_configure). UNLIMITEDMEMORY works in reverse: zero means no limit, and any
                 // other value means MAXMEMORY applies.
                 int maxmemory = DatabasePool.getMaxCount("MAXMEMORY");
-                int unlmtdmemory = DatabasePool.getMaxCount("UNLIMITEDMEMORY");
+                int unlimitedMemorySetting = DatabasePool.getMaxCount("UNLIMITEDMEMORY");
 
                 bool unlimitedmemory = true;
 
-                if(unlmtdmemory != 0) {
+                if(unlimitedMemorySetting != 0) {
 
                     unlimitedmemory = false;
 
@@ -132,20 +123,18 @@ namespace com.elvanex.process
 
                 }
 
-                int choosenmemory = maxmemory;
+                int chosenMemory = maxmemory;
 
                  if(unlimitedmemory) {
 
                     // With no limit, 2147483647 MB is sent, which removes any practical cap.
-                    choosenmemory = System.Int32.MaxValue;
+                    chosenMemory = System.Int32.MaxValue;
 
                 }
 
-                string machinename = System.Environment.MachineName;
-             
                 // Targets the named instance "sagedb" on the local machine and applies the value
                 // immediately through reconfigure.
-                string args = "-U sa -S "+machinename+"\\sagedb -Q \"sp_configure 'max server memory',"+choosenmemory+";reconfigure\"";
+                string args = "-U sa -S "+machine+"\\sagedb -Q \"sp_configure 'max server memory',"+chosenMemory+";reconfigure\"";
 
                 runCommand("osql",args,SAPASSWORD);
 
@@ -176,15 +165,6 @@ namespace com.elvanex.process
             catch(System.Exception e) 
             {
 
-                if(rdr != null) 
-                {
-
-                    rdr.Close();
-                }
-
-                DatabasePool.checkIn(dbc);
-
-
                 return false;
             }
 
@@ -192,7 +172,7 @@ namespace com.elvanex.process
         }
         
         /// <summary>
-        /// Removed old annotations from database
+        /// Removes annotations that name a database no longer described in databasedescriptions
         /// </summary>
         /// <returns></returns>
         protected bool deleteAnnotations() 
@@ -223,10 +203,10 @@ namespace com.elvanex.process
                 cmd.CommandTimeout = 300000;
 
 
-                bool bf = true;
-                bool bf2 = true;
+                bool more = true;
+                bool byIddbname = true;
 
-                while(bf == true) 
+                while(more == true) 
                 {
 
                     
@@ -235,19 +215,19 @@ namespace com.elvanex.process
                     if(scalar == null) 
                     {
 
-                        // bf2 true means the iddbname phase. Switching it to false also changes
-                        // which column the delete below matches.
-                        if(bf2 == true) 
+                        // byIddbname true means the iddbname phase. Switching it to false also
+                        // changes which column the delete below matches.
+                        if(byIddbname == true) 
                         {
 
                             cmd.CommandText = sqlcmd2;
-                            bf2 = false;
+                            byIddbname = false;
 
                         } 
                         else 
                         {
 
-                            bf = false;
+                            more = false;
                         }
                         
 
@@ -257,22 +237,22 @@ namespace com.elvanex.process
 
                         
 
-                        string iddbname = scalar.ToString();
+                        string dbname = scalar.ToString();
                         string sqlcmd3 = "delete from phenotyperelationships where iddbname=@dbname";
 
-                        if(bf2 == false) 
+                        if(byIddbname == false) 
                         {
 
                             sqlcmd3 = "delete from phenotyperelationships where dbname=@dbname";
                         }
 
                         System.Data.SqlClient.SqlCommand cmd2 = new System.Data.SqlClient.SqlCommand(sqlcmd3,dbc2);
-                        cmd2.Parameters.AddWithValue("@dbname", iddbname);
+                        cmd2.Parameters.AddWithValue("@dbname", dbname);
                         cmd2.CommandTimeout = 300000;
 
                         cmd2.ExecuteNonQuery();
 
-                        this.addMessage("deleted annotations "+iddbname);
+                        this.addMessage("deleted annotations "+dbname);
                         // Yields the rest of the time slice so other threads can run between
                         // deletes.
                         System.Threading.Thread.Sleep(0);
@@ -363,11 +343,11 @@ namespace com.elvanex.process
                 // Drop, create and index run in one transaction so they commit together.
                 tx = dbc.BeginTransaction();
 
-                string dtc = "drop table result";
+                string dropTable = "drop table result";
                 // The key and index names must stay resultpk_id and result_libraryid_index,
                 // because the defrag steps in doMaintance refer to them by name.
-                string ctc = "create table result (tagid varchar(50), libraryid int, value float,constraint resultpk_id PRIMARY KEY (tagid,libraryid))";
-                string cic = "create index result_libraryid_index on result(libraryid)";
+                string createTable = "create table result (tagid varchar(50), libraryid int, value float,constraint resultpk_id PRIMARY KEY (tagid,libraryid))";
+                string createIndex = "create index result_libraryid_index on result(libraryid)";
 
                
 
@@ -376,13 +356,13 @@ namespace com.elvanex.process
                 cmd2.Transaction=tx;
 
                 
-                cmd2.CommandText = dtc;
+                cmd2.CommandText = dropTable;
                 cmd2.ExecuteNonQuery();
 
-                cmd2.CommandText=ctc;
+                cmd2.CommandText=createTable;
                 cmd2.ExecuteNonQuery();
 
-                cmd2.CommandText = cic;
+                cmd2.CommandText = createIndex;
                 cmd2.ExecuteNonQuery();
 
                 
@@ -419,7 +399,7 @@ namespace com.elvanex.process
 
 
         /// <summary>
-        /// Remove old experiment data from database
+        /// Removes the results of libraries that no longer exist
         /// </summary>
         /// <returns></returns>
         protected bool deleteResults() 
@@ -440,7 +420,7 @@ namespace com.elvanex.process
             System.Data.SqlClient.SqlDataReader rdr=null;
 
 
-            bool returnableValid = true;
+            bool allValid = true;
 
             try
             {
@@ -477,7 +457,7 @@ namespace com.elvanex.process
                     catch(System.Exception e) 
                     {
 
-                        returnableValid = false;
+                        allValid = false;
                       
 
                     }
@@ -549,7 +529,7 @@ namespace com.elvanex.process
                     DatabasePool.checkIn(dbc2);
                 }
             
-                return returnableValid;
+                return allValid;
 
             } 
             catch(System.Exception e) 
