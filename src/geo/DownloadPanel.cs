@@ -13,7 +13,7 @@ using com.elvanex.import;
 namespace com.elvanex.geo
 {
 	/// <summary>
-	/// Summary description for DownloadPanel.
+	/// The download queue: its order, and the input steps of paused items.
 	/// </summary>
 	public class DownloadPanel : System.Windows.Forms.UserControl,IDataItemConsumer
 	{
@@ -35,7 +35,6 @@ namespace com.elvanex.geo
 		protected ListViewItem oldMainProcess=null;
 		public event DownLoadEventHandler DataChanged;
 		public ThreadManager threadManager;
-		protected String oldString=null;
 		protected DataProcess dp=null;
 		protected Hashtable downLoadCache=new Hashtable ();
 		public bool UseProxy
@@ -140,25 +139,25 @@ namespace com.elvanex.geo
 		{
 			this.updateList (dle.Item,false,dle.CHANGETYPE);
 		}
-		protected delegate void updateListDelegate (DownLoadItem dli,Boolean local,DownLoadEventArg.MODE mm);
-		public void updateList (DownLoadItem dli,Boolean local,DownLoadEventArg.MODE mm)
+		protected delegate void updateListDelegate (DownLoadItem dli,Boolean local,DownLoadEventArg.MODE mode);
+		public void updateList (DownLoadItem dli,Boolean local,DownLoadEventArg.MODE mode)
 		{
 			// Events from DataProcess arrive on its worker thread; the list may only be touched on
 			// the UI thread, so the call is marshalled with Invoke, which blocks until it
 			// finishes.
 			if (this.InvokeRequired)
 			{
-				updateListDelegate uld=new updateListDelegate (this.updateListInvoke);
+				updateListDelegate update=new updateListDelegate (this.updateListInvoke);
 				object[] param=new Object[3];
 				param [0]=dli;
 				param [1]=local;
-				param [2]=mm;
-				this.Invoke (uld,param);
+				param [2]=mode;
+				this.Invoke (update,param);
 				return ;
 			}
-			this.updateListInvoke (dli,local,mm);
+			this.updateListInvoke (dli,local,mode);
 		}
-		protected void updateListInvoke (DownLoadItem dli,Boolean local,DownLoadEventArg.MODE mm)
+		protected void updateListInvoke (DownLoadItem dli,Boolean local,DownLoadEventArg.MODE mode)
 		{
 			ListViewItem lvi=null;
 			// Rows are matched by id in their Tag; an id with no row is ignored, and DataChanged
@@ -177,7 +176,7 @@ namespace com.elvanex.geo
 				// Listeners hear only about items that reached COMPLETE.
 				if (dli.dstate==DownLoadState.COMPLETE && this.DataChanged!=null)
 				{
-					this.DataChanged (this,new DownLoadEventArg (dli,mm));
+					this.DataChanged (this,new DownLoadEventArg (dli,mode));
 				}
 			}
 		}
@@ -218,7 +217,7 @@ namespace com.elvanex.geo
 						ListViewItem lvi=this.seriesList.Items.Add (id);
 						setListViewDetails (lvi,dli,true);
 					}
-					catch (Exception ex1)
+					catch (Exception ex)
 					{
 
 					}
@@ -279,8 +278,7 @@ namespace com.elvanex.geo
 				}
 				
 				
-				String setPriority=null;
-				setPriority="update DownloadTable set priority="+max+" where id = @id";
+				String setPriority="update DownloadTable set priority="+max+" where id = @id";
 				// Every item ranked above the moved one drops by one, then the moved item takes
 				// the old maximum. Example: priorities 5,4,3,2 with the item at 3 gives 4,3 for
 				// the two above and 5 for the item, so the range stays contiguous.
@@ -590,14 +588,13 @@ namespace com.elvanex.geo
 					DatabasePool.checkIn (connection);
 					return true;
 				}
-				String setPriority=null;
 				// -1 comes only from the catch above, which covers a missing row or NULL priority.
 				if (res==-1)
 				{
 					DatabasePool.checkIn (connection);
 					return false;
 				}
-				setPriority="update DownloadTable set priority=1 where id = @id";
+				String setPriority="update DownloadTable set priority=1 where id = @id";
 				// Every ranked item except this one rises by one and this item takes 1, the lowest
 				// rank. Items at priority 0 stay outside the ordering and are never renumbered.
 				String increase="update DownloadTable set priority=priority+1 where priority!=0 AND id != @id";
@@ -824,15 +821,15 @@ namespace com.elvanex.geo
 		#endregion
 		public static void aMain (String[] args)
 		{
-			Form dp=new Form ();
-			dp.Size=new Size (440,340);
+			Form form=new Form ();
+			form.Size=new Size (440,340);
 			DownloadPanel dPanel=new DownloadPanel ();
 			dPanel.ThreadManager=new ThreadManager ();
 			dPanel.Size=new Size (400,300);
 			dPanel.Location=new Point (5,5);
 			dPanel.Anchor=((AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Bottom | AnchorStyles.Right));
-			dp.Controls.Add (dPanel);
-			Application.Run (dp);
+			form.Controls.Add (dPanel);
+			Application.Run (form);
 		}
 		private void deleteButton_Click(object sender, System.EventArgs e)
 		{
@@ -1053,24 +1050,23 @@ namespace com.elvanex.geo
 				// Indexes are captured before any swap, since later swaps change Index. Each
 				// selected row swaps with its neighbour in the database first, and the list
 				// changes only when that succeeds.
-				int []lviAInd=new int [lviA.Length];
+				int []indexes=new int [lviA.Length];
 				foreach (ListViewItem lvi in this.seriesList.SelectedItems)
 				{
-					lviAInd [a]=lvi.Index;
+					indexes [a]=lvi.Index;
 					lviA [a--]=lvi;
 				}
 				this.seriesList.BeginUpdate ();
 				for (int i=0;i<lviA.Length;i++)
 				{
 					// The last row has no neighbour below, so it stays in place.
-					if (lviAInd [i]<this.seriesList.Items.Count -1)
+					if (indexes [i]<this.seriesList.Items.Count -1)
 					{
-						int curIndex=lviAInd [i];
+						int curIndex=indexes [i];
 						ListViewItem lvi1=lviA [i];
 						ListViewItem lvi2=this.seriesList.Items [curIndex+1];
 						if (this.swapItems (lvi1.Tag.ToString (),lvi2.Tag.ToString ())==true)
 						{
-							ListViewItem lvi=lviA [i];
 							this.seriesList.Items.Remove (lvi1);
 							this.seriesList.Items.Remove (lvi2);
 							this.seriesList.Items.Insert (curIndex,lvi2);
@@ -1094,24 +1090,23 @@ namespace com.elvanex.geo
 				}
 				ListViewItem []lviA=new ListViewItem [this.seriesList.SelectedItems.Count];
 				int a=0;
-				int []lviAInd=new int [lviA.Length];
+				int []indexes=new int [lviA.Length];
 				foreach (ListViewItem lvi in this.seriesList.SelectedItems)
 				{
-					lviAInd [a]=lvi.Index;
+					indexes [a]=lvi.Index;
 					lviA [a++]=lvi;
 				}
 				this.seriesList.BeginUpdate ();
 				for (int i=0;i<lviA.Length;i++)
 				{
 					// The first row has no neighbour above, so it stays in place.
-					if (lviAInd [i]!=0)
+					if (indexes [i]!=0)
 					{
-						int curIndex=lviAInd [i];
+						int curIndex=indexes [i];
 						ListViewItem lvi1=lviA [i];
 						ListViewItem lvi2=this.seriesList.Items [curIndex-1];
 						if (this.swapItems (lvi1.Tag.ToString (),lvi2.Tag.ToString ())==true)
 						{
-							ListViewItem lvi=lviA [i];
 							this.seriesList.Items.Remove (lvi1);
 							this.seriesList.Items.Remove (lvi2);
 							this.seriesList.Items.Insert (curIndex-1,lvi1);
@@ -1133,13 +1128,12 @@ namespace com.elvanex.geo
 		{
 			if (this.seriesList.SelectedItems.Count==0)
 				return;
-			ListViewItem lvi=(ListViewItem)this.seriesList.SelectedItems [0];
+			ListViewItem lvi=this.seriesList.SelectedItems [0];
 			if (lvi.Tag!=null)
 			{
 				try
 				{
-					DownLoadItem dli=null;
-					dli=DownLoadItem.getDownLoadItem (lvi.Tag.ToString ());
+					DownLoadItem dli=DownLoadItem.getDownLoadItem (lvi.Tag.ToString ());
 					try
 					{
 						// extraInfo holds the temp file path in the paused DOWNLOADED and PARSED
@@ -1252,23 +1246,23 @@ namespace com.elvanex.geo
 								}
 								// The item's first "type" entry decides which dialog to open; with
 								// none stored, nothing happens.
-								DictionaryEntry []medE=DownLoadItem.getMetaInformation (dli.id, "type");
-								if (medE.Length==0)
+								DictionaryEntry []types=DownLoadItem.getMetaInformation (dli.id, "type");
+								if (types.Length==0)
 								{
 									return;
 								}
-								String type=medE[0].Value.ToString ();
+								String type=types[0].Value.ToString ();
 								if (type.Equals ("sample"))
 								{
 									com.elvanex.dialogs.SeriesSelectionDialog ssd=new com.elvanex.dialogs.SeriesSelectionDialog ();
 									ssd.setParsed (dli.parsedObject);
 									if (ssd.ShowDialog()==DialogResult.OK)
 									{
-										Hashtable ht=ssd.getHeaders();
+										Hashtable headers=ssd.getHeaders();
 
-										foreach( string rootHeader in ht.Keys )
+										foreach( string rootHeader in headers.Keys )
 										{
-											string []subHeaders=(string []) ht[rootHeader];
+											string []subHeaders=(string []) headers[rootHeader];
 											foreach( string strHdr in subHeaders) {
 												// Each header is stored as the root header and sub
 												// header joined by a tab.
@@ -1285,12 +1279,12 @@ namespace com.elvanex.geo
 								}
 								if (type.Equals ("platform"))
 								{
-									PlatformSelectionDialog ssd=new PlatformSelectionDialog ();
-									ssd.setParsed (dli.parsedObject);
-									if (ssd.ShowDialog()==DialogResult.OK)
+									PlatformSelectionDialog psd=new PlatformSelectionDialog ();
+									psd.setParsed (dli.parsedObject);
+									if (psd.ShowDialog()==DialogResult.OK)
 									{
-										String []vv=ssd.getHeaders ();
-										foreach (String str in vv)
+										String []headers=psd.getHeaders ();
+										foreach (String str in headers)
 										{
 											DownLoadItem.setMetaInformation (dli.id, new DictionaryEntry ("header", str));
 										}
@@ -1303,18 +1297,18 @@ namespace com.elvanex.geo
 								}
 								if (type.Equals ("dataset"))
 								{
-									DatasetSelectionDialog f1=new DatasetSelectionDialog();
-									f1.setParsed (dli.parsedObject);
-									if (f1.ShowDialog ()==DialogResult.OK)
+									DatasetSelectionDialog dsd=new DatasetSelectionDialog();
+									dsd.setParsed (dli.parsedObject);
+									if (dsd.ShowDialog ()==DialogResult.OK)
 									{
-										string []vv=f1.getHeaders ();
+										string []headers=dsd.getHeaders ();
 										// An empty selection leaves the item paused, so the user
 										// is asked again.
-										if (vv.Length!=0)
+										if (headers.Length!=0)
 										{
-											for (int i=0;i<vv.Length;i++)
+											for (int i=0;i<headers.Length;i++)
 											{
-												DownLoadItem.setMetaInformation (dli.id, new DictionaryEntry ("header", vv [i]));
+												DownLoadItem.setMetaInformation (dli.id, new DictionaryEntry ("header", headers [i]));
 											}
 											dli.isPaused=false;
 											if (DownLoadItem.setDownLoadItem (dli.id, dli)==true)
