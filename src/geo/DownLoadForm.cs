@@ -42,7 +42,6 @@ namespace com.elvanex.geo
 		/// Required designer variable.
 		/// </summary>
 		private System.ComponentModel.Container components = null;
-		protected ListViewItem oldMainProcess;
 		protected com.elvanex.process.DbMaintanceProcess maintainceProcess;
 		private System.Windows.Forms.MainMenu FileBar;
 		private System.Windows.Forms.TabPage tabPage4;
@@ -73,10 +72,10 @@ namespace com.elvanex.geo
 				conn = DatabasePool.checkOut();
 				string commandString = "delete from GEOMETAINFORMATION where id in (select id from Downloadtable  where state="+DownLoadItem.getDownLoadState(DownLoadState.COMPLETE)+")";
 				SqlCommand command = new SqlCommand(commandString, conn);
-				int rows = command.ExecuteNonQuery();
+				command.ExecuteNonQuery();
 				DatabasePool.checkIn(conn);
 			}
-			catch(Exception e5)
+			catch(Exception e)
 			{
 				DatabasePool.checkIn(conn);
 			}
@@ -86,10 +85,10 @@ namespace com.elvanex.geo
 				conn = DatabasePool.checkOut();
 				string commandString = "delete from Downloadtable where state="+DownLoadItem.getDownLoadState(DownLoadState.COMPLETE);
 				SqlCommand command = new SqlCommand(commandString, conn);
-				int rows = command.ExecuteNonQuery();
+				command.ExecuteNonQuery();
 				DatabasePool.checkIn(conn);
 			}
-			catch(Exception e5)
+			catch(Exception e)
 			{
 				DatabasePool.checkIn(conn);
 			}
@@ -100,10 +99,10 @@ namespace com.elvanex.geo
 				conn = DatabasePool.checkOut();
 				string commandString = "update Downloadtable set state="+DownLoadItem.getDownLoadState(DownLoadState.NONE)+" where state="+DownLoadItem.getDownLoadState(DownLoadState.STARTED);
 				SqlCommand command = new SqlCommand(commandString, conn);
-				int rows = command.ExecuteNonQuery();
+				command.ExecuteNonQuery();
 				DatabasePool.checkIn(conn);
 			}
-			catch(Exception e5)
+			catch(Exception e)
 			{
 				DatabasePool.checkIn(conn);
 			}
@@ -141,10 +140,10 @@ namespace com.elvanex.geo
 			platformEditPanel1.DownloadPanel = downloadPanel1;
 			platformEditPanel1.initData();
 			platformEditPanel1.DataChanged+= new EventHandler(DataChanged);
-			GEOBrowserProcess gepsb = new GEOBrowserProcess();
-			threadManager.RegisterThread(gepsb);
-			gepsb.stateHandler+=new StateChangedEventHandler(cacheUpdated);
-			gepsb.RequestStart();
+			GEOBrowserProcess browserProcess = new GEOBrowserProcess();
+			threadManager.RegisterThread(browserProcess);
+			browserProcess.stateHandler+=new StateChangedEventHandler(cacheUpdated);
+			browserProcess.RequestStart();
 			RetrieveDescriptionProcess seriesDescriptorProc = new RetrieveDescriptionProcess("series",this.groupEditPanel1);
 			threadManager.RegisterThread(seriesDescriptorProc);
 			seriesDescriptorProc.RequestStart();
@@ -161,11 +160,11 @@ namespace com.elvanex.geo
 		{
 			if(this.InvokeRequired)
 			{
-				cacheUpdatedDelegate d=new cacheUpdatedDelegate(cacheUpdatedInvoke);
-				object[] args2=new object[2];
-				args2[0]=ps;
-				args2[1]=args;
-				this.Invoke(d,args2);
+				cacheUpdatedDelegate update=new cacheUpdatedDelegate(cacheUpdatedInvoke);
+				object[] param=new object[2];
+				param[0]=ps;
+				param[1]=args;
+				this.Invoke(update,param);
 			}
 			else
 			{
@@ -588,10 +587,10 @@ namespace com.elvanex.geo
 							string child = reader.GetString(1);
 							if(paths.ContainsKey(parent))
 							{
-								ArrayList arry = (ArrayList)paths[parent];
-								if(arry.Contains(child))
+								ArrayList children = (ArrayList)paths[parent];
+								if(children.Contains(child))
 								{
-									arry.Remove(child);
+									children.Remove(child);
 								}
 							}
 						}
@@ -611,8 +610,8 @@ namespace com.elvanex.geo
 						}
 						foreach(string parent in paths.Keys)
 						{
-							ArrayList rchildren = (ArrayList)paths[parent];
-							foreach(string child in rchildren)
+							ArrayList children = (ArrayList)paths[parent];
+							foreach(string child in children)
 							{
 
 								// The same @id fills both the first and the last column of each
@@ -1020,8 +1019,7 @@ namespace com.elvanex.geo
 						// keeps the value typed in the dialog.
 						memoryToSet = int.MaxValue;
 					}
-					String tmp = Environment.MachineName;
-					string arguments = "-U sa "+"-S "+tmp+@"\sagedb -Q "+"\"sp_configure 'max server memory',"+memoryToSet
+					string arguments = "-U sa "+"-S "+Environment.MachineName+@"\sagedb -Q "+"\"sp_configure 'max server memory',"+memoryToSet
 						+";reconfigure\"";
 					try
 					{
