@@ -14,7 +14,7 @@ namespace com.elvanex.geo
 	{
 		private System.Windows.Forms.GroupBox groupBox1;
 		private System.Windows.Forms.ListView groupList;
-		private System.Windows.Forms.ColumnHeader nameHeader;
+		private System.Windows.Forms.ColumnHeader sourceHeader;
 		private System.Windows.Forms.ColumnHeader countHeader;
 		private System.Windows.Forms.Button deleteButton;
 		private System.Windows.Forms.Label MessageLabel;
@@ -199,7 +199,7 @@ namespace com.elvanex.geo
 			this.groupBox1 = new System.Windows.Forms.GroupBox();
 			this.groupList = new System.Windows.Forms.ListView();
 			this.columnHeader2 = new System.Windows.Forms.ColumnHeader();
-			this.nameHeader = new System.Windows.Forms.ColumnHeader();
+			this.sourceHeader = new System.Windows.Forms.ColumnHeader();
 			this.columnHeader1 = new System.Windows.Forms.ColumnHeader();
 			this.countHeader = new System.Windows.Forms.ColumnHeader();
 			this.deleteButton = new System.Windows.Forms.Button();
@@ -226,7 +226,7 @@ namespace com.elvanex.geo
 			this.groupList.AutoArrange = false;
 			this.groupList.Columns.AddRange(new System.Windows.Forms.ColumnHeader[] {
             this.columnHeader2,
-            this.nameHeader,
+            this.sourceHeader,
             this.columnHeader1,
             this.countHeader});
 			this.groupList.FullRowSelect = true;
@@ -245,9 +245,9 @@ namespace com.elvanex.geo
 			this.columnHeader2.Text = "Description";
 			this.columnHeader2.Width = 120;
 			// 
-			// nameHeader
+			// sourceHeader
 			// 
-			this.nameHeader.Text = "Source";
+			this.sourceHeader.Text = "Source";
 			// 
 			// columnHeader1
 			// 
