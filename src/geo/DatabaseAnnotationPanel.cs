@@ -8,7 +8,8 @@ using com.elvanex.dialogs;
 using com.elvanex.geo.qtl;
 namespace com.elvanex.geo {
 	/// <summary>
-	/// Description of DatabaseAnnotationPanel.
+	/// The annotation databases and, below them, each platform's default annotation, chosen in place
+	/// from a drop-down list.
 	/// </summary>
 	public class DatabaseAnnotationPanel : UserControl {
 		private System.Windows.Forms.GroupBox groupBox1;
@@ -35,14 +36,14 @@ namespace com.elvanex.geo {
 			// 360 - 16 = 344 wide and 168 - 50 = 118 high.
 			embeddedList = new MyListView();
 			embeddedList.Anchor = AnchorStyles.Left | AnchorStyles.Right | AnchorStyles.Top | AnchorStyles.Bottom;
-			ColumnHeader a = new ColumnHeader();
-			ColumnHeader b = new ColumnHeader();
-			a.Text = "Name";
-			a.Width = 57;
-			b.Text = "Default Annotation";
-			b.Width = 150;
+			ColumnHeader nameHeader = new ColumnHeader();
+			ColumnHeader annotationHeader = new ColumnHeader();
+			nameHeader.Text = "Name";
+			nameHeader.Width = 57;
+			annotationHeader.Text = "Default Annotation";
+			annotationHeader.Width = 150;
 			embeddedList.Columns.AddRange(new System.Windows.Forms.ColumnHeader[] {
-				a, b});
+				nameHeader, annotationHeader});
 			embeddedList.GridLines = true;
 			embeddedList.Location = new System.Drawing.Point(8, 15);
 			embeddedList.Name = "listView2";
@@ -51,8 +52,8 @@ namespace com.elvanex.geo {
 			embeddedList.View = System.Windows.Forms.View.Details;
 			embeddedList.MouseUp += new MouseEventHandler(embeddedMouseUp);
 			// Placeholder row to edit.
-			ListViewItem z = embeddedList.Items.Add("woof");
-			z.SubItems.Add("Cat");
+			ListViewItem placeholder = embeddedList.Items.Add("woof");
+			placeholder.SubItems.Add("Cat");
 			groupBox2.Controls.Add(embeddedList);
 			exampleBox = new ComboBox();
 			exampleBox.Visible=false;
@@ -74,9 +75,9 @@ namespace com.elvanex.geo {
 			// the row's second column.
 			if (exampleBox.Text.Equals("New...")) {
 				editing=true;
-				ComplexPathEditorDialog d = new ComplexPathEditorDialog();
-				d.ShowDialog();
-				d.Dispose();
+				ComplexPathEditorDialog dialog = new ComplexPathEditorDialog();
+				dialog.ShowDialog();
+				dialog.Dispose();
 				exampleBox.Visible =false;
 			} else
 				editedItem.SubItems[1].Text = exampleBox.Text;
@@ -86,9 +87,9 @@ namespace com.elvanex.geo {
 				return; //we are setting this and it is still exiting
 			if (exampleBox.Text.Equals("New...")) {
 				editing=true;
-				ComplexPathEditorDialog d = new ComplexPathEditorDialog();
-				d.ShowDialog();
-				d.Dispose();
+				ComplexPathEditorDialog dialog = new ComplexPathEditorDialog();
+				dialog.ShowDialog();
+				dialog.Dispose();
 				exampleBox.Visible =false;
 			} else {
 				editedItem.SubItems[1].Text = exampleBox.Text;
@@ -100,13 +101,13 @@ namespace com.elvanex.geo {
 		/// at left 0, offset1 is 57 and offset2 is 207, and clicks outside that band are ignored.
 		/// </summary>
 		protected void embeddedMouseUp(object sender, MouseEventArgs e) {
-			MyListView l = (MyListView)sender;
-			ListViewItem li = l.GetItemAt(e.X,e.Y);
+			MyListView list = (MyListView)sender;
+			ListViewItem li = list.GetItemAt(e.X,e.Y);
 			if (li != null) {
 				editedItem = li;
 				Rectangle rectangleBounds = li.Bounds;
-				int offset1 = l.Columns[0].Width + rectangleBounds.Left;
-				int offset2 = offset1 + l.Columns[1].Width;
+				int offset1 = list.Columns[0].Width + rectangleBounds.Left;
+				int offset2 = offset1 + list.Columns[1].Width;
 				if (e.X > offset2)
 					return;
 				if (e.X < offset1)
@@ -116,16 +117,16 @@ namespace com.elvanex.geo {
 				// When the list is scrolled so the column starts left of the view, the box is
 				// clamped to the visible area.
 				if (offset1 < 0) {
-					if(offset2 > l.Width) {
-						rectangleBounds.Width = l.Width;
+					if(offset2 > list.Width) {
+						rectangleBounds.Width = list.Width;
 						rectangleBounds.X = 0;
 					} else {
 						rectangleBounds.Width = offset2 - 2;
 						rectangleBounds.X = 2;
 					}
 				} else {
-					if(offset2 > l.Width) {
-						rectangleBounds.Width = l.Width - offset1;
+					if(offset2 > list.Width) {
+						rectangleBounds.Width = list.Width - offset1;
 						rectangleBounds.X = offset1;
 					} else {
 						rectangleBounds.Width = (offset2 - offset1);
@@ -134,8 +135,8 @@ namespace com.elvanex.geo {
 				}
 				// The box is a sibling of the list inside groupBox2, so list coordinates are
 				// shifted by the list's position.
-				rectangleBounds.Y += l.Top;
-				rectangleBounds.X += l.Left;
+				rectangleBounds.Y += list.Top;
+				rectangleBounds.X += list.Left;
 				exampleBox.Bounds = rectangleBounds;
 				// Items are reset on each edit so entries do not pile up between edits.
 				exampleBox.Items.Clear();
@@ -252,12 +253,12 @@ namespace com.elvanex.geo {
 	    public static void aMain(string[] args) {
 			Form f = new Form();
 			f.Size = new Size(440,340);
-			DatabaseAnnotationPanel y = new DatabaseAnnotationPanel();
-			y.Size = new Size(400,300);
-			y.Location = new Point(5,5);
-			y.Anchor = AnchorStyles.Left |AnchorStyles.Right |AnchorStyles.Bottom|AnchorStyles.Top;
+			DatabaseAnnotationPanel panel = new DatabaseAnnotationPanel();
+			panel.Size = new Size(400,300);
+			panel.Location = new Point(5,5);
+			panel.Anchor = AnchorStyles.Left |AnchorStyles.Right |AnchorStyles.Bottom|AnchorStyles.Top;
 	
-			f.Controls.Add(y);
+			f.Controls.Add(panel);
 	
 			Application.Run(f);
 		}
