@@ -8,11 +8,6 @@ namespace com.elvanex.geo
 
 	public class DataSetSelectionPanel : System.Windows.Forms.UserControl
 	{
-
-        #region Windows UI
-
-        #endregion
-
 		private System.Windows.Forms.GroupBox groupBox1;
 		private System.Windows.Forms.ListView listView1;
         private System.Windows.Forms.ColumnHeader columnHeader1;
@@ -34,15 +29,15 @@ namespace com.elvanex.geo
 			System.Collections.IEnumerator ienum = this.listView1.Items.GetEnumerator();
 			while(ienum.MoveNext())
 			{
-				ListViewItem tmps = (ListViewItem) ienum.Current;
-				if(tmps.Checked)
+				ListViewItem item = (ListViewItem) ienum.Current;
+				if(item.Checked)
 				{
-					headers.Add(tmps.Text);
+					headers.Add(item.Text);
 				}
 			}
-			string[] casysan = new string[headers.Count];
-			Array.Copy( headers.ToArray(), 0, casysan, 0, casysan.Length);
-			return casysan;
+			string[] checkedNames = new string[headers.Count];
+			Array.Copy( headers.ToArray(), 0, checkedNames, 0, checkedNames.Length);
+			return checkedNames;
 		}
 
 		/// <summary>
@@ -62,9 +57,9 @@ namespace com.elvanex.geo
 			this.Id = ds.Id;
 			for (int index = 2; index < ds.Headers.Length; index++)
 			{
-				ListViewItem lvit = this.listView1.Items.Add(ds.Headers[index]);
-				lvit.SubItems.Add(ds.Libraries[index]);
-				lvit.Checked = true;
+				ListViewItem item = this.listView1.Items.Add(ds.Headers[index]);
+				item.SubItems.Add(ds.Libraries[index]);
+				item.Checked = true;
 			}
 
 			this.listView1.EndUpdate();
