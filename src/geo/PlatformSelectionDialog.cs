@@ -5,7 +5,7 @@ using System.Windows.Forms;
 namespace com.elvanex.geo
 {
 	/// <summary>
-	/// Summary description for platformSelectionDialog.
+	/// Modal column picker for a parsed platform, around a PlatformSelectionPanel.
 	/// </summary>
 	public class PlatformSelectionDialog : System.Windows.Forms.Form
 	{

@@ -7,7 +7,8 @@ using System.Windows.Forms;
 namespace com.elvanex.geo
 {
 	/// <summary>
-	/// Summary description for platformSelectionPanel.
+	/// Lists the columns of a parsed platform, each with a check box; the checked ones are the
+	/// platform's annotations to load.
 	/// </summary>
 	public class PlatformSelectionPanel : System.Windows.Forms.UserControl
 	{
