@@ -9,7 +9,8 @@ using System.Windows.Forms;
 namespace com.elvanex.geo
 {
 	/// <summary>
-	/// Summary description for SeriesSelectionPanel.
+	/// Lists the parsed series' samples and their columns, each with a check box; the checked
+	/// columns of each sample are the data to load.
 	/// </summary>
 	public class SeriesSelectionPanel : System.Windows.Forms.UserControl
 	{
@@ -28,34 +29,34 @@ namespace com.elvanex.geo
 		/// </summary>
 		public Hashtable getHeaders()
 		{
-			Hashtable				truthtable		= new Hashtable();
-			foreach (ListViewItem i in sampleList.Items)
+			Hashtable				headersBySample		= new Hashtable();
+			foreach (ListViewItem row in sampleList.Items)
 			{
-				if (i.Tag == null)
+				if (row.Tag == null)
 					continue;
-				if (i.Tag is ListViewItem[])
+				if (row.Tag is ListViewItem[])
 				{
-					ListViewItem[]		xx			= (ListViewItem[])i.Tag;
+					ListViewItem[]		headerRows			= (ListViewItem[])row.Tag;
 					ArrayList			headerlist	= new ArrayList();
-					if (truthtable.ContainsKey(i.Text))
+					if (headersBySample.ContainsKey(row.Text))
 					{
-						headerlist					= new ArrayList((string[])truthtable[i.Text]);
-						truthtable.Remove(i.Text);
+						headerlist					= new ArrayList((string[])headersBySample[row.Text]);
+						headersBySample.Remove(row.Text);
 					}
-					for (int x = 0; x < xx.Length; x++)
+					for (int x = 0; x < headerRows.Length; x++)
 					{
-						if (xx[x].Checked)
-							headerlist.Add(xx[x].Text);
+						if (headerRows[x].Checked)
+							headerlist.Add(headerRows[x].Text);
 					}
 					if (headerlist.Count > 0)
 					{
 						string[]		headers		= new string[headerlist.Count];
 						Array.Copy(headerlist.ToArray(),0,headers,0,headers.Length);
-						truthtable.Add(i.Text, headers);
+						headersBySample.Add(row.Text, headers);
 					}
 				}
 			}
-			return truthtable;
+			return headersBySample;
 		}
 		private System.ComponentModel.Container components = null;
 
@@ -82,18 +83,18 @@ namespace com.elvanex.geo
 			seriesList.Items.Clear();
 			sampleList.Items.Clear();
 			GEOSample[] samples						= geoParser.Samples;
-			// guzzle up the list to find remove duplicates and find those in common
+			// The headers every sample has at the same position are the series' common columns.
 			string[]			commonList			= (string[])samples[0].Headers.Clone();
 			commonList[0]							= null;
 			for (int i = 0; i < samples.Length;i++)
 			{
-				ListViewItem			one			= sampleList.Items.Add(samples[i].Id);
-				one.SubItems.Add(samples[i].Title);
-				one.BackColor						= Color.LightGray;
+				ListViewItem			sampleRow			= sampleList.Items.Add(samples[i].Id);
+				sampleRow.SubItems.Add(samples[i].Title);
+				sampleRow.BackColor						= Color.LightGray;
 				// Column 0 is excluded, so for example five headers give four sub-rows.
 				// LibraryInfo must be at least as long as Headers.
 				ListViewItem[]			sublist		= new ListViewItem[samples[i].Headers.Length - 1];
-				one.Tag								= sublist;
+				sampleRow.Tag								= sublist;
 				for (int j = 1; j < samples[i].Headers.Length; j++)
 				{
 					// A header stays common only if every sample has the same text at that
@@ -133,13 +134,13 @@ namespace com.elvanex.geo
 		}
 		public void samplesChecked(object sender, ItemCheckEventArgs args)
 		{
-			ListViewItem					one				= sampleList.Items[args.Index];
+			ListViewItem					sampleRow				= sampleList.Items[args.Index];
 			// Checking a sample row checks or unchecks all of its header rows.
-			if (one.Tag != null && one.Tag is ListViewItem[])
+			if (sampleRow.Tag != null && sampleRow.Tag is ListViewItem[])
 			{
-				foreach (ListViewItem i in (ListViewItem[])one.Tag)
+				foreach (ListViewItem headerRow in (ListViewItem[])sampleRow.Tag)
 				{
-					i.Checked			= args.NewValue == CheckState.Checked;
+					headerRow.Checked			= args.NewValue == CheckState.Checked;
 				}
 			}
 		}
@@ -149,13 +150,13 @@ namespace com.elvanex.geo
 		/// </summary>
 		public void seriesChecked(object sender, ItemCheckEventArgs args)
 		{
-			ListViewItem		one					= seriesList.Items[args.Index];
-			string				item				= one.Text;
-			foreach (ListViewItem i in sampleList.Items)
+			ListViewItem		seriesRow					= seriesList.Items[args.Index];
+			string				header				= seriesRow.Text;
+			foreach (ListViewItem row in sampleList.Items)
 			{
-				if (i.Text.Equals(item))
+				if (row.Text.Equals(header))
 				{
-					i.Checked			= args.NewValue == CheckState.Checked;
+					row.Checked			= args.NewValue == CheckState.Checked;
 				}
 			}
 		}
@@ -280,16 +281,16 @@ namespace com.elvanex.geo
 		#endregion
 		public static void aMain(string[] args)
 		{
-			Form		me		= new Form();
-			me.Size				= new Size(440,340);
+			Form		form		= new Form();
+			form.Size				= new Size(440,340);
 			SeriesSelectionPanel		ssp		= new SeriesSelectionPanel();
 			GEOParser	gp		= new GEOParser("GSE100.txt", false);
 			ssp.initData(gp);
 			ssp.Size	= new Size(400,300);
 			ssp.Location		= new Point(5,5);
 			ssp.Anchor			= AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
-			me.Controls.Add(ssp);
-			Application.Run(me);
+			form.Controls.Add(ssp);
+			Application.Run(form);
 		}
 	}
 }
