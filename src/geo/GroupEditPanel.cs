@@ -317,13 +317,12 @@ namespace com.elvanex.geo
 					catch( Exception e){}
 					// Column 2 of the query is the description, and it is displayed in the last
 					// ("Description") column. Column 3 is the type and goes in the "Type" column.
-					// The variable names are the reverse of this.
-					string type = "None";
+					string description = "None";
 					try
 					{
-						type = dbReader.GetString( 2);
-						if( type == null || type.Length == 0)
-							type = "None";
+						description = dbReader.GetString( 2);
+						if( description == null || description.Length == 0)
+							description = "None";
 					}
 					catch( Exception e){}
 					string seriesType = "None";
@@ -347,9 +346,8 @@ namespace com.elvanex.geo
 					}
 					catch( Exception e){}
 
-					ListViewItem lvi = null;
 					Color color = this.normalColor;
-					lvi = this.noneRetrievedList.Items.Add( seriesID);
+					ListViewItem lvi = this.noneRetrievedList.Items.Add( seriesID);
 					// Order matters: a series that is being processed takes the processing colour
 					// even when it is also new.
 					if( newUpdateCache.ContainsKey( seriesID))
@@ -365,8 +363,7 @@ namespace com.elvanex.geo
 					// set below are ignored and the item's style is used instead.
 					lvi.UseItemStyleForSubItems = false;
 					lvi.BackColor = color;
-					ListViewItem.ListViewSubItem lvsi = null;
-					lvsi = lvi.SubItems.Add( title);
+					ListViewItem.ListViewSubItem lvsi = lvi.SubItems.Add( title);
 					lvsi.BackColor = color;
 					lvsi.Font = this.UrlFont;
 					// A title that was opened earlier in this session is drawn purple. urlCache
@@ -381,7 +378,7 @@ namespace com.elvanex.geo
 					lvsi.BackColor = color;
 					lvsi = lvi.SubItems.Add( keyword);
 					lvsi.BackColor = color;
-					lvsi = lvi.SubItems.Add( type);
+					lvsi = lvi.SubItems.Add( description);
 					lvsi.BackColor = color;
 				}
 				dbReader.Close( );
@@ -405,12 +402,12 @@ namespace com.elvanex.geo
 							title = seriesID;
 					}
 					catch( Exception e){}
-					string type = "None";
+					string description = "None";
 					try
 					{
-						type = dbReader.GetString( 2);
-						if( type == null || type.Length == 0)
-							type = "None";
+						description = dbReader.GetString( 2);
+						if( description == null || description.Length == 0)
+							description = "None";
 					}
 					catch( Exception e){}
 					string seriesType = "None";
@@ -434,9 +431,8 @@ namespace com.elvanex.geo
 					}
 					catch( Exception e){}
 
-					ListViewItem lvi = null;
 					Color color = this.normalColor;
-					lvi = this.retrievedList.Items.Add( seriesID);
+					ListViewItem lvi = this.retrievedList.Items.Add( seriesID);
 
 					// In the Local list, "new" means the row is marked dirty (updateCache). In the
 					// online list it means newflag (newUpdateCache).
@@ -450,8 +446,7 @@ namespace com.elvanex.geo
 					}
 					lvi.BackColor = color;
 					lvi.UseItemStyleForSubItems = false;
-					ListViewItem.ListViewSubItem lvsi = null;
-					lvsi = lvi.SubItems.Add( title);
+					ListViewItem.ListViewSubItem lvsi = lvi.SubItems.Add( title);
 					lvsi.BackColor = color;
 					if( this.urlCache.ContainsKey( seriesID))
 						lvsi.ForeColor = Color.Purple;
@@ -466,7 +461,7 @@ namespace com.elvanex.geo
 					lvsi.BackColor = color;
 					lvsi = lvi.SubItems.Add( keyword);
 					lvsi.BackColor = color;
-					lvsi = lvi.SubItems.Add( type);
+					lvsi = lvi.SubItems.Add( description);
 					lvsi.BackColor = color;
 				}
 				dbReader.Close();
