@@ -15,7 +15,8 @@ using com.elvanex.util;
 namespace com.elvanex.geo
 {
 	/// <summary>
-	/// Summary description for PlatformEditPanel.
+	/// The platforms tab: the platforms loaded locally and those GEO offers, each linked to its GEO
+	/// page, with Retrieve, Update and Remove.
 	/// </summary>
 	public partial class PlatformEditPanel : System.Windows.Forms.UserControl
 	{
@@ -29,13 +30,13 @@ namespace com.elvanex.geo
 		protected System.Drawing.Color dirtyColor=Color.Firebrick;
 		protected System.Drawing.Color processingColor=Color.CadetBlue;
 
-		private EventHandler h;
+		private EventHandler dataChanged;
 		public event EventHandler DataChanged
 		{
 			[MethodImpl(MethodImplOptions.Synchronized)]
-			add { h+=value; }
+			add { dataChanged+=value; }
 			[MethodImpl(MethodImplOptions.Synchronized)]
-			remove { h-=value; }
+			remove { dataChanged-=value; }
 		}
 
 		private System.Windows.Forms.GroupBox groupBox1;
@@ -211,10 +212,10 @@ namespace com.elvanex.geo
 			//set color for the first list
 			foreach (ListViewItem item in this.retrievedList.Items)
 			{
-				string iid=item.Text;
+				string id=item.Text;
 				Color color=normalColor;
 
-				if (downloaded.ContainsKey(iid))
+				if (downloaded.ContainsKey(id))
 				{
 					color=this.processingColor;
 				}
@@ -229,10 +230,10 @@ namespace com.elvanex.geo
 
 			foreach (ListViewItem item in this.noneRetrievedList.Items)
 			{
-				string iid=item.Text;
+				string id=item.Text;
 				Color color=normalColor;
 
-				if (downloaded.ContainsKey(iid))
+				if (downloaded.ContainsKey(id))
 				{
 					color=this.processingColor;
 				}
@@ -294,7 +295,7 @@ namespace com.elvanex.geo
 			try
 			{
 				cnx=DatabasePool.checkOut();
-				// 1. update the priorityflag for the series which have been downloaded
+				// Platforms with a stored description are local ('t'), all others only in GEO ('f').
 				string sql="update GEOSeriesLogCache set priorityflag='t' "
 					+ "where reltype in ('platform') and "
 					+ "exists(select iddbname from DatabaseDescriptions "
@@ -302,7 +303,6 @@ namespace com.elvanex.geo
 				SqlCommand command=new SqlCommand(sql,cnx);
 			
 				command.ExecuteNonQuery();
-				// 1.1 update the priorityflag for the series which have NOT been downloaded 
 				sql="update GEOSeriesLogCache set priorityflag='f' "
 					+ "where reltype in ('platform') and "
 					+ "not exists(select iddbname from DatabaseDescriptions "
@@ -312,35 +312,35 @@ namespace com.elvanex.geo
 
 
 
-				// 2. fetch all the downloaded series descriptions
-				string sql1="select iddbname,d.description from DatabaseDescriptions d, GEOSeriesLogCache c "
+				// The local platforms with their descriptions
+				string retrievedQuery="select iddbname,d.description from DatabaseDescriptions d, GEOSeriesLogCache c "
 					+ "where c.seriesid=d.iddbname and c.reltype in ('platform')";
-				// 3. fetch all the dirty series ids
-				string sql2="select seriesid from GEOSeriesLogCache where isDirty='t' and reltype='platform'";
-				// 4. fetch all the not downloaded series ids
-				string sql3="select seriesid from GEOSeriesLogCache where priorityflag='f' and reltype in ('platform') group by seriesid";
-				// 5. fetch all the new series ids
-				string sql4="select distinct(seriesid) from "
+				// The platforms whose cache rows are dirty
+				string dirtyQuery="select seriesid from GEOSeriesLogCache where isDirty='t' and reltype='platform'";
+				// The platforms only in GEO
+				string notRetrievedQuery="select seriesid from GEOSeriesLogCache where priorityflag='f' and reltype in ('platform') group by seriesid";
+				// The platforms new in GEO
+				string newQuery="select distinct(seriesid) from "
 					+ " GEOSeriesLogCache where priorityflag='f' and newflag='t' and reltype in ('platform')";
 			
 			
 				Hashtable newIds=new Hashtable();
 				Hashtable dirtyIds=new Hashtable();
 
-				Hashtable targomaIds=null;
+				Hashtable processingIds=null;
 
 				if (this.DownloadPanel!=null)
 				{
-					targomaIds=this.DownloadPanel.getDataItems();
+					processingIds=this.DownloadPanel.getDataItems();
 				}
 
-				if (targomaIds==null)
+				if (processingIds==null)
 				{
-					targomaIds=new Hashtable ();
+					processingIds=new Hashtable ();
 				}
 
 
-				command=new SqlCommand(sql2,cnx);
+				command=new SqlCommand(dirtyQuery,cnx);
 				rdr=command.ExecuteReader();
 				while (rdr.Read())
 				{
@@ -350,7 +350,7 @@ namespace com.elvanex.geo
 				}
 				rdr.Close();
 
-				command.CommandText=sql4;
+				command.CommandText=newQuery;
 				rdr=command.ExecuteReader();
 				while (rdr.Read())
 				{
@@ -362,15 +362,14 @@ namespace com.elvanex.geo
 				noneRetrievedList.BeginUpdate();
 				noneRetrievedList.Items.Clear();
 			
-				command.CommandText=sql3;
+				command.CommandText=notRetrievedQuery;
 				rdr=command.ExecuteReader();
 				while (rdr.Read())
 				{
 					string id=rdr.GetString(0);
-					ListViewItem item=null;
 					Color color=normalColor;
 
-					item=noneRetrievedList.Items.Add(id);
+					ListViewItem item=noneRetrievedList.Items.Add(id);
 				
 
 					if (newIds.ContainsKey(id))
@@ -379,7 +378,7 @@ namespace com.elvanex.geo
 					}
 
 					// Processing is checked last so it overrides the new colour.
-					if (targomaIds.ContainsKey(id))
+					if (processingIds.ContainsKey(id))
 					{
 						color=this.processingColor;
 					}
@@ -388,9 +387,7 @@ namespace com.elvanex.geo
 					// font would be lost.
 					item.UseItemStyleForSubItems=false;
 					item.BackColor=color;
-					ListViewItem.ListViewSubItem subItem=null;
-
-					subItem=item.SubItems.Add(id);
+					ListViewItem.ListViewSubItem subItem=item.SubItems.Add(id);
 					subItem.BackColor=color;
 					subItem.Font=UrlFont;
 
@@ -410,7 +407,7 @@ namespace com.elvanex.geo
 
 		
 
-				command.CommandText=sql1;
+				command.CommandText=retrievedQuery;
 				rdr=command.ExecuteReader();
 				retrievedList.BeginUpdate();
 				retrievedList.Items.Clear();
@@ -433,17 +430,16 @@ namespace com.elvanex.geo
 					{
 					}
 
-					ListViewItem item=null;
 					Color color=normalColor;
 
-					item=retrievedList.Items.Add(id);
+					ListViewItem item=retrievedList.Items.Add(id);
 				
 					if (dirtyIds.ContainsKey(id))
 					{
 						color=newColor;
 					}
 
-					if (targomaIds.ContainsKey(id))
+					if (processingIds.ContainsKey(id))
 					{
 						color=this.processingColor;
 					}
@@ -451,9 +447,7 @@ namespace com.elvanex.geo
 					item.BackColor=color;
 					item.UseItemStyleForSubItems=false;
 
-					ListViewItem.ListViewSubItem subItem=null;
-
-					subItem=item.SubItems.Add(descr);
+					ListViewItem.ListViewSubItem subItem=item.SubItems.Add(descr);
 					subItem.BackColor=color;
 
 					if (urlCache.ContainsKey(id))
@@ -466,7 +460,7 @@ namespace com.elvanex.geo
 					}
 					subItem.Font=UrlFont;
 
-					if (targomaIds.ContainsKey(id))
+					if (processingIds.ContainsKey(id))
 					{
 						item.BackColor=this.processingColor;
 					}
@@ -664,10 +658,9 @@ namespace com.elvanex.geo
 		/// </summary>
 		private void button2_Click(object sender, System.EventArgs e)
 		{
-			//1. delete the data from platform cache
 			if (this.retrievedList.SelectedItems.Count==0) return;
 
-			Hashtable deletedExp=new Hashtable();
+			Hashtable deleted=new Hashtable();
 			foreach(ListViewItem item in this.retrievedList.SelectedItems)
 			{
 				try
@@ -675,9 +668,9 @@ namespace com.elvanex.geo
 					string id=item.Text;
 					// A repeated id is skipped, and an id whose delete fails or throws is left out
 					// of the set without stopping the loop.
-					if (!deletedExp.ContainsKey(id) && DatabasePool.deletePlatformById(id))
+					if (!deleted.ContainsKey(id) && DatabasePool.deletePlatformById(id))
 					{
-						deletedExp.Add(id,item);
+						deleted.Add(id,item);
 					}
 				}
 				catch (System.Exception )
@@ -685,9 +678,8 @@ namespace com.elvanex.geo
 				}
 			} // end foreach
 
-			// 2. tell the parent window that the data have been changed
-			this.h(this, EventArgs.Empty);
-			// 3. refresh the platform list
+			// The parent window hears that the data changed, then the lists reload.
+			this.dataChanged(this, EventArgs.Empty);
 			ThreadStart t = new ThreadStart(this.initData);
 			// The reload runs on its own thread so the click handler returns at once.
 			Thread thread = new Thread(t);
