@@ -6,13 +6,13 @@ using System.Collections;
 using System.Windows.Forms;
 
 using com.elvanex.util;
-using com.elvanex.geo;
 using com.elvanex.dialogs;
 
 namespace com.elvanex.geo
 {
 	/// <summary>
-	/// Summary description for SeqExpressAnnotationPanel.
+	/// The annotation databases tab: each database's description, id, species, links and aliases,
+	/// with Edit, Links and Remove.
 	/// </summary>
 	public class SeqExpressAnnotationPanel : System.Windows.Forms.UserControl
 	{
@@ -320,7 +320,7 @@ namespace com.elvanex.geo
 			if (listView1.SelectedItems.Count == 0)
 				return;
 
-			ListViewItem						lvi		= (ListViewItem) listView1.SelectedItems[0];
+			ListViewItem						lvi		= listView1.SelectedItems[0];
 			DatabaseInformationEditDialog		dialog	= new DatabaseInformationEditDialog();
 			Hashtable							table	= DatabasePool.getSpeciesTable();
 			dialog.SpeciesInfoTable						= table;
@@ -342,7 +342,7 @@ namespace com.elvanex.geo
 		{
 			if (listView1.SelectedItems.Count == 0)
 				return;
-			ListViewItem		lvi		= (ListViewItem) listView1.SelectedItems[0];
+			ListViewItem		lvi		= listView1.SelectedItems[0];
 			DatabaseInformation		di		= (DatabaseInformation) lvi.Tag;
 			// Links can only be edited for databases found in getDatabases. Gray mapping-only rows
 			// leave the button disabled.
@@ -358,7 +358,7 @@ namespace com.elvanex.geo
 		{
 			if (listView1.SelectedItems.Count == 0)
 				return;
-			ListViewItem		lvi		= (ListViewItem) listView1.SelectedItems[0];
+			ListViewItem		lvi		= listView1.SelectedItems[0];
 			DatabaseInformation		di		= (DatabaseInformation) lvi.Tag;
 			// A null or empty Links array shows a message instead of the dialog.
 			if (di.Links == null || di.Links.Length == 0) 
@@ -384,7 +384,7 @@ namespace com.elvanex.geo
 		{
 			if (listView1.SelectedItems.Count == 0)
 				return;
-			ListViewItem		lvi		= (ListViewItem) listView1.SelectedItems[0];
+			ListViewItem		lvi		= listView1.SelectedItems[0];
 			DatabaseInformation		di		= (DatabaseInformation) lvi.Tag;
 			// The item is removed before deletion and the whole list is rebuilt afterwards, so the
 			// view reflects the pool state after the delete.
