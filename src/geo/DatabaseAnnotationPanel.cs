@@ -3,7 +3,6 @@ using System;
 using System.Drawing;
 using System.Windows.Forms;
 using com.elvanex.widgets;
-using com.elvanex.dialogs;
 
 using com.elvanex.geo.qtl;
 namespace com.elvanex.geo {

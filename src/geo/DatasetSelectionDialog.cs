@@ -1,6 +1,5 @@
 namespace com.elvanex.geo
 {
-	using System.Drawing;
 	using System.ComponentModel;
 	using System.Windows.Forms;
 

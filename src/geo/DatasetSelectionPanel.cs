@@ -1,9 +1,7 @@
 namespace com.elvanex.geo
 {
 	using System;
-	using System.Drawing;
 	using System.Collections ;
-	using System.ComponentModel;
 	using System.Windows.Forms;
 
 	public class DataSetSelectionPanel : System.Windows.Forms.UserControl

@@ -1,12 +1,9 @@
 using System;
 using System.Drawing;
 using System.Collections;
-using System.ComponentModel;
 using System.Windows.Forms;
 using System.IO;
-using System.Text;
 using System.Data.SqlClient;
-using ICSharpCode.SharpZipLib.Zip;
 using com.elvanex.util;
 using com.elvanex.process;
 using com.elvanex.import;

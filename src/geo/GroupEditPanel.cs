@@ -3,15 +3,12 @@ namespace com.elvanex.geo
 	using System;
 	using System.Data.SqlClient;
 	using System.Collections;
-	using System.Data;
 	using System.Drawing;
 	using System.Windows.Forms;
 	using System.Threading;
-	using System.ComponentModel;
 	using System.Text;
 	
 	using com.elvanex.util;
-	using System.Drawing.Drawing2D;
 
 	public partial class GroupEditPanel : System.Windows.Forms.UserControl, IDataChanged
 	{

@@ -1,14 +1,10 @@
 using System;
 using System.Drawing;
 using System.Collections;
-using System.ComponentModel;
 using System.Windows.Forms;
 using System.Data.SqlClient;
 using System.Threading;
-using System.Text;
 using System.Runtime.CompilerServices;
-
-using ICSharpCode.SharpZipLib.Zip;
 
 using com.elvanex.util;
 

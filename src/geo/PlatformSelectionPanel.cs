@@ -1,7 +1,5 @@
 using System;
-using System.Drawing;
 using System.Collections;
-using System.ComponentModel;
 using System.Windows.Forms;
 
 namespace com.elvanex.geo

@@ -1,7 +1,6 @@
 using System;
 using System.Text;
 using System.Drawing;
-using System.Drawing.Imaging;
 using System.Collections;
 using System.Windows.Forms;
 

@@ -2,7 +2,6 @@ using System;
 using System.Text;
 using System.Drawing;
 using System.Collections;
-using System.ComponentModel;
 using System.Windows.Forms;
 
 

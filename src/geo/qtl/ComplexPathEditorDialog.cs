@@ -1,4 +1,3 @@
-using System;
 using System.Collections;
 using System.Drawing;
 using System.ComponentModel;
