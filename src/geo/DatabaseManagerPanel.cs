@@ -514,7 +514,7 @@ namespace com.elvanex.geo
 		/// </summary>
 		public bool deleteGroup(string id)
 		{
-			bool success=false;
+			bool success;
 			DatabasePool.getPlatformId(id);
 
 			if (DeleteAll)

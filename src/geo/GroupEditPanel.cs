@@ -712,7 +712,7 @@ namespace com.elvanex.geo
 			panel.initData();
 			panel.Size = new System.Drawing.Size(400, 300);
 			panel.Location = new System.Drawing.Point(5, 5);
-			panel.Anchor = (AnchorStyles)(((AnchorStyles.Top | AnchorStyles.Bottom) | AnchorStyles.Left) | AnchorStyles.Right);
+			panel.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
 			mainForm.Controls.Add(panel);
 			Application.Run(mainForm);
 		}
