@@ -110,7 +110,7 @@ namespace com.elvanex.geo
 				if( !this.urlCache.ContainsKey( acc))
 					this.urlCache.Add( acc, url);
 				// The link is recoloured immediately. The next reload repaints it from urlCache.
-				lView.SelectedItems[0].SubItems[this.URLCOLUMN].ForeColor = Color.Purple;
+				lView.SelectedItems[0].SubItems[this.URLCOLUMN].ForeColor = this.visitedColor;
 			}
 			catch( Exception e)
 			{
@@ -366,9 +366,9 @@ namespace com.elvanex.geo
 					// A title that was opened earlier in this session is drawn purple. urlCache
 					// survives reloads, so visited links keep their colour.
 					if( this.urlCache.ContainsKey( seriesID))
-						lvsi.ForeColor = Color.Purple;
+						lvsi.ForeColor = this.visitedColor;
 					else
-						lvsi.ForeColor = Color.Blue;
+						lvsi.ForeColor = this.unvisitedColor;
 					lvsi = lvi.SubItems.Add( seriesType);
 					lvsi.BackColor = color;
 					lvsi = lvi.SubItems.Add( noSamples.ToString());
@@ -446,12 +446,12 @@ namespace com.elvanex.geo
 					ListViewItem.ListViewSubItem lvsi = lvi.SubItems.Add( title);
 					lvsi.BackColor = color;
 					if( this.urlCache.ContainsKey( seriesID))
-						lvsi.ForeColor = Color.Purple;
+						lvsi.ForeColor = this.visitedColor;
 					else
-						lvsi.ForeColor = Color.Blue;
+						lvsi.ForeColor = this.unvisitedColor;
 					lvsi.Font = this.UrlFont;
 					if( processCache.ContainsKey( seriesID))
-						lvi.BackColor = Color.CadetBlue;
+						lvi.BackColor = this.processingColor;
 					lvsi = lvi.SubItems.Add( seriesType);
 					lvsi.BackColor = color;
 					lvsi = lvi.SubItems.Add( noSamples.ToString());

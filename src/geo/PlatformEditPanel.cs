@@ -131,7 +131,7 @@ namespace com.elvanex.geo
 						urlCache.Add(pfId,externalURL);
 					}
 
-					lb.SelectedItems[0].SubItems[URLCOLUMN].ForeColor=Color.Purple;
+					lb.SelectedItems[0].SubItems[URLCOLUMN].ForeColor=this.visitedColor;
 				}
 				catch (System.Exception e)
 				{
@@ -389,11 +389,11 @@ namespace com.elvanex.geo
 
 					if (urlCache.ContainsKey(id))
 					{
-						subItem.ForeColor=Color.Purple;
+						subItem.ForeColor=this.visitedColor;
 					}
 					else 
 					{
-						subItem.ForeColor=Color.Blue;
+						subItem.ForeColor=this.unvisitedColor;
 					}
 
 				}
@@ -448,11 +448,11 @@ namespace com.elvanex.geo
 
 					if (urlCache.ContainsKey(id))
 					{
-						subItem.ForeColor=Color.Purple;
+						subItem.ForeColor=this.visitedColor;
 					}
 					else 
 					{
-						subItem.ForeColor=Color.Blue;
+						subItem.ForeColor=this.unvisitedColor;
 					}
 					subItem.Font=UrlFont;
 
