@@ -157,6 +157,8 @@ namespace com.elvanex.tests
 				On<SeperatorForm>(Next),
 				On<HeaderForm>(h => Press((Button) Ui.Field<Panel>(h, "headerPanel").Controls[0])),
 				On<TextBoxDialog>(d => { d.LabelText = "GPL9901"; Ui.Click(d, "button2"); }),
+				// the header form stays visible behind the dialog: wait until the dialog's text is its header
+				() => Ui.Field<Panel>(Visible<HeaderForm>(), "headerPanel").Controls[0].Text == "GPL9901",
 				On<HeaderForm>(h => { Roles(h, "Id", "Data", "Data", "Mapping"); Next(h); }),
 				On<EnsureOKForm>(Next));
 
