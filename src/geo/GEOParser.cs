@@ -28,14 +28,6 @@ namespace com.elvanex.geo
 		public GEOSubset[]          Subsets     = null;
 		
 	
-		private string[] PLATFORMHEADERS;
-
-		private string[] DATASETHEADERS;
-
-		private string[] SAMPLEHEADERS;
-
-
-
 		private char entity_indicator_char = '^';
 		private char entity_attribute_char = '!';
 		private char data_header_char      = '#';
@@ -48,7 +40,7 @@ namespace com.elvanex.geo
 		private bool PARSEDATASET = true;
 
 		/// <summary>
-		///  Construces a parser object. The soft file provided
+		/// Constructs a parser object. The soft file provided
 		/// by the fileName will be parsed.
 		/// </summary>
 		/// <param name="fileName">
@@ -67,17 +59,17 @@ namespace com.elvanex.geo
 		}
 		
 		/// <summary>
-		/// If parseD is set to false only the metainformation is parsed
+		/// If parseData is set to false only the metainformation is parsed
 		/// else the complete soft file will be parsed.
 		///   
 		/// </summary>
 		/// <param name="fileName">
 		/// The soft file to be parsed
 		/// </param>
-		/// <param name="parseD">
+		/// <param name="parseData">
 		/// Parse data = true, metainformation = false
 		/// </param>
-		public GEOParser(string fileName, bool parseD) 
+		public GEOParser(string fileName, bool parseData) 
 		{
 			if(!System.IO.File.Exists(fileName)) 
 			{
@@ -85,7 +77,7 @@ namespace com.elvanex.geo
 			}
 			// With PARSEDATA false only '^', '!' and '#' lines are read, so no table rows are
 			// stored for any entity.
-			PARSEDATA = parseD;
+			PARSEDATA = parseData;
 			parseIt(fileName);
 		}
 
@@ -95,7 +87,7 @@ namespace com.elvanex.geo
 		/// <p>
 		/// Allows the user to change the behavior of parsing.
 		///   This allows for faster parsing for GDS file where
-		///   all the objects ae to be created.
+		///   all the objects are to be created.
 		/// </p>
 		/// </summary>
 		/// <param name="fileName">
@@ -133,27 +125,27 @@ namespace com.elvanex.geo
 		{
 			// Drops the leading '^' so that the entity word starts the string.
 			string trimmed = line.Substring(1).ToUpper();
-			if(trimmed.ToUpper().StartsWith(entityTypes[0])) 
+			if(trimmed.StartsWith(entityTypes[0])) 
 			{
 				return GEOType.SERIES;
 			} 
-			else if(trimmed.ToUpper().StartsWith(entityTypes[1])) 
+			else if(trimmed.StartsWith(entityTypes[1])) 
 			{
 				return GEOType.PLATFORM;
 			} 
-			else if(trimmed.ToUpper().StartsWith(entityTypes[2])) 
+			else if(trimmed.StartsWith(entityTypes[2])) 
 			{
 				return GEOType.SAMPLE;
 			} 
-			else if(trimmed.ToUpper().StartsWith(entityTypes[3])) 
+			else if(trimmed.StartsWith(entityTypes[3])) 
 			{
 				return GEOType.DATABASE;
 			} 
-			else if(trimmed.ToUpper().StartsWith(entityTypes[4])) 
+			else if(trimmed.StartsWith(entityTypes[4])) 
 			{
 				return GEOType.DATASET;
 			} 
-			else if(trimmed.ToUpper().StartsWith(entityTypes[5])) 
+			else if(trimmed.StartsWith(entityTypes[5])) 
 			{
 				return GEOType.SUBSET;
 			} 
@@ -171,10 +163,9 @@ namespace com.elvanex.geo
 		/// <param name="line">to strip</param>
 		protected string[] stripLine(string line) 
 		{
-			string[] parts = new string[2];
 			// A line without '=' gives a single part, so reading parts[1] throws; every caller
 			// catches this.
-			parts = line.Split(new char[] {'='}, 2);
+			string[] parts = line.Split(new char[] {'='}, 2);
 			parts[0] = parts[0].Trim();
 			parts[1] = parts[1].Trim();
 			return parts;		
@@ -195,7 +186,6 @@ namespace com.elvanex.geo
 				return 0;
 			}
 
-			int defValue = 0;
 			for(int i=0; i<parts.Length; i++) 
 			{
 				if(parts[i].ToLower().Equals("id") || parts[i].ToLower().Equals("id_ref")) 
@@ -203,7 +193,7 @@ namespace com.elvanex.geo
 					return i;
 				}
 			}
-			return defValue;
+			return 0;
 		}
 		
 		/// <summary>
@@ -336,23 +326,16 @@ namespace com.elvanex.geo
 				}
 				return true;
 			}
-			bool valid = true;
-
-			
-			if(valid) 
+			// A row whose column count differs from the header row is rejected and not
+			// counted, so DataList rows always match HeaderList in width.
+			if(parts.Length != current.HeaderList.Count)
 			{
-				// A row whose column count differs from the header row is rejected and not
-				// counted, so DataList rows always match HeaderList in width.
-				if(parts.Length != current.HeaderList.Count)
-				{
-					Console.WriteLine("error at line "+dataLineNo);
-					return false;
-				}
-				
-				current.DataList.Add(parts);
+				Console.WriteLine("error at line "+dataLineNo);
+				return false;
 			}
 			
-			return valid;
+			current.DataList.Add(parts);
+			return true;
 		}
 	
 		/// <summary>
@@ -785,22 +768,19 @@ namespace com.elvanex.geo
 			System.IO.StreamReader reader = System.IO.File.OpenText(fileName);
 			bool readIt = true;
 			GEOType parsingType = GEOType.UNKNOWN;
-			int lineSeen = 0;
 			int dataLinesSeen = 0;
 			Object parsingObject = null;   
-			bool theSwitch = false;
+			bool isDataRow;
 			
-			ArrayList psafList = new ArrayList();
+			ArrayList parsedObjects = new ArrayList();
 
-			// Attempt to determine name colum once
-			int IdIndex = 0;
+			// The column of the row ids, found from each sample's header row
+			int idColumn = 0;
 
 			while(readIt) 
 			{
-				lineSeen++;
-				
 				string theLine = reader.ReadLine();
-				theSwitch = false;
+				isDataRow = false;
 				if(theLine == null) 
 				{
 					readIt = false;    // EOF found
@@ -851,7 +831,7 @@ namespace com.elvanex.geo
 								// there.
 								if(parts[1]!=null && parts[1].Length!=0)
 								{
-									foreach(object ob in psafList)
+									foreach(object ob in parsedObjects)
 									{
 										if(ob is ParsedGEODataset && ((ParsedGEODataset)ob).Id.Equals(parts[1]))
 										{
@@ -864,7 +844,7 @@ namespace com.elvanex.geo
 								
 							}
 							
-							if(newObj)psafList.Add(parsingObject);
+							if(newObj)parsedObjects.Add(parsingObject);
 							
 							// Reset even when a dataset is reused, so the first table row of each
 							// section is taken as a header row again.
@@ -925,12 +905,12 @@ namespace com.elvanex.geo
 					{
 						// Any line not starting with '^', '!' or '#' is a table row of the current
 						// entity.
-						theSwitch = true;
+						isDataRow = true;
 					}
 					
 					if(PARSEDATA) 
 					{
-						if(theSwitch) 
+						if(isDataRow) 
 						{
 							if(PARSESAMPLE && parsingType.Equals(GEOType.SAMPLE)) 
 							{
@@ -938,9 +918,9 @@ namespace com.elvanex.geo
 								{
 									// The header row decides which column holds the row ids for
 									// all later rows of this sample.
-									IdIndex = getIdCol(theLine);
+									idColumn = getIdCol(theLine);
 								}
-								if(addDataToGEOSample(theLine, (ParsedGEOSample)parsingObject, dataLinesSeen, IdIndex))
+								if(addDataToGEOSample(theLine, (ParsedGEOSample)parsingObject, dataLinesSeen, idColumn))
 								{							   
 									dataLinesSeen++;
 								}
@@ -973,36 +953,36 @@ namespace com.elvanex.geo
 			ArrayList tmpSubsets = new ArrayList();
 
 			// Result arrays keep the order in which the entities first appeared in the file.
-			for(int z=0; z<psafList.Count; z++) 
+			for(int z=0; z<parsedObjects.Count; z++) 
 			{
-				if(psafList[z] is ParsedGEOSample) 
+				if(parsedObjects[z] is ParsedGEOSample) 
 				{
-					GEOSample theSample = ((ParsedGEOSample)psafList[z]).getSample();
+					GEOSample theSample = ((ParsedGEOSample)parsedObjects[z]).getSample();
 					tmpSamples.Add(theSample);
 				}
-				else if(psafList[z] is ParsedGEOSeries)
+				else if(parsedObjects[z] is ParsedGEOSeries)
 				{
-					GEOSeries theSeries = ((ParsedGEOSeries)psafList[z]).getSeries();
+					GEOSeries theSeries = ((ParsedGEOSeries)parsedObjects[z]).getSeries();
 					tmpSeries.Add(theSeries);
 				} 
-				else if(psafList[z] is ParsedGEOPlatform)
+				else if(parsedObjects[z] is ParsedGEOPlatform)
 				{
-					GEOPlatform thePlatform = ((ParsedGEOPlatform)psafList[z]).getPlatform();
+					GEOPlatform thePlatform = ((ParsedGEOPlatform)parsedObjects[z]).getPlatform();
 					tmpPlatform.Add(thePlatform);
 				} 
-				else if(psafList[z] is ParsedGEODatabase)
+				else if(parsedObjects[z] is ParsedGEODatabase)
 				{
-					GEODatabase theDatabase = ((ParsedGEODatabase)psafList[z]).getDatabase();
+					GEODatabase theDatabase = ((ParsedGEODatabase)parsedObjects[z]).getDatabase();
 					tmpDatabases.Add(theDatabase);
 				} 
-				else if(psafList[z] is ParsedGEODataset)
+				else if(parsedObjects[z] is ParsedGEODataset)
 				{
-					GEODataset theDataset = ((ParsedGEODataset)psafList[z]).getDataset();
+					GEODataset theDataset = ((ParsedGEODataset)parsedObjects[z]).getDataset();
 					tmpDatasets.Add(theDataset);
 				} 
-				else if(psafList[z] is ParsedGEOSubset)
+				else if(parsedObjects[z] is ParsedGEOSubset)
 				{
-					GEOSubset theSubset = ((ParsedGEOSubset)psafList[z]).getSubset();
+					GEOSubset theSubset = ((ParsedGEOSubset)parsedObjects[z]).getSubset();
 					tmpSubsets.Add(theSubset);
 				} 
 			}
@@ -1025,12 +1005,12 @@ namespace com.elvanex.geo
 			Subsets = new GEOSubset[tmpSubsets.Count];
 			Array.Copy(tmpSubsets.ToArray(), 0, Subsets, 0, Subsets.Length);
 			
-			Hashtable temps = new Hashtable();
+			Hashtable samplesById = new Hashtable();
 			for(int i=0; i<Samples.Length; i++)
 			{
 				// Hashtable.Add throws on a duplicate sample Id, so two samples with the same Id
 				// stop the parse.
-				temps.Add(Samples[i].Id, Samples[i]);
+				samplesById.Add(Samples[i].Id, Samples[i]);
 			}
 			
 			for(int i=0; i<Series.Length; i++) 
@@ -1039,7 +1019,7 @@ namespace com.elvanex.geo
 				// up pointing at the last one; Ids not present as samples are skipped.
 				for(int j=0; j<Series[i].SampleIds.Length; j++) 
 				{
-					GEOSample s = (GEOSample) temps[Series[i].SampleIds[j]];
+					GEOSample s = (GEOSample) samplesById[Series[i].SampleIds[j]];
 					if(s != null) 
 					{
 						s.SeriesId = Series[i].Id;
