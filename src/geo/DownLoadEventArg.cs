@@ -10,10 +10,10 @@ namespace com.elvanex.geo
 		public DownLoadItem Item;
 		public MODE CHANGETYPE;
 		public enum MODE:int {PLATFORM=0,DATA=1,BOTH=2};
-		public DownLoadEventArg(DownLoadItem dli,MODE mm)
+		public DownLoadEventArg(DownLoadItem item,MODE mode)
 		{
-			Item=dli;
-			CHANGETYPE=mm;
+			Item=item;
+			CHANGETYPE=mode;
 		}
 	}
 }

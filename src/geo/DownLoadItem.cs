@@ -1,5 +1,4 @@
 using System;
-using System.Text;
 using System.Collections;
 
 namespace com.elvanex.geo
@@ -33,12 +32,12 @@ namespace com.elvanex.geo
 			try
 			{
 				conn = com.elvanex.util.DatabasePool.checkOut();
-				string rm="insert into GEOMetaInformation values (@id,@name,@value)";
-				System.Data.SqlClient.SqlCommand dcmd=new System.Data.SqlClient.SqlCommand(rm,conn);
-				dcmd.Parameters.AddWithValue("@id",id ?? "");
-				dcmd.Parameters.AddWithValue("@name",de.Key.ToString());
-				dcmd.Parameters.AddWithValue("@value",de.Value.ToString());
-				dcmd.ExecuteNonQuery();
+				string sql="insert into GEOMetaInformation values (@id,@name,@value)";
+				System.Data.SqlClient.SqlCommand command=new System.Data.SqlClient.SqlCommand(sql,conn);
+				command.Parameters.AddWithValue("@id",id ?? "");
+				command.Parameters.AddWithValue("@name",de.Key.ToString());
+				command.Parameters.AddWithValue("@value",de.Value.ToString());
+				command.ExecuteNonQuery();
 				com.elvanex.util.DatabasePool.checkIn(conn);
 				return true;
 			}
@@ -56,10 +55,10 @@ namespace com.elvanex.geo
 			{
 				conn = com.elvanex.util.DatabasePool.checkOut();
 
-				string rm="delete from GEOMetaInformation where id= @id";
-				System.Data.SqlClient.SqlCommand dcmd=new System.Data.SqlClient.SqlCommand(rm,conn);
-				dcmd.Parameters.AddWithValue("@id",id ?? "");
-				dcmd.ExecuteNonQuery();
+				string sql="delete from GEOMetaInformation where id= @id";
+				System.Data.SqlClient.SqlCommand command=new System.Data.SqlClient.SqlCommand(sql,conn);
+				command.Parameters.AddWithValue("@id",id ?? "");
+				command.ExecuteNonQuery();
 				com.elvanex.util.DatabasePool.checkIn(conn);
 				return true;
 			}
@@ -70,18 +69,18 @@ namespace com.elvanex.geo
 			}
 		}
 
-		public static bool removeAllMetaInformation(string id,string nkey)
+		public static bool removeAllMetaInformation(string id,string name)
 		{
 			System.Data.SqlClient.SqlConnection conn=null;
 			try
 			{
 				conn = com.elvanex.util.DatabasePool.checkOut();
 
-				string rm="delete from GEOMetaInformation where id= @id and name=@name";
-				System.Data.SqlClient.SqlCommand dcmd=new System.Data.SqlClient.SqlCommand(rm,conn);
-				dcmd.Parameters.AddWithValue("@id",id ?? "");
-				dcmd.Parameters.AddWithValue("@name",nkey ?? "");
-				dcmd.ExecuteNonQuery();
+				string sql="delete from GEOMetaInformation where id= @id and name=@name";
+				System.Data.SqlClient.SqlCommand command=new System.Data.SqlClient.SqlCommand(sql,conn);
+				command.Parameters.AddWithValue("@id",id ?? "");
+				command.Parameters.AddWithValue("@name",name ?? "");
+				command.ExecuteNonQuery();
 				com.elvanex.util.DatabasePool.checkIn(conn);
 				return true;
 			}
@@ -96,7 +95,7 @@ namespace com.elvanex.geo
 		/// Returns null if the query fails and an empty array if nothing matches, so callers can
 		/// tell a failure from a missing key.
 		/// </summary>
-		public static DictionaryEntry[] getMetaInformation(string id,string nkey)
+		public static DictionaryEntry[] getMetaInformation(string id,string name)
 		{
 			System.Data.SqlClient.SqlConnection conn=null;
 			System.Data.SqlClient.SqlDataReader dr=null;
@@ -104,17 +103,14 @@ namespace com.elvanex.geo
 			{
 				conn=com.elvanex.util.DatabasePool.checkOut();
 				string sql="select name,value from GEOMETAINFORMATION where id = @id and name=@name";
-				System.Data.SqlClient.SqlCommand dcmd=new System.Data.SqlClient.SqlCommand(sql,conn);
-				dcmd.Parameters.AddWithValue("@id",id ?? "");
-				dcmd.Parameters.AddWithValue("@name",nkey ?? "");
-				dr=dcmd.ExecuteReader();
+				System.Data.SqlClient.SqlCommand command=new System.Data.SqlClient.SqlCommand(sql,conn);
+				command.Parameters.AddWithValue("@id",id ?? "");
+				command.Parameters.AddWithValue("@name",name ?? "");
+				dr=command.ExecuteReader();
 				ArrayList al=new ArrayList();
 				while(dr.Read())
 				{
-					string vnkey=dr.GetString(0);
-					string vvalue=dr.GetString(1);
-					DictionaryEntry de=new DictionaryEntry(vnkey,vvalue);
-					al.Add(de);
+					al.Add(new DictionaryEntry(dr.GetString(0),dr.GetString(1)));
 				}
 				dr.Close();
 				com.elvanex.util.DatabasePool.checkIn(conn);
@@ -145,16 +141,13 @@ namespace com.elvanex.geo
 			{
 				conn=com.elvanex.util.DatabasePool.checkOut();
 				string sql="select name,value from GEOMETAINFORMATION where id = @id";
-				System.Data.SqlClient.SqlCommand dcmd=new System.Data.SqlClient.SqlCommand(sql,conn);
-				dcmd.Parameters.AddWithValue("@id",id ?? "");
-				dr=dcmd.ExecuteReader();
+				System.Data.SqlClient.SqlCommand command=new System.Data.SqlClient.SqlCommand(sql,conn);
+				command.Parameters.AddWithValue("@id",id ?? "");
+				dr=command.ExecuteReader();
 				ArrayList al=new ArrayList();
 				while(dr.Read())
 				{
-					string vnkey=dr.GetString(0);
-					string vvalue=dr.GetString(1);
-					DictionaryEntry de=new DictionaryEntry(vnkey,vvalue);
-					al.Add(de);
+					al.Add(new DictionaryEntry(dr.GetString(0),dr.GetString(1)));
 				}
 				dr.Close();
 				com.elvanex.util.DatabasePool.checkIn(conn);
@@ -184,25 +177,19 @@ namespace com.elvanex.geo
 			{
 				conn=com.elvanex.util.DatabasePool.checkOut();
 				string sql="select id,isPaused,state,priority,extrainfo from DownloadTable where id = @id" ;
-				System.Data.SqlClient.SqlCommand dcmd=new System.Data.SqlClient.SqlCommand(sql,conn);
-				dcmd.Parameters.AddWithValue("@id",id ?? "");
-				dr=dcmd.ExecuteReader();
+				System.Data.SqlClient.SqlCommand command=new System.Data.SqlClient.SqlCommand(sql,conn);
+				command.Parameters.AddWithValue("@id",id ?? "");
+				dr=command.ExecuteReader();
 				DownLoadItem ret=null;
 				if(dr.Read())
 				{
-					string rid=dr.GetString(0);
-					string ir=dr.GetString(1);
-					// Only "Y" counts as paused; any other stored text reads as not paused.
-					bool p=ir.Equals("Y");
-					DownLoadState state_2=getDownLoadState(dr.GetInt32(2));
-					int rpriority=dr.GetInt32(3);
-					string rext=dr.GetString(4);
 					ret=new DownLoadItem();
-					ret.id=rid;
-					ret.isPaused=p;
-					ret.dstate=state_2;
-					ret.Priority=rpriority;
-					ret.extraInfo=rext;
+					ret.id=dr.GetString(0);
+					// Only "Y" counts as paused; any other stored text reads as not paused.
+					ret.isPaused=dr.GetString(1).Equals("Y");
+					ret.dstate=getDownLoadState(dr.GetInt32(2));
+					ret.Priority=dr.GetInt32(3);
+					ret.extraInfo=dr.GetString(4);
 				}
 				dr.Close();
 				com.elvanex.util.DatabasePool.checkIn(conn);
@@ -230,17 +217,17 @@ namespace com.elvanex.geo
 			{
 				conn = com.elvanex.util.DatabasePool.checkOut();
 				string selectc="select count(*) from DownLoadTable where id=@id";
-				System.Data.SqlClient.SqlCommand dcmd=new System.Data.SqlClient.SqlCommand(selectc,conn);
-				dcmd.Parameters.AddWithValue("@id",id ?? "");
-				object ret=dcmd.ExecuteScalar();
+				System.Data.SqlClient.SqlCommand command=new System.Data.SqlClient.SqlCommand(selectc,conn);
+				command.Parameters.AddWithValue("@id",id ?? "");
+				object ret=command.ExecuteScalar();
 				if(((int) ret) !=1) 
 				{
 					com.elvanex.util.DatabasePool.checkIn(conn);
 					return false;
 				}
 				string delete="delete from Downloadtable where id = @id";
-				dcmd.CommandText=delete;
-				dcmd.ExecuteNonQuery();
+				command.CommandText=delete;
+				command.ExecuteNonQuery();
 				com.elvanex.util.DatabasePool.checkIn(conn);
 				return true;
 			}
@@ -261,9 +248,9 @@ namespace com.elvanex.geo
 			{
 				conn = com.elvanex.util.DatabasePool.checkOut();
 				string selectc="select count(*) from DownLoadTable where id=@id";
-				System.Data.SqlClient.SqlCommand dcmd=new System.Data.SqlClient.SqlCommand(selectc,conn);
-				dcmd.Parameters.AddWithValue("@id",id ?? "");
-				object ret=dcmd.ExecuteScalar();
+				System.Data.SqlClient.SqlCommand command=new System.Data.SqlClient.SqlCommand(selectc,conn);
+				command.Parameters.AddWithValue("@id",id ?? "");
+				object ret=command.ExecuteScalar();
 				if(((int) ret) >1) 
 				{
 					com.elvanex.util.DatabasePool.checkIn(conn);
@@ -283,13 +270,13 @@ namespace com.elvanex.geo
 				}
 				// These are added to the command that ran the count, which still holds @id for the
 				// update or insert.
-				dcmd.Parameters.AddWithValue("@paused",pause);
-				dcmd.Parameters.AddWithValue("@state",getDownLoadState(dli.dstate));
-				dcmd.Parameters.AddWithValue("@priority",dli.Priority);
-				dcmd.Parameters.AddWithValue("@extra",dli.extraInfo ?? "");
+				command.Parameters.AddWithValue("@paused",pause);
+				command.Parameters.AddWithValue("@state",getDownLoadState(dli.dstate));
+				command.Parameters.AddWithValue("@priority",dli.Priority);
+				command.Parameters.AddWithValue("@extra",dli.extraInfo ?? "");
 				Console.WriteLine(update);
-				dcmd.CommandText=update;
-				dcmd.ExecuteNonQuery();
+				command.CommandText=update;
+				command.ExecuteNonQuery();
 				com.elvanex.util.DatabasePool.checkIn(conn);
 				return true;
 			}
