@@ -1,4 +1,3 @@
-using System;
 using com.elvanex.array;
 namespace com.elvanex.geo
 {

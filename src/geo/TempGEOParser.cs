@@ -1,11 +1,10 @@
 using System;
 using System.IO;
 using System.Text;
-using System.Windows.Forms;
 namespace com.elvanex.geo
 {
 	/// <summary>
-	/// Summary description for TempGEOParser.
+	/// The title, organism, summary, experiment type and sample count read from a saved GEO web page.
 	/// </summary>
 	public class TempGEOParser
 	{
@@ -24,73 +23,71 @@ namespace com.elvanex.geo
 			{
 				throw new Exception("no such file " + fileName);
 			}
-			StreamReader		r		= File.OpenText(fileName);
+			StreamReader		reader	= File.OpenText(fileName);
 			bool				running	= true;
-			bool				ignore	= true;
-			int					badge	= -1;
+			bool				inText	= true;
+			int					pendingField	= -1;
 			StringBuilder		buffer	= new StringBuilder();
 			while (running) 
 			{
-				int		ch	= r.Read();
+				int		ch	= reader.Read();
 				if (ch == -1)
 					break;
 				// Text after a closing bracket is collected. Text inside a tag is dropped because
-				// ignore is false.
+				// inText is false.
 				if (((char)ch).Equals('>')) 
 				{
-					ignore	= true;
+					inText	= true;
 					buffer	= new StringBuilder();
 				}
 				else if (((char)ch).Equals('<')) 
 				{
-					ignore	= false;
-					string		x	= buffer.ToString();
+					inText	= false;
+					string		text	= buffer.ToString();
 					// Only text runs longer than one character can become a field value. The label
 					// stays pending until such a run arrives.
-					if (badge != -1 && buffer.Length > 1) 
+					if (pendingField != -1 && buffer.Length > 1) 
 					{
-						string		y	= buffer.ToString();
-						y = y.Replace(System.Environment.NewLine, "");
-						if (badge == 1) 
-							title	= y;
-						else if (badge == 2) 
-							organism	= y;
-						else if (badge == 3) 
-							description	= y;
-						else if (badge == 4) 
-							experimentType	= y;
-						else if (badge == 5) 
+						string		value	= text.Replace(System.Environment.NewLine, "");
+						if (pendingField == 1) 
+							title	= value;
+						else if (pendingField == 2) 
+							organism	= value;
+						else if (pendingField == 3) 
+							description	= value;
+						else if (pendingField == 4) 
+							experimentType	= value;
+						else if (pendingField == 5) 
 						{
 							try 
 							{
 								// The sample count is the number before the first space, for
 								// example "12 samples" gives 12. If there is no number, noSamples
 								// stays at -1.
-								y	= y.Substring(0, y.IndexOf(' '));
-								noSamples	= int.Parse(y);
+								noSamples	= int.Parse(value.Substring(0, value.IndexOf(' ')));
 							}
 							catch(Exception) 
 							{
 							}
 						}
-						badge		= -1;
+						pendingField		= -1;
 					}
-					if (x.StartsWith("Title:"))
-						badge		= 1;
-					else if (x.StartsWith("Organism:"))
-						badge		= 2;
-					else if (x.StartsWith("Summary:"))
-						badge		= 3;
-					else if (x.StartsWith("Experiment type:"))
-						badge		= 4;
-					else if (x.StartsWith("analysis"))
-						badge		= 5;
+					if (text.StartsWith("Title:"))
+						pendingField		= 1;
+					else if (text.StartsWith("Organism:"))
+						pendingField		= 2;
+					else if (text.StartsWith("Summary:"))
+						pendingField		= 3;
+					else if (text.StartsWith("Experiment type:"))
+						pendingField		= 4;
+					else if (text.StartsWith("analysis"))
+						pendingField		= 5;
 
 					System.Console.WriteLine(buffer.ToString());
 					buffer	= new StringBuilder();
 
 				}
-				else if (ignore)
+				else if (inText)
 				{
 					// Collapses runs of separators and runs of whitespace into their first
 					// character. Leading characters that are not letters or digits are dropped.
@@ -113,7 +110,7 @@ namespace com.elvanex.geo
 				}
 
 			}
-			r.Close();
+			reader.Close();
 		}
 	}
 }
