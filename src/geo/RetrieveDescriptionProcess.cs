@@ -1,8 +1,6 @@
 using System;
 using System.Collections;
-using System.Windows.Forms;
 using System.Data.SqlClient;
-using System.Data.OleDb;
 using System.Data;
 using System.IO;
 using System.Threading;
@@ -78,7 +76,7 @@ namespace com.elvanex.geo{
                             cont = false;
                             continue;
                         }
-                        String sQuery = toQuery.ToString();
+                        String sQuery = toQuery;
                         String fileName = GEODEFAULTS.GetTempFile( "none" );
                         // "GDS" ids are looked up on the HTML browse page and parsed by
                         // TempGEOParser. Any other id uses the text "brief" view parsed by
@@ -97,7 +95,7 @@ namespace com.elvanex.geo{
                                     fails.Add( sQuery, null );
                                     Thread.Sleep( 120000 );
                                 } else if( gp.title != null ){
-                                    // ok got w results !!!!!
+                                    // got a result
                                     String title = gp.title;
                                     String description = gp.description;
                                     if( description != null && description.Length > 0 ){
@@ -112,7 +110,6 @@ namespace com.elvanex.geo{
                                     }
                                     String type = gp.experimentType;
                                     int noSamples = gp.noSamples;
-                                    StringBuilder keybuffer = new StringBuilder();
                                     String organism = gp.organism;
                                     
                                     // The organism is stored in the keyword column for datasets,
@@ -178,7 +175,7 @@ namespace com.elvanex.geo{
                                     // seriesid row, so if there are several blocks the last one
                                     // wins.
                                     for( int i = 0; i < gp.Series.Length; i++ ){
-                                        // ok got w results !!!!!
+                                        // got a result
                                         String title = gp.Series[i].Title;
                                         String description = title;
                                         // Description may be null or empty. Indexing it then
