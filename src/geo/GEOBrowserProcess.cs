@@ -129,7 +129,7 @@ public class GEOBrowserProcess : ProcessState
                 try
                 {
                     StreamReader sr = File.OpenText(tmpplat);
-                    if (checkForGPSUpdates(sr))
+                    if (checkForGPLUpdates(sr))
                         DatabasePool.setMaxCount(currentday, "GEOPLATUPDATE");
                     sr.Close();
                     File.Delete(tmpplat);
@@ -195,7 +195,7 @@ public class GEOBrowserProcess : ProcessState
     /// Takes the last space-separated field of each listing line as a filename and returns the text
     /// before its first dot. For example, "... GDS123.soft.gz" gives "GDS123".
     /// </summary>
-    protected string[] parseGDS(StreamReader sr)
+    protected string[] parseDirectoryListing(StreamReader sr)
     {
         bool goon = true;
         ArrayList seriesList = new ArrayList();
@@ -248,9 +248,8 @@ public class GEOBrowserProcess : ProcessState
         {
             if (listing[i].StartsWith("GDS") || listing[i].StartsWith("GPL") || listing[i].StartsWith("GSE"))
             {
-                int idx = -1;
-
-                if ((idx = listing[i].IndexOf('_')) == -1)
+                int idx = listing[i].IndexOf('_');
+                if (idx == -1)
                     retlist.Add(listing[i]);
                 else
                     retlist.Add(listing[i].Substring(0, idx));
@@ -265,14 +264,14 @@ public class GEOBrowserProcess : ProcessState
     /// lose their new flag first, so only this batch stays marked new. Returns true on success,
     /// including when nothing is new.
     /// </summary>
-    protected bool checkForGPSUpdates(StreamReader sr)
+    protected bool checkForGPLUpdates(StreamReader sr)
     {
         SqlConnection pooledConnection = null;
         SqlDataReader reader = null;
         SqlTransaction modify = null;
         try
         {
-            string[] gplConds = parseListing(parseGDS(sr));
+            string[] gplConds = parseListing(parseDirectoryListing(sr));
             pooledConnection = DatabasePool.checkOut();
             string command = "select seriesid from GEOSeriesLogCache where reltype='platform' and seriesid=acc";
             SqlCommand cmd = new SqlCommand(command, pooledConnection);
@@ -330,7 +329,7 @@ public class GEOBrowserProcess : ProcessState
         return false;
     }
     /// <summary>
-    /// Same as checkForGPSUpdates, but for series rows, which are written with the wider column
+    /// Same as checkForGPLUpdates, but for series rows, which are written with the wider column
     /// list.
     /// </summary>
     protected bool checkForGSEUpdates(StreamReader sr)
@@ -340,7 +339,7 @@ public class GEOBrowserProcess : ProcessState
         SqlTransaction modify = null;
         try
         {
-            string[] gseConds = parseListing(parseGDS(sr));
+            string[] gseConds = parseListing(parseDirectoryListing(sr));
             pooledConnection = DatabasePool.checkOut();
             string command = "select seriesid from GEOSeriesLogCache where reltype='series' and seriesid=acc";
             SqlCommand cmd = new SqlCommand(command, pooledConnection);
@@ -391,7 +390,7 @@ public class GEOBrowserProcess : ProcessState
     }
 
     /// <summary>
-    /// Dataset names come straight from parseGDS without parseListing, so every listed filename
+    /// Dataset names come straight from parseDirectoryListing without parseListing, so every listed filename
     /// stem is considered, whatever its prefix.
     /// </summary>
     protected bool checkForGDSUpdates(StreamReader sr)
@@ -402,7 +401,7 @@ public class GEOBrowserProcess : ProcessState
         SqlTransaction modify = null;
         try
         {
-            string[] gdsConds = parseGDS(sr);
+            string[] gdsConds = parseDirectoryListing(sr);
             pooledConnection = DatabasePool.checkOut();
             // Unlike the series and platform queries, this select has no seriesid=acc filter, so
             // every dataset row counts as existing.
@@ -432,10 +431,10 @@ public class GEOBrowserProcess : ProcessState
                 cmd.ExecuteNonQuery();
                 for (int i = 0; i < newGdss.Count; i++)
                 {
-                    string gseid = (string)newGdss[i];
+                    string gdsid = (string)newGdss[i];
                     cmd.CommandText = "insert into GEOSeriesLogCache values(@id,'dataset',@id,'t','f','f','','',0,'','')";
                     cmd.Parameters.Clear();
-                    cmd.Parameters.AddWithValue("@id", gseid);
+                    cmd.Parameters.AddWithValue("@id", gdsid);
                     cmd.ExecuteNonQuery();
                 }
                 modify.Commit();
@@ -485,31 +484,31 @@ protected bool checkForGEOUpdates(StreamReader resp)
         Array.Copy(cacheList.ToArray(),0,cacheArr,0,cacheArr.Length);
         //parseLog file
         SeriesCache[] logArr = parseLogFile(resp);
-        Hashtable cachehash = new Hashtable();
+        Hashtable cacheBySeries = new Hashtable();
         for(int i=0;i<cacheArr.Length;i++)
         {
             // This builds a two-level index, seriesid to acc to row; the first row seen wins for a
             // repeated pair.
-            if(!cachehash.ContainsKey(cacheArr[i].seriesid))
+            if(!cacheBySeries.ContainsKey(cacheArr[i].seriesid))
             {
-                cachehash.Add(cacheArr[i].seriesid,new Hashtable());
+                cacheBySeries.Add(cacheArr[i].seriesid,new Hashtable());
             }
-            Hashtable conhash = (Hashtable)cachehash[cacheArr[i].seriesid];
-            if(!conhash.ContainsKey(cacheArr[i].acc))
+            Hashtable cacheByAcc = (Hashtable)cacheBySeries[cacheArr[i].seriesid];
+            if(!cacheByAcc.ContainsKey(cacheArr[i].acc))
             {
-                conhash.Add(cacheArr[i].acc,cacheArr[i]);
+                cacheByAcc.Add(cacheArr[i].acc,cacheArr[i]);
             }
         }
         bool newconds = false;
         ArrayList newlist = new ArrayList();
         for (int i = 0; i < logArr.Length;i++ )
         {
-            if (cachehash.ContainsKey(logArr[i].seriesid))
+            if (cacheBySeries.ContainsKey(logArr[i].seriesid))
             {
-                Hashtable conhash = (Hashtable)cachehash[logArr[i].seriesid];
-                if (conhash.ContainsKey(logArr[i].acc))
+                Hashtable cacheByAcc = (Hashtable)cacheBySeries[logArr[i].seriesid];
+                if (cacheByAcc.ContainsKey(logArr[i].acc))
                 {
-                    SeriesCache existingSc = (SeriesCache)conhash[logArr[i].acc];
+                    SeriesCache existingSc = (SeriesCache)cacheByAcc[logArr[i].acc];
                     // Matched pairs only have their flags updated in memory. They are not added to
                     // newlist, so nothing is written for them.
                     logArr[i].isPriority = true;
