@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics;
 using System.Data.SqlClient;
 using System.IO;
-using System.Data;
 using System.Collections;
 using System.Text;
 using com.elvanex.process;
@@ -11,7 +10,8 @@ namespace com.elvanex.geo
 {
 
 	/// <summary>
-	/// Summary description for DataLoaderProcess.
+	/// Background process that loads a downloaded SOFT file (a series' samples, a dataset or a
+	/// platform's annotations) into the database through bcp.
 	/// </summary>
 	public partial class DataLoaderProcess:ProcessState
 	{
@@ -20,20 +20,18 @@ namespace com.elvanex.geo
 		private Hashtable tagsInDb;
 		private string[] libId;
 
-		private int[] platformMaxIds;
-
-		public DataLoaderProcess(string dd,string fn)
+		public DataLoaderProcess(string itemId,string file)
 		{
-			init(dd,fn);
+			init(itemId,file);
 		}
 
-		public void init(string dd,string fn) {
+		public void init(string itemId,string file) {
 			Id = "DATALOADERPROCESS";
 			DisplayName = "Load Soft File";
 			AssociatedThread = new System.Threading.Thread(new System.Threading.ThreadStart(doLoad));
 			AssociatedThread.Name = "DataLoadSoftThread";
-			id = dd;
-			fileName = fn;
+			id = itemId;
+			fileName = file;
 		}
 
 		public void doLoad()
@@ -94,7 +92,6 @@ namespace com.elvanex.geo
 			Hashtable validrows = new Hashtable();
 			for (int i=0;i<platform.Data.GetLength(0);i++) {
 				if (platform.Data[i,colNo]!=null && platform.Data[i,colNo].Length>0) {
-					ArrayList al = new ArrayList();
 					int keylocation=-1;
 					Hashtable found = new Hashtable();
 	
@@ -114,14 +111,14 @@ namespace com.elvanex.geo
 								sb.Append(platform.Data[i,colNo][j]);
 							}
 						}
-						string nw = sb.ToString();
+						string number = sb.ToString();
 						// Ids of fewer than two digits are ignored.
-						if (nw.Length>1) {
+						if (number.Length>1) {
 							// Repeated ids in the same cell are added only once.
-							if (!found.ContainsKey(nw)) {
+							if (!found.ContainsKey(number)) {
 								if (!validrows.ContainsKey(i)) {validrows.Add(i,new ArrayList());}
-								((ArrayList)validrows[i]).Add(nw);
-								found.Add(nw,null);
+								((ArrayList)validrows[i]).Add(number);
+								found.Add(number,null);
 							}
 						}
 					}
@@ -132,27 +129,26 @@ namespace com.elvanex.geo
 			ArrayList toAdd = new ArrayList();
 			foreach (int i in validrows.Keys) {
 				ArrayList ids = (ArrayList)validrows[i];
-				string cp = (string)ids[0];
-				platform.Data[i,colNo] = cp;
+				platform.Data[i,colNo] = (string)ids[0];
 				for (int k=1;k<ids.Count;k++) {
-					string[] bt = new string[2];
-					bt[0] = platform.Data[i,0];
-					bt[1] = (string)ids[k];
-					toAdd.Add(bt);
+					string[] row = new string[2];
+					row[0] = platform.Data[i,0];
+					row[1] = (string)ids[k];
+					toAdd.Add(row);
 				}
 			}
-			string[,] np = new string[platform.Data.GetLength(0)+toAdd.Count,platform.Data.GetLength(1)];
+			string[,] newData = new string[platform.Data.GetLength(0)+toAdd.Count,platform.Data.GetLength(1)];
 			for (int i=0;i<platform.Data.GetLength(0);i++) {
 				for (int j=0;j<platform.Data.GetLength(1);j++) {
-					np[i,j] = platform.Data[i,j];
+					newData[i,j] = platform.Data[i,j];
 				}
 			}
 			for (int i=0;i<toAdd.Count;i++) {
-				string[] st = (string[])toAdd[i];
-				np[i+platform.Data.GetLength(0),0] = st[0];
-				np[i+platform.Data.GetLength(0),colNo] = st[1];
+				string[] row = (string[])toAdd[i];
+				newData[i+platform.Data.GetLength(0),0] = row[0];
+				newData[i+platform.Data.GetLength(0),colNo] = row[1];
 			}
-			platform.Data = np;
+			platform.Data = newData;
 		}
 
 		/// <summary>
@@ -183,7 +179,6 @@ namespace com.elvanex.geo
 			}
 			for (int i=0;i<platform.Data.GetLength(0);i++) {
 				if (platform.Data[i,colNo]!=null && platform.Data[i,colNo].Length>0) {
-					ArrayList al = new ArrayList();
 					int keylocation=-1;
 					Hashtable foundIds = new Hashtable();
 	
@@ -217,12 +212,12 @@ namespace com.elvanex.geo
 								}
 							}
 						}
-						string nw = sb.ToString();
-						if (nw.Length>1) {
-							if (!foundIds.ContainsKey(nw)) {
+						string number = sb.ToString();
+						if (number.Length>1) {
+							if (!foundIds.ContainsKey(number)) {
 								if (!validrows.ContainsKey(i)) {validrows.Add(i,new ArrayList());}
-								((ArrayList)validrows[i]).Add(nw);
-								foundIds.Add(nw,null);
+								((ArrayList)validrows[i]).Add(number);
+								foundIds.Add(number,null);
 							}
 						}
 					}
@@ -233,27 +228,26 @@ namespace com.elvanex.geo
 			ArrayList toAdd = new ArrayList();
 			foreach (int i in validrows.Keys) {
 				ArrayList ids = (ArrayList)validrows[i];
-				string cp = (string)ids[0];
-				platform.Data[i,colNo] = cp;
+				platform.Data[i,colNo] = (string)ids[0];
 				for (int k=1;k<ids.Count;k++) {
-					string[] bt = new string[2];
-					bt[0] = platform.Data[i,0];
-					bt[1] = (string)ids[k];
-					toAdd.Add(bt);
+					string[] row = new string[2];
+					row[0] = platform.Data[i,0];
+					row[1] = (string)ids[k];
+					toAdd.Add(row);
 				}
 			}
-			string[,] np = new string[platform.Data.GetLength(0)+toAdd.Count,platform.Data.GetLength(1)];
+			string[,] newData = new string[platform.Data.GetLength(0)+toAdd.Count,platform.Data.GetLength(1)];
 			for (int i=0;i<platform.Data.GetLength(0);i++) {
 				for (int j=0;j<platform.Data.GetLength(1);j++) {
-					np[i,j] = platform.Data[i,j];
+					newData[i,j] = platform.Data[i,j];
 				}
 			}
 			for (int i=0;i<toAdd.Count;i++) {
-				string[] st = (string[])toAdd[i];
-				np[i+platform.Data.GetLength(0),0] = st[0];
-				np[i+platform.Data.GetLength(0),colNo] = st[1];
+				string[] row = (string[])toAdd[i];
+				newData[i+platform.Data.GetLength(0),0] = row[0];
+				newData[i+platform.Data.GetLength(0),colNo] = row[1];
 			}
-			platform.Data = np;
+			platform.Data = newData;
 		}
 
 		/// <summary>
@@ -267,21 +261,21 @@ namespace com.elvanex.geo
 
 			// check for headers from other file
 			DictionaryEntry[] de = DownLoadItem.getMetaInformation(metaId, "header");
-			Hashtable sh = new Hashtable();
+			Hashtable wantedHeaders = new Hashtable();
 			for (int i=0;i<de.Length;i++) {
-				// sh starts as the set of wanted header names; the loop below replaces each value
-				// with its column index, and the url step later checks it against i.
-				if (de[i].Key.ToString().Equals("header") && !sh.ContainsKey(de[i].Value.ToString())) {sh.Add(de[i].Value.ToString(),null);}
+				// wantedHeaders starts as the set of wanted header names; the loop below replaces each
+				// value with its column index, and the url step later checks it against i.
+				if (de[i].Key.ToString().Equals("header") && !wantedHeaders.ContainsKey(de[i].Value.ToString())) {wantedHeaders.Add(de[i].Value.ToString(),null);}
 			}
-			string[] hf = platform.Headers;
-			bool[] found = new bool[hf.Length];
-			bool[] parseAcc = new bool[hf.Length];
+			string[] headers = platform.Headers;
+			bool[] found = new bool[headers.Length];
+			bool[] parseAcc = new bool[headers.Length];
 			int tagCol = -1;
 			int geneCol = -1;
 			// Defaults to column 0 when no header starts with "id".
 			int idCol = 0;
 
-			string[] tags = new string[hf.Length];
+			string[] tags = new string[headers.Length];
 			string organism = platform.Organism;
 			string species = DatabasePool.getSpeciesIdentifier(organism);
 			// make sure the platform is stored with all the tag
@@ -290,26 +284,26 @@ namespace com.elvanex.geo
 			} catch (Exception e) {
 				Console.WriteLine(e);
 			}
-			for (int i=0;i<hf.Length;i++) {
+			for (int i=0;i<headers.Length;i++) {
 				// title annotation
-				if (hf[i].ToLower().StartsWith("title") || hf[i].ToLower().StartsWith("desc")) {tagCol = i;}
+				if (headers[i].ToLower().StartsWith("title") || headers[i].ToLower().StartsWith("desc")) {tagCol = i;}
 
 				// id annotation
-				else if (hf[i].ToLower().StartsWith("id")) {idCol = i; tags[i] = platform.Id.ToLower();}
-				else if (sh.ContainsKey(hf[i])) {
-					if (hf[i].ToLower().StartsWith("gene ontology")) {
+				else if (headers[i].ToLower().StartsWith("id")) {idCol = i; tags[i] = platform.Id.ToLower();}
+				else if (wantedHeaders.ContainsKey(headers[i])) {
+					if (headers[i].ToLower().StartsWith("gene ontology")) {
 						tags[i] = "go";
 					}
 					else {
-						tags[i] = DatabasePool.getDatabaseIdentifier(hf[i].ToLower(),species);
+						tags[i] = DatabasePool.getDatabaseIdentifier(headers[i].ToLower(),species);
 					}
 					found[i] = true;
 				}
 
-				if (geneCol == -1 && hf[i].ToLower().StartsWith("gene")) {geneCol = i;}
+				if (geneCol == -1 && headers[i].ToLower().StartsWith("gene")) {geneCol = i;}
 
 				// don't need this annotation header any more
-				if (sh.ContainsKey(hf[i])) {sh.Remove(hf[i]); sh.Add(hf[i],i);}
+				if (wantedHeaders.ContainsKey(headers[i])) {wantedHeaders.Remove(headers[i]); wantedHeaders.Add(headers[i],i);}
 			}
 
 			// no description column then just use the gene column
@@ -408,7 +402,7 @@ namespace com.elvanex.geo
 					}
 				}
 				sw.Flush();sw.Close();
-				string[] refs=null;
+				string[] refs;
 				// When descriptions or id urls exist, the id tag itself is put first in refs so
 				// its own path and refs are handled as well.
 				if (tagCol != -1 || platform.HasUrls[idCol]) {
@@ -424,7 +418,7 @@ namespace com.elvanex.geo
 				// instead of adding duplicates.
 				DeleteRefs(tags[idCol],refs);
 				addMessage("bcp-ing annotations");
-				int retCode = runCommand("bcp","sagedb..phenotyperelationships in "+quoteArg(dumpFile)+" -f "+quoteArg(fmt)+" -U sage -S "+System.Environment.MachineName+"\\SAGEDB -P YOUR_DB_PASSWORD");
+				runCommand("bcp","sagedb..phenotyperelationships in "+quoteArg(dumpFile)+" -f "+quoteArg(fmt)+" -U sage -S "+System.Environment.MachineName+"\\SAGEDB -P YOUR_DB_PASSWORD");
 				// delete temp file
 				try {File.Delete(dumpFile);} catch (Exception e) {addMessage("Unable to delete "+dumpFile);}	
 				// check phenotype paths
@@ -434,9 +428,9 @@ namespace com.elvanex.geo
 				// update url ref table
 				for (int i=0;i<platform.HasUrls.Length;i++) {
 					if (platform.HasUrls[i] && found[i]) {
-						// Only the column that sh maps to this header sets the url, so a repeated
-						// header is applied once.
-						if ((int)sh[(string)hf[i]]==i) {
+						// Only the column that wantedHeaders maps to this header sets the url, so a
+						// repeated header is applied once.
+						if ((int)wantedHeaders[headers[i]]==i) {
 							// Rewrites this specific old GenBank query url to the newer Entrez
 							// search url before it is stored.
 							if (tags[i].ToLower().StartsWith("gb_acc") && platform.Preurls[i].ToLower().StartsWith("http://www.ncbi.nlm.nih.gov/htbin-post/entrez/query?db=n&form=6&uid=")) {
@@ -664,15 +658,15 @@ namespace com.elvanex.geo
 				// The parameter list is still built when oldDbs is empty, but this query does not
 				// use it.
 				if (oldDbs == null || oldDbs.Length==0) {comm="delete from complexpath where pathgroup in (select pathgroup from complexpath where db1=@from)";}
-				SqlCommand getLast = new SqlCommand(comm,con);
-				getLast.Parameters.AddWithValue("@from",from);
+				SqlCommand command = new SqlCommand(comm,con);
+				command.Parameters.AddWithValue("@from",from);
 				for (int i=0;i<oldDbs.Length;i++) {
-					getLast.Parameters.AddWithValue("@db"+i,oldDbs[i]);
+					command.Parameters.AddWithValue("@db"+i,oldDbs[i]);
 				}
-				getLast.ExecuteNonQuery();
+				command.ExecuteNonQuery();
 				// Parameters from the previous query stay attached; only @from is used here.
-				getLast.CommandText="delete from relationshippath where db1=@from";
-				getLast.ExecuteNonQuery();
+				command.CommandText="delete from relationshippath where db1=@from";
+				command.ExecuteNonQuery();
 				DatabasePool.checkIn(con);
 			}
 			catch (Exception e) {
@@ -692,15 +686,15 @@ namespace com.elvanex.geo
 				sb.Append(")");
 				con =DatabasePool.checkOut();
 				string comm = "delete from phenotyperelationships where iddbname=@from and dbname in "+sb.ToString();
-				SqlCommand getLast = new SqlCommand(comm,con);
-				getLast.Parameters.AddWithValue("@from",from);
+				SqlCommand command = new SqlCommand(comm,con);
+				command.Parameters.AddWithValue("@from",from);
 				for (int i=0;i<to.Length;i++) {
-					getLast.Parameters.AddWithValue("@db"+i,to[i]);
+					command.Parameters.AddWithValue("@db"+i,to[i]);
 				}
 				// A timeout of 0 means no limit, because large annotation tables can take longer
 				// than the default.
-				getLast.CommandTimeout = 0;
-				getLast.ExecuteNonQuery();
+				command.CommandTimeout = 0;
+				command.ExecuteNonQuery();
 				DatabasePool.checkIn(con);
 			}
 			catch (Exception e) {
@@ -812,10 +806,10 @@ namespace com.elvanex.geo
 			try {
 				con =DatabasePool.checkOut();
 				string comm = "delete from tagdescription where dbname=@dbname";
-				SqlCommand getLast = new SqlCommand(comm,con);
-				getLast.Parameters.AddWithValue("@dbname",dbname);
-				getLast.CommandTimeout = 0;
-				getLast.ExecuteNonQuery();
+				SqlCommand command = new SqlCommand(comm,con);
+				command.Parameters.AddWithValue("@dbname",dbname);
+				command.CommandTimeout = 0;
+				command.ExecuteNonQuery();
 				DatabasePool.checkIn(con);
 				return true;
 			}
@@ -944,8 +938,8 @@ namespace com.elvanex.geo
 		}
 
 		public void checkPaths(string tagType) {
-			string tt = DatabasePool.getDefaultRelationship(tagType);
-			if (tt == null) {
+			string relationship = DatabasePool.getDefaultRelationship(tagType);
+			if (relationship == null) {
 				DatabasePool.setDefaultRelationship(tagType,tagType,false);
 				DatabasePool.setComplexPath(tagType,tagType);
 			}
@@ -1017,9 +1011,7 @@ namespace com.elvanex.geo
 					sw.Flush();sw.Close();								
 				}
 				StreamWriter swInfo = File.AppendText(fileName);
-				int id = -1;
-				
-				id = getMaxCount("library",connection);
+				int id = getMaxCount("library",connection);
 
 				libId = new string[headers.Length];
 				setMaxCount(id+headers.Length,"library",connection);
@@ -1161,9 +1153,7 @@ namespace com.elvanex.geo
 					sw.Flush();sw.Close();								
 				}
 				StreamWriter swInfo = File.AppendText(fileName);
-				int id = -1;
-				
-				id = getMaxCount("library",connection);
+				int id = getMaxCount("library",connection);
 
 				libId = new string[headers.Length];
 				setMaxCount(id+headers.Length,"library",connection);
@@ -1206,8 +1196,7 @@ namespace com.elvanex.geo
 				return 0;
 			}
 			else {
-				int ret = (int)res;
-				return ret;
+				return (int)res;
 			}
 		}
 
@@ -1401,7 +1390,6 @@ namespace com.elvanex.geo
 			SqlDataReader reader=null;
 			SqlTransaction trans=null;
 			try {
-				StringBuilder sb = new StringBuilder();
 				// get libraries old format
 				string sql = "select libraryid from groups where source=@source";
 				SqlCommand command = new SqlCommand(sql,connection);
@@ -1414,7 +1402,7 @@ namespace com.elvanex.geo
 				reader.Close();
 				reader=null;
 				if (ids.Count==0) {return true;}
-				sb = new StringBuilder();
+				StringBuilder sb = new StringBuilder();
 				sb.Append("(");
 				for (int i=0;i<ids.Count;i++) {
 					if (i!=0) {sb.Append(", ");}
@@ -1442,12 +1430,12 @@ namespace com.elvanex.geo
 
 		// return true if we have problems with duplicates
 		protected bool CheckForDuplicates(string[] rowNames) {
-			Hashtable trans = new Hashtable();
+			Hashtable seen = new Hashtable();
 			for (int j=0;j<rowNames.Length;j++) {
-				if (trans.ContainsKey(rowNames[j]))	
+				if (seen.ContainsKey(rowNames[j]))	
 					{return true;}
 				else {
-					trans.Add(rowNames[j],null);
+					seen.Add(rowNames[j],null);
 				}
 			}
 			return false;
@@ -1460,18 +1448,18 @@ namespace com.elvanex.geo
 			try {
 				con =DatabasePool.checkOut();
 				string comm = "select id,acc1,acc2 from TagMapping where iddbname=@tagType";
-				SqlCommand getLast = new SqlCommand(comm,con);
-				getLast.Parameters.AddWithValue("@tagType",tagType);
-				reader = getLast.ExecuteReader();
+				SqlCommand command = new SqlCommand(comm,con);
+				command.Parameters.AddWithValue("@tagType",tagType);
+				reader = command.ExecuteReader();
 				while (reader.Read()) {
-					string sg = reader.GetString(0);
+					string mappingId = reader.GetString(0);
 					string acc1 = reader.GetString(1);
 					string acc2 = reader.GetString(2);
 					if (!found.ContainsKey(acc1)) {found.Add(acc1,new Hashtable());}
-					Hashtable has = (Hashtable)found[acc1];
+					Hashtable byAcc2 = (Hashtable)found[acc1];
 					// Adds throws on a repeated (acc1, acc2) pair, which sends the method to its
 					// catch and an empty table.
-					has.Add(acc2,sg);
+					byAcc2.Add(acc2,mappingId);
 				}
 				reader.Close();
 				DatabasePool.checkIn(con);
@@ -1496,7 +1484,6 @@ namespace com.elvanex.geo
 				sw.Flush();sw.Close();								
 			}
 			File.AppendText(fileName).Close();
-			string[] finalNames = new string[rowNames.Length];
 			return null;
 		}
 
@@ -1523,15 +1510,15 @@ namespace com.elvanex.geo
 				StreamWriter swRes = File.AppendText(fileName);
 				for (int i=0;i<headers.Length;i++) {
 					// check we have enough rows, our library is ok, we have unique names etc
-					Hashtable trans = new Hashtable();
+					Hashtable seen = new Hashtable();
 					for (int j=0;j<rowNames.Length;j++) {
-						if (trans.ContainsKey(rowNames[j]))	
+						if (seen.ContainsKey(rowNames[j]))	
 						{
 							addMessage("None unique row identifier for "+headers[i]+" : "+rowNames[j]);
 							continue;
 						}
 						else {
-							trans.Add(rowNames[j],null);
+							seen.Add(rowNames[j],null);
 							if (Double.IsNaN(sample.data[headers[i]-1,j])) {
 								swRes.WriteLine(rowNames[j]+"\t"+""+"\t"+libId[i]);
 							}
@@ -1551,10 +1538,9 @@ namespace com.elvanex.geo
 
 		public bool ReadIn(GEOSample sample,SqlConnection connection)
 		{
-			int retCode = 0;
 			// Each bcp stops the sequence on a non-zero exit, so later tables are not loaded after
 			// a failure.
-			retCode = runCommand("bcp","sagedb..Groups in "+quoteArg(sample.Id+"_groups.txt")+" -f groups.fmt -U sage -S "+System.Environment.MachineName+"\\SAGEDB -P YOUR_DB_PASSWORD");
+			int retCode = runCommand("bcp","sagedb..Groups in "+quoteArg(sample.Id+"_groups.txt")+" -f groups.fmt -U sage -S "+System.Environment.MachineName+"\\SAGEDB -P YOUR_DB_PASSWORD");
 			if (retCode != 0) {return false;}
 			retCode = runCommand("bcp","sagedb..LibraryInfo in "+quoteArg(sample.Id+"_libraryinfo.txt")+" -f libraryinfo.fmt -U sage -S "+System.Environment.MachineName+"\\SAGEDB -P YOUR_DB_PASSWORD");
 			if (retCode != 0) {return false;}
