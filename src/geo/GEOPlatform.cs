@@ -137,11 +137,11 @@ namespace com.elvanex.geo
 			for(int i = 0;i<LibraryInfoList.Count;i++)
 			{
 				string info = (string)LibraryInfoList[i];
-				int num = info.IndexOf("LINK_PRE");
-				int num2 = info.IndexOf("LINK_POST");
+				int preIndex = info.IndexOf("LINK_PRE");
+				int postIndex = info.IndexOf("LINK_POST");
 				// With no link marker the whole note is the description; Preurls and Posturls stay
 				// null for that index.
-				if(num == -1 && num2 == -1)
+				if(preIndex == -1 && postIndex == -1)
 				{
 					p.HasUrls[i] = false;
 					p.HeaderDescriptions[i] = info;
@@ -156,29 +156,29 @@ namespace com.elvanex.geo
 					p.Preurls[i] = "";
 					// The description is the text before whichever marker comes first, e.g. "Gene
 					// id LINK_PRE ..." gives "Gene id ".
-					if(num == -1)
+					if(preIndex == -1)
 					{
-						p.HeaderDescriptions[i] = info.Substring(0,num2);
+						p.HeaderDescriptions[i] = info.Substring(0,postIndex);
 					}
-					else if(num2 == -1)
+					else if(postIndex == -1)
 					{
-						p.HeaderDescriptions[i] = info.Substring(0,num);
+						p.HeaderDescriptions[i] = info.Substring(0,preIndex);
 					}
-					else if (num2 < num)
+					else if (postIndex < preIndex)
 					{
-						p.HeaderDescriptions[i] = info.Substring(0,num2);
+						p.HeaderDescriptions[i] = info.Substring(0,postIndex);
 					}
-					else  // num2 > num
+					else  // postIndex > preIndex
 					{
-						p.HeaderDescriptions[i] = info.Substring(0, num);
+						p.HeaderDescriptions[i] = info.Substring(0, preIndex);
 					}
 
 					//get the pre
-					if(num != -1)
+					if(preIndex != -1)
 					{
 						// The template is the first double-quoted text after the marker. If the
 						// closing quote is missing it stays "".
-						string pre   = info.Substring(num);
+						string pre   = info.Substring(preIndex);
 						int start = pre.IndexOf('"');
 						int end = pre.IndexOf('"',start + 1);
 						if(start != -1 && end != -1)
@@ -188,12 +188,12 @@ namespace com.elvanex.geo
 						}
 					}
 					//get the post
-					if(num2 != -1)
+					if(postIndex != -1)
 					{
 						// Works like the prefix case. The search starts at LINK_POST, so a quote
 						// that belongs to a later LINK_PRE could be picked up when that marker
 						// follows.
-						string post = info.Substring(num2);
+						string post = info.Substring(postIndex);
 						int start2 = post.IndexOf('"');
 						int end2   = post.IndexOf('"',start2 + 1);
 						if(start2 != -1 && end2 != -1)
