@@ -390,8 +390,8 @@ public class GEOBrowserProcess : ProcessState
     }
 
     /// <summary>
-    /// Dataset names come straight from parseDirectoryListing without parseListing, so every listed filename
-    /// stem is considered, whatever its prefix.
+    /// Dataset names come straight from parseDirectoryListing without parseListing, so every listed
+    /// filename stem is considered, whatever its prefix.
     /// </summary>
     protected bool checkForGDSUpdates(StreamReader sr)
     {
