@@ -3,7 +3,6 @@ using System.Text;
 using System.Windows.Forms;
 using System.Drawing;
 using System.IO;
-using System.Data.OleDb;
 
 
 	namespace com.elvanex.import {
@@ -90,20 +89,20 @@ using System.Data.OleDb;
 				last = next;
 				nCount ++;
 			} while( last != -1 );
-			String[] __col = new String[nCount];
+			String[] columns = new String[nCount];
 			nCount = 0;
 			last = -1;
 			do {
 				int next = line.IndexOf( seperator, last + 1);
 				if( next != -1 ){
-					__col[nCount] = line.Substring( last + 1, next - last - 1 ).Trim();
+					columns[nCount] = line.Substring( last + 1, next - last - 1 ).Trim();
 				} else {
-					__col[nCount] = line.Substring( last + 1 ).Trim();
+					columns[nCount] = line.Substring( last + 1 ).Trim();
 				}
 				last = next;
 				nCount ++;
 			} while( last != -1 );
-			return __col;
+			return columns;
 		}
 
 		/// <summary>
@@ -150,14 +149,14 @@ using System.Data.OleDb;
 			string target = null;
 			try{
 				SR = File.OpenText( fileName );
-				Random ncount = new Random();
+				Random random = new Random();
 				char delimiter = ',';
 				if( tabSeperated ) delimiter = '\t';
-				target = "target"+ncount.Next() + ".txt";
+				target = "target"+random.Next() + ".txt";
 				SW = File.CreateText( target );
 				bool more = true;
 				if( ContainsHeader ){
-					// processeing header rows
+					// processing header rows
 					string line = SR.ReadLine();
 					while( line.StartsWith( "!" ) || line.StartsWith( "^" ) || line.StartsWith( "#" ) || line.Length == 0 )
 						line = SR.ReadLine();
@@ -169,8 +168,7 @@ using System.Data.OleDb;
 						} else {
 							SW.Write( delimiter );
 						}
-						string ns = rewriteHeader( sub );
-						SW.Write( ns );
+						SW.Write( rewriteHeader( sub ));
 					}
 					SW.Write( "\n" );
 				}
@@ -220,7 +218,6 @@ using System.Data.OleDb;
 			// rows. A file without a data row throws from getLine; the inner catch logs it and
 			// hands it on to the outer one, which tells the user.
 			set {
-				OleDbConnection cn = null;
 				try {
 					fileName = value;
 					if( fileName == null )
@@ -269,8 +266,6 @@ using System.Data.OleDb;
 					}
 
 				} catch( Exception ){
-					if( cn != null )
-						cn.Close();
 					if(! checkFile )
 						MessageBox.Show( "Unable to read or convert this file" );
 					// checkFile allows a single conversion attempt, after which the setter calls itself again on
