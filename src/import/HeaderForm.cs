@@ -1,11 +1,7 @@
 using System;
 using System.Drawing;
 using System.Collections;
-using System.ComponentModel;
 using System.Windows.Forms;
-
-using com.elvanex.import;
-using com.elvanex.dialogs;
 
 namespace com.elvanex.import
 {
@@ -145,25 +141,25 @@ namespace com.elvanex.import
 		/// </summary>
 		public void alterHeader(object sender, EventArgs args) {
 			if (sender is Button) {
-				Button j = (Button) sender;
+				Button button = (Button) sender;
 
-				int idx = (int) j.Tag;
-				com.elvanex.dialogs.TextBoxDialog ms = new com.elvanex.dialogs.TextBoxDialog();
-				ms.TitleText = "New Header";
-				ms.LabelText = j.Text;
-				if (ms.ShowDialog() == DialogResult.OK) {
+				int idx = (int) button.Tag;
+				com.elvanex.dialogs.TextBoxDialog dialog = new com.elvanex.dialogs.TextBoxDialog();
+				dialog.TitleText = "New Header";
+				dialog.LabelText = button.Text;
+				if (dialog.ShowDialog() == DialogResult.OK) {
 				
-					String t = ms.LabelText;
-					if (t != null && t.Length > 0) {
-						j.Text = t;
-						headers[idx] = t;
+					String text = dialog.LabelText;
+					if (text != null && text.Length > 0) {
+						button.Text = text;
+						headers[idx] = text;
 						// For example, text measuring 86 px gives width 100, so the label moves to
 						// x 115 and the combo box to 130 plus the label width.
 						Graphics g = this.CreateGraphics();
 						int width =(int) g.MeasureString(headers[idx], this.Font).Width + 14;
 						g.Dispose();
-						j.Size = new Size(width, j.Height);
-						j.Invalidate();
+						button.Size = new Size(width, button.Height);
+						button.Invalidate();
 
 						this.equalLabel[idx].Location = new Point(width +15, this.equalLabel[idx].Location.Y);
 						this.cbs[idx].Location = new Point(width + 30 + this.equalLabel[idx].Width, this.cbs[idx].Location.Y);
@@ -214,15 +210,15 @@ namespace com.elvanex.import
 				equalLabel = new Label[this.headers.Length];
 				int height = 25;
 				for (int i = 0; i < this.headers.Length; i++) {
-					Button j = new Button();
-					j.Text = headers[i];
+					Button button = new Button();
+					button.Text = headers[i];
 					// alterHeader reads this index back.
-					j.Tag = i;
-					j.Location = new Point(10,curY);
-					int width =(int) maxWidth;
-					j.Size = new Size(width, 20);
-					j.RightToLeft = RightToLeft.Yes;
-					j.Click += new EventHandler(alterHeader);
+					button.Tag = i;
+					button.Location = new Point(10,curY);
+					int width = maxWidth;
+					button.Size = new Size(width, 20);
+					button.RightToLeft = RightToLeft.Yes;
+					button.Click += new EventHandler(alterHeader);
 
 					this.equalLabel[i] = new Label();
 					this.equalLabel[i].Text = "=";
@@ -234,7 +230,7 @@ namespace com.elvanex.import
 					this.cbs[i].Location = new Point(width + 30 + this.equalLabel[i].Width, curY);
 					this.cbs[i].DropDownStyle = ComboBoxStyle.DropDownList;
 					curY += height;							
-					this.headerPanel.Controls.Add(j);
+					this.headerPanel.Controls.Add(button);
 					this.headerPanel.Controls.Add(equalLabel [i]);
 					this.headerPanel.Controls.Add(cbs [i]);
 					// Set after Items is filled: with DropDownList, Text can only select an
