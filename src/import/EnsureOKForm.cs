@@ -1,8 +1,5 @@
 using System;
-using System.Drawing;
 using System.Collections;
-using System.ComponentModel;
-using System.Windows.Forms;
 using System.IO;
 
 namespace com.elvanex.import
@@ -110,7 +107,7 @@ namespace com.elvanex.import
 		}
 		#endregion
 		/// <summary>
-		/// We assume that data can have an ID colummn, which is left out
+		/// We assume that data can have an ID column, which is left out
 		/// of column list
 		/// </summary>
 		/// <returns></returns>
@@ -135,20 +132,20 @@ namespace com.elvanex.import
 				targetFile.WriteLine("!dataset_platform = "+Headers[idCol]);
 				targetFile.WriteLine("#ID_REF = "+dsName);
 				targetFile.WriteLine("#IDENTIFIER = probe identifier");
-				Hashtable cH=new Hashtable();
+				Hashtable usedHeaders=new Hashtable();
 				// ensure that headers have unique names
 				DataSetHeaders=new string[dataCols.Length];
 				for(int i=0; i< dataCols.Length; i++) 
 				{
 					string hn=Headers[dataCols[i]];
-					if(cH.ContainsKey(hn)) 
+					if(usedHeaders.ContainsKey(hn)) 
 					{
 						// Renames duplicate headers with a numeric suffix. For "A","A","A" the
 						// second becomes "A1". For the third, "A1" is tried twice, then "A2" is
 						// taken.
 						int x=1;
 						string uniqueH=hn+x;
-						while(cH.ContainsKey(uniqueH)) 
+						while(usedHeaders.ContainsKey(uniqueH)) 
 						{
 							uniqueH=hn+x;
 							x++;
@@ -159,7 +156,7 @@ namespace com.elvanex.import
 						Headers[dataCols[i]]=hn;
 					}
 					DataSetHeaders[i]=hn;
-					cH.Add(hn,null);
+					usedHeaders.Add(hn,null);
 					targetFile.WriteLine("#"+hn+" = Value for = "+hn);
 				}
 				targetFile.Write("ID_REF\tIDENTIFIER");
@@ -239,17 +236,17 @@ namespace com.elvanex.import
 					targetFile.WriteLine("#DESCR = "+Headers[descCol]);
 
 				}
-				Hashtable cH=new Hashtable();
+				Hashtable usedHeaders=new Hashtable();
 				// ensure that headers have unique names
 				PlatformHeaders=new string[mappingCols.Length];
 				for(int i=0; i< mappingCols.Length; i++) 
 				{
 					string hn=Headers[mappingCols[i]];
-					if(cH.ContainsKey(hn)) 
+					if(usedHeaders.ContainsKey(hn)) 
 					{
 						int x=1;
 						string uniqueH=hn+x;
-						while(cH.ContainsKey(uniqueH)) 
+						while(usedHeaders.ContainsKey(uniqueH)) 
 						{
 							uniqueH=hn+x;
 							x++;
@@ -258,8 +255,8 @@ namespace com.elvanex.import
 						Headers[mappingCols[i]]=hn;
 					}
 					PlatformHeaders[i]=hn;
-					cH.Add(hn,null);
-					targetFile.WriteLine("#"+hn+" = "+hn); // no descrition
+					usedHeaders.Add(hn,null);
+					targetFile.WriteLine("#"+hn+" = "+hn); // no description
 				}
 				targetFile.Write("ID");
 				if(hasDescription) 
@@ -300,8 +297,7 @@ namespace com.elvanex.import
 					targetFile.Write(id+"");
 					if(hasDescription) 
 					{
-						string descrn=splits[descCol];
-						targetFile.Write("\t"+descrn);
+						targetFile.Write("\t"+splits[descCol]);
 					}
 					for(int i=0; i< mappingCols.Length; i++) 
 					{
