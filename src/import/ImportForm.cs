@@ -1,13 +1,6 @@
 using System;
 using System.Windows.Forms;
-using System.ComponentModel;
-using System.Drawing;
 using System.IO;
-
-using com.elvanex.widgets;
-using com.elvanex.util;
-using com.elvanex.import;
-using com.elvanex.dialogs;
 
 namespace com.elvanex.import
 {
@@ -207,12 +200,12 @@ namespace com.elvanex.import
 		/// With no arguments it returns without showing the form.
 		/// </summary>
 		private static void aMain(String[] args) {
-			ImportForm i = new ImportForm();
+			ImportForm form = new ImportForm();
 			if (args.Length == 0) {
 				return;
 			}
-			i.FileName = args[0];
-			Application.Run(i);
+			form.FileName = args[0];
+			Application.Run(form);
 		}
 		#endregion
 
