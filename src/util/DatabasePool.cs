@@ -1,11 +1,11 @@
 using System;
 using System.Data.SqlClient;
-using System.Threading;
 using System.Collections;
 namespace com.elvanex.util
 {
 	/// <summary>
-	/// Summary description for DatabasePool.
+	/// The program's SQL Server access: a small connection pool (checkOut/checkIn) and the reads and
+	/// writes of database descriptions, aliases, species, paths, URL parts, groups and rules.
 	/// </summary>
 	public class DatabasePool
 	{
