@@ -24,59 +24,59 @@ namespace com.elvanex.util
 				return false;
 			}
 
-			DatabaseInformation ex = (DatabaseInformation)obj;
+			DatabaseInformation other = (DatabaseInformation)obj;
 
-			if (!String.Equals(Id, ex.Id))
+			if (!String.Equals(Id, other.Id))
 			{
 				return false;
 			}
 
-			if (!String.Equals(DefaultLink, ex.DefaultLink))
+			if (!String.Equals(DefaultLink, other.DefaultLink))
 			{
 				return false;
 			}
 
-			if (!String.Equals(Description, ex.Description))
+			if (!String.Equals(Description, other.Description))
 			{
 				return false;
 			}
 
-			if (!String.Equals(Species, ex.Species))
+			if (!String.Equals(Species, other.Species))
 			{
 				return false;
 			}
 
-			if (!String.Equals(UrlParts[0], ex.UrlParts[0]))
+			if (!String.Equals(UrlParts[0], other.UrlParts[0]))
 			{
 				return false;
 			}
 
-			if (!String.Equals(UrlParts[1], ex.UrlParts[1]))
+			if (!String.Equals(UrlParts[1], other.UrlParts[1]))
 			{
 				return false;
 			}
 
-			if (Links.Length!=ex.Links.Length)
+			if (Links.Length!=other.Links.Length)
 			{
 				return false;
 			}
 
 			for (int i=0;i<Links.Length;i++)
 			{
-				if (!Links[i].Equals(ex.Links[i]))
+				if (!Links[i].Equals(other.Links[i]))
 				{
 					return false;
 				}
 			}
 
-			if (Alias.Length!=ex.Alias.Length)
+			if (Alias.Length!=other.Alias.Length)
 			{
 				return false;
 			}
 
 			for (int i=0;i<Alias.Length;i++)
 			{
-				if (!Alias[i].Equals(ex.Alias[i]))
+				if (!Alias[i].Equals(other.Alias[i]))
 				{
 					return false;
 				}
