@@ -3,7 +3,6 @@ using System.IO;
 using System.Net;
 using System.Threading;
 using ICSharpCode.SharpZipLib.GZip;
-using ICSharpCode.SharpZipLib.Zip;
 using com.elvanex.process;
 
 namespace com.elvanex.util{
@@ -17,10 +16,10 @@ namespace com.elvanex.util{
         public string proxyUser;
         public string proxyPass;
         
-        private System.Net.WebRequest w;
+        private System.Net.WebRequest request;
         private Stream respstream;
         public string METHOD = "get";
-        private System.Net.WebClient wc;
+        private System.Net.WebClient webClient;
 
         public RetrieveFileProcess( String url, String fn ){
             Id = "RETRIEVESERIESSOFT";
@@ -40,7 +39,7 @@ namespace com.elvanex.util{
             addMessage( "aborting thread" );
             base.RequestAbort();
             try{
-                w.Abort();
+                request.Abort();
             } catch( Exception ){
             }
             try{
@@ -48,7 +47,7 @@ namespace com.elvanex.util{
             } catch( Exception ){
             }
             try{
-                wc.Dispose();
+                webClient.Dispose();
             } catch( Exception ){
             }
         }
@@ -61,18 +60,18 @@ namespace com.elvanex.util{
                     return;
                 }
                 addMessage( "searching for " + remoteLocation );
-                WebProxy proxObject = null;
+                WebProxy proxy = null;
                 // Setting a proxy changes GlobalProxySelection for the whole process, not only for
                 // this request; without one it is put back to the system's default proxy.
                 if( proxyName != null){
-                    proxObject = new WebProxy(proxyName, proxyPort);
-                    proxObject.BypassProxyOnLocal = true;
+                    proxy = new WebProxy(proxyName, proxyPort);
+                    proxy.BypassProxyOnLocal = true;
                     if( proxyUser != null ){
-                        proxObject.Credentials = new NetworkCredential( proxyUser, proxyPass );
+                        proxy.Credentials = new NetworkCredential( proxyUser, proxyPass );
                     } else{
-                        proxObject.Credentials = CredentialCache.DefaultCredentials;
+                        proxy.Credentials = CredentialCache.DefaultCredentials;
                     }
-                    GlobalProxySelection.Select = proxObject;
+                    GlobalProxySelection.Select = proxy;
                     addMessage( "connecting via proxy" );
                 } else{
                     GlobalProxySelection.Select = WebRequest.GetSystemWebProxy();
@@ -81,26 +80,25 @@ namespace com.elvanex.util{
                 if( remoteLocation.StartsWith( "ftp://" )){
                     addMessage( "using ftp" );
                     
-                    FtpRequestCreator m_FtpRequestCreator = new FtpRequestCreator();
-                    WebRequest.RegisterPrefix("ftp://", m_FtpRequestCreator);
+                    WebRequest.RegisterPrefix("ftp://", new FtpRequestCreator());
                     
-                    w=WebRequest.Create( remoteLocation );
+                    request=WebRequest.Create( remoteLocation );
                 
-                    w.Proxy=proxObject;
+                    request.Proxy=proxy;
                                 
                     Console.WriteLine( METHOD + "\t" + remoteLocation );
-                    w.Method=METHOD;
+                    request.Method=METHOD;
                     // Anonymous FTP login.
-                    w.Credentials=new NetworkCredential( "anonymous","guest@example.com" );
+                    request.Credentials=new NetworkCredential( "anonymous","guest@example.com" );
                 
                     if( currentState == States.Aborted ){
                         return;
                     }		
-                    System.Net.WebResponse x = null;    
+                    System.Net.WebResponse response = null;    
                     try{
-                        // If GetResponse throws, x stays null, and the GetResponseStream call
-                        // below fails into the outer catch, which marks the process Failed.
-                        x=w.GetResponse();
+                        // If GetResponse throws, response stays null, and the GetResponseStream
+                        // call below fails into the outer catch, which marks the process Failed.
+                        response=request.GetResponse();
                     } catch( Exception ){
                     }
                     if( currentState == States.Aborted ){
@@ -108,7 +106,7 @@ namespace com.elvanex.util{
                     }		
                     addMessage( "got response" );
                                 
-                    respstream = x.GetResponseStream();
+                    respstream = response.GetResponseStream();
                     if( currentState == States.Aborted ){
                         return;
                     }		
@@ -136,15 +134,15 @@ namespace com.elvanex.util{
                         writestream.Close();
                         addMessage( "file written to local cache" );
                     }
-                    x.Close();
+                    response.Close();
                 } else if( remoteLocation.StartsWith( "http://" )){
                     addMessage( "using http" );
-                    wc = new WebClient();
+                    webClient = new WebClient();
                     if( remoteLocation.EndsWith( ".gz" )){
                         zippedFile = fileName + ".gz";
-                        wc.DownloadFile( remoteLocation, zippedFile );
+                        webClient.DownloadFile( remoteLocation, zippedFile );
                     } else{
-                        wc.DownloadFile( remoteLocation, fileName );
+                        webClient.DownloadFile( remoteLocation, fileName );
                     }
                     addMessage( "file written to local cache" );
                 } else if( remoteLocation.StartsWith( "file://" )){
@@ -209,9 +207,9 @@ namespace com.elvanex.util{
             }
         }
         public static void aMain( String[] args ){
-            RetrieveFileProcess rF2 = new RetrieveFileProcess( "ftp://ftp.ncbi.nih.gov/pub/geo/data/geo/by_series/GSE100_family.soft.gz", 
+            RetrieveFileProcess process = new RetrieveFileProcess( "ftp://ftp.ncbi.nih.gov/pub/geo/data/geo/by_series/GSE100_family.soft.gz", 
                     "GSE100.txt" );
-            rF2.RequestStart();
+            process.RequestStart();
             while( true ){
                 Thread.Sleep( 1000 );
             };
