@@ -1,4 +1,3 @@
-using System;
 namespace com.elvanex.util {
 	using System;
 	using System.Windows.Forms;

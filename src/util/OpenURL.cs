@@ -7,7 +7,6 @@ namespace com.elvanex.util
 	public class OpenURL
 	{
 		static String ieCommand;
-		static Process ieProcess;
 		public static void aMain (String [] args) {
 			getIE();
 			ToURL("http://www.google.com");
@@ -32,11 +31,11 @@ namespace com.elvanex.util
 			RegistryKey rk = Registry.LocalMachine.OpenSubKey("SOFTWARE\\CLASSES");
 			String [] subkeys = rk.GetSubKeyNames();
 			for (int i = 0; i < subkeys.Length; i++) {
-				RegistryKey test = rk.OpenSubKey(subkeys [i]);
-				Object content = test.GetValue("Content Type");
+				RegistryKey key = rk.OpenSubKey(subkeys [i]);
+				Object content = key.GetValue("Content Type");
 				if ("text/html".Equals(content)) {
 					try {
-						RegistryKey command = test.OpenSubKey("shell\\open\\command");
+						RegistryKey command = key.OpenSubKey("shell\\open\\command");
 						if (command != null) {
 							ieCommand = command.GetValue("").ToString();
 							ieCommand = ieCommand.Replace("\"", "");
