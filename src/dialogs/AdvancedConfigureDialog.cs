@@ -1,6 +1,3 @@
-using System;
-using System.Drawing;
-using System.ComponentModel;
 using System.Windows.Forms;
 
 namespace com.elvanex.dialogs

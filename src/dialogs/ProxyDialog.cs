@@ -1,6 +1,4 @@
 using System;
-using System.Drawing;
-using System.ComponentModel;
 using System.Windows.Forms;
 
 namespace com.elvanex.dialogs

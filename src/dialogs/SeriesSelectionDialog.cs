@@ -1,7 +1,4 @@
-using System.Drawing;
 using System.Collections;
-using System.ComponentModel;
-using System.Windows.Forms;
 using com.elvanex.geo;
 
 namespace com.elvanex.dialogs

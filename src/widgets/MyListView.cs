@@ -1,5 +1,4 @@
 using System.Windows.Forms;
-using System.ComponentModel;
 
 namespace com.elvanex.widgets
 {
