@@ -88,11 +88,11 @@ namespace com.elvanex.dialogs
 			
 			// The selection is copied first because removing items from the source list changes
 			// SelectedItems during the loop.
-			Object [] foo = new System.Object[selected.Count];
-			selected.CopyTo(foo,0);
-			for (int i = 0; i < foo.Length; i++) {
-				from.Remove(foo[i]);
-				to.Add(foo[i]);
+			Object [] items = new System.Object[selected.Count];
+			selected.CopyTo(items,0);
+			for (int i = 0; i < items.Length; i++) {
+				from.Remove(items[i]);
+				to.Add(items[i]);
 			}
 		}
 
@@ -103,11 +103,11 @@ namespace com.elvanex.dialogs
 			ListBox.ObjectCollection from = this.SelectedList.Items;
 			
 			// The selection is copied before moving for the same reason as in SelectButton_Click.
-			Object [] foo = new System.Object[selected.Count];
-			selected.CopyTo(foo,0);
-			for (int i = 0; i < foo.Length; i++) {
-				from.Remove(foo[i]);
-				to.Add(foo[i]);
+			Object [] items = new System.Object[selected.Count];
+			selected.CopyTo(items,0);
+			for (int i = 0; i < items.Length; i++) {
+				from.Remove(items[i]);
+				to.Add(items[i]);
 			}
 		}
 		#endregion
@@ -128,7 +128,7 @@ namespace com.elvanex.dialogs
 				if (selected[i] is com.elvanex.model.Library) {
 					results[i] = ((Library)selected[i]).id;
 				} else {
-					results[i] = selected[i].ToString();;
+					results[i] = selected[i].ToString();
 				}
 				objectResults[i] = selected[i];
 			}
