@@ -4,7 +4,7 @@ using com.elvanex.geo;
 namespace com.elvanex.dialogs
 {
 	/// <summary>
-	/// Summary description for SeriesSelectionDialog.
+	/// Lets the user check, for each sample of a parsed series, the data columns to load.
 	/// </summary>
 	public class SeriesSelectionDialog : System.Windows.Forms.Form
 	{
