@@ -396,6 +396,23 @@ namespace com.elvanex.tests
 			Assert.Null(Item(local, "gpl8891"));
 		}
 
+		[Fact]
+		public void GeoAnnotationsUpdateQueuesALocalPlatformAsAPlatform()
+		{
+			Cache("GPL8892", "platform");
+			DatabasePool.setDatabaseIdentifier("GPL8892", "Platform 8892", "GPL8892", "all");
+			DownLoadForm form = Open();
+			// the Local list shows the platform as the database stores it, in lower case
+			Select(List(form, "platformEditPanel1", "retrievedList"), "gpl8892");
+			Ui.Click(Ui.Field<Control>(form, "platformEditPanel1"), "button1");
+
+			Assert.Equal("platform", DownLoadItem.getMetaInformation("GPL8892", "type")[0].Value);
+			Assert.Equal("http://www.ncbi.nlm.nih.gov/geo/query/acc.cgi?targ=gpl&form=text&view=full&acc=GPL8892",
+				DownLoadItem.getMetaInformation("GPL8892", "url")[0].Value);
+			DownLoadItem.removeDownLoadItem("GPL8892");
+			DownLoadItem.removeAllMetaInformation("GPL8892");
+		}
+
 		/// <summary>The Annotations tab's panel.</summary>
 		static Control AnnotationsPanel(DownLoadForm form)
 		{

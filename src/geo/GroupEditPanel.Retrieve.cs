@@ -31,7 +31,8 @@ namespace com.elvanex.geo
 			foreach (ListViewItem item in list.SelectedItems)
 			{
 				DownLoadItem dli = new DownLoadItem();
-				dli.id = item.Text;
+				// GEO accessions are upper case; the platforms' Local list shows them as stored, in lower case
+				dli.id = item.Text.ToUpper();
 				consumer.ConsumeDataItem(dli, new DictionaryEntry[] {
 					new DictionaryEntry("url", GEODEFAULTS.GetUrl(dli.id)),
 					new DictionaryEntry("type", GEODEFAULTS.GetType(dli.id))});
